@@ -1,0 +1,13 @@
+namespace DalroTec
+{
+    public enum SafeScanResult
+    {
+        /// <summary>
+        /// None means no match was found.
+        /// </summary>
+        None,
+        Eltera,
+        Zone,
+        Home
+    }
+}

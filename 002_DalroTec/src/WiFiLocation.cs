@@ -1,0 +1,12 @@
+namespace DalroTec
+{
+	/// <summary>
+	/// Holds no data.
+	/// </summary>
+	public class WiFiLocation
+	{
+		public WiFiLocation()
+		{
+		}
+	}
+}
