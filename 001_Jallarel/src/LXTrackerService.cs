@@ -43,10 +43,10 @@ namespace Jallarel
                     switch (state)
                     {
                         case State.On:
-                            serv.State = AppBluetoothState.PoweredOn;
+                            serv.State = AppBluetoothState.LXBluetoothTrackerStatePoweredOn;
                             break;
                         case State.Off:
-                            serv.State = AppBluetoothState.PoweredOff;
+                            serv.State = AppBluetoothState.LXBluetoothTrackerStatePoweredOff;
                             break;
                     }
                 }
@@ -358,7 +358,7 @@ namespace Jallarel
         #region init
         public LXTrackerService()
         {
-            State = AppBluetoothState.Unknown;
+            State = AppBluetoothState.LXBluetoothTrackerStateUnknown;
 
             _bluetoothManager = (BluetoothManager)Application.Context.GetSystemService(Context.BluetoothService);
 
@@ -367,7 +367,7 @@ namespace Jallarel
             _bluetoothAdapter = _bluetoothManager.Adapter;
             if (_bluetoothAdapter != null && _bluetoothAdapter.State == State.On)
             {
-                State = AppBluetoothState.PoweredOn;
+                State = AppBluetoothState.LXBluetoothTrackerStatePoweredOn;
             }
 
             var filter = new IntentFilter(BluetoothAdapter.ActionStateChanged);
@@ -447,7 +447,7 @@ namespace Jallarel
                     _bluetoothAdapter.StartLeScan(_oldCallback);
                 }
 
-                State = AppBluetoothState.Scanning;
+                State = AppBluetoothState.LXBluetoothTrackerStateScanning;
             }
         }
 
@@ -482,7 +482,7 @@ namespace Jallarel
 
             Thread.Sleep(500);
 
-            State = AppBluetoothState.PoweredOn;
+            State = AppBluetoothState.LXBluetoothTrackerStatePoweredOn;
         }
 
         #region Get tracker info

@@ -1,4 +1,3 @@
-using Jallarel;
 
 namespace DalroTec
 {

@@ -1,5 +1,5 @@
 using System;
-using DalroTec.DorbeviaCentral.BleTypes;
+using DalroTec.BarrisCentral.BleTypes;
 using System.ComponentModel;
 
 namespace DalroTec

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
-using DalroTec.Bootloader;
 
 namespace DalroTec
 {
@@ -72,7 +71,7 @@ namespace DalroTec
         string ELTERA_LOT_SAFE_CONFIG_CBC { get; }
 
         //Params
-        string ELTERA_LOT_DORBEVIA_GET_PARAM_CBC { get; }
+        string ELTERA_LOT_BARRIS_GET_PARAM_CBC { get; }
 
         // Nortenor Wi-Fi
         string ELTERA_LOT_WIFI_PROGRAM_CBC { get; }

@@ -17,6 +17,8 @@ namespace DalroTec
         NannyNode                       = 0x09,
         LxBleTracker                    = 0x0A,
         LxHybridTracker = 0x0B,
-        CATM1 = 0x0C
+        CATM1 = 0x0C,
+        LotNortenorCatM1ATT = 0x0D,
+        LotNortenorCatM1Verizon = 0x0E
     }
 }

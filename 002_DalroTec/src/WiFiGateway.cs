@@ -58,9 +58,8 @@ namespace DalroTec
 		public static WiFiGateway InitWithBytesForNortenor(byte[] bytes)
 		{
 			WiFiGateway wifi = new WiFiGateway();
-			// Only 8 bytes are required, yet an odd chunk reads bytes[8]. An 8-byte odd chunk
-			// therefore throws.
-			if (bytes.Length < 8)
+			// An odd chunk reads up to bytes[8], so it needs 9 bytes.
+			if (bytes.Length < 8 || (bytes[0] % 2 == 1 && bytes.Length < 9))
 				return null;
 
 

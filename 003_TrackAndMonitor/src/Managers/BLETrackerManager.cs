@@ -66,7 +66,7 @@ namespace TrackAndMonitor.Managers
                 return false;
             }
 
-            return CrossJallarel.Current.State == AppBluetoothState.On;
+            return CrossJallarel.Current.State == AppBluetoothState.LXBluetoothTrackerStatePoweredOn;
         }
 
         private void OnButtonPressedFromTracker(ILXTracker obj)
@@ -76,7 +76,7 @@ namespace TrackAndMonitor.Managers
         private void OnBluetoothStateChanged(AppBluetoothState state)
         {
             // A scan is restarted when Bluetooth reports Off.
-            if(state == AppBluetoothState.Off)
+            if(state == AppBluetoothState.LXBluetoothTrackerStatePoweredOff)
             {
                 StartScanning();
             }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DalroTec.BarrisCentral.Utilities;
+using DalroTec.DorbeviaCentral.BleTypes;
 
 namespace DalroTec.BarrisCentral.BleTypes
 {

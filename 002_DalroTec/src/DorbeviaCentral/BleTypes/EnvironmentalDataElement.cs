@@ -1,4 +1,4 @@
-using DalroTec.DorbeviaCentral.Utilities;
+using DalroTec.BarrisCentral.Utilities;
 using System;
 using System.Linq;
 

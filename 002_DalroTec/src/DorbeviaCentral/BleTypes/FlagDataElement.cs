@@ -1,4 +1,5 @@
-using DalroTec.DorbeviaCentral.Utilities;
+using DalroTec.BarrisCentral.Utilities;
+using DalroTec.BarrisCentral.BleTypes;
 using System;
 
 namespace DalroTec.DorbeviaCentral.BleTypes

@@ -1,5 +1,5 @@
 using System;
-using DalroTec.DorbeviaCentral.Utilities;
+using DalroTec.BarrisCentral.Utilities;
 
 namespace DalroTec.DorbeviaCentral.BleTypes
 {

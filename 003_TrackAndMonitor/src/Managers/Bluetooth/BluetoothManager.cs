@@ -146,12 +146,12 @@ namespace TrackAndMonitor.Managers.Bluetooth
             }
 
             // The event state and the OS reading must agree before the scan is stopped or started.
-            if (!isBluetoothOn() && state == AppBluetoothState.TurnedOff)
+            if (!isBluetoothOn() && state == AppBluetoothState.LXBluetoothTrackerStatePoweredOff)
             {
                 StopScanning();
             }
 
-            if (state == AppBluetoothState.TurnedOn
+            if (state == AppBluetoothState.LXBluetoothTrackerStatePoweredOn
                 && isBluetoothOn()
                 && !_isScanRestarting && !isBLEScanRunning)
             {
@@ -243,7 +243,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
         /// </summary>
         public ILXTracker GetDevice(string macAddress)
         {
-            if (trackerService.State == AppBluetoothState.Scanning)
+            if (trackerService.State == AppBluetoothState.LXBluetoothTrackerStateScanning)
             {
                 var dev = observedTrackers.FirstOrDefault(o => o.Tracker.Mac == macAddress);
                 if (dev != null && !dev.Tracker.IsDisposed)
@@ -309,7 +309,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
         /// </summary>
         public async Task EnableBluetoothAndStartScanning(Action action = null, Action cancelAction = null)
         {
-            if (CrossJallarel.Current.State != AppBluetoothState.Scanning)
+            if (CrossJallarel.Current.State != AppBluetoothState.LXBluetoothTrackerStateScanning)
             {
                 await AskPermissionToEnableBLE(action, cancelAction);
                 // A running RestartScanning will start the scan itself.
@@ -357,7 +357,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
         /// </summary>
         public void AutoScan()
         {
-            if (!isBluetoothOn() || trackerService.State != AppBluetoothState.TurnedOn)
+            if (!isBluetoothOn() || trackerService.State != AppBluetoothState.LXBluetoothTrackerStatePoweredOn)
             {
                 return;
             }
@@ -393,7 +393,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
 
         public bool IsScanning()
         {
-            return CrossJallarel.Current != null && CrossJallarel.Current.State == AppBluetoothState.Scanning;
+            return CrossJallarel.Current != null && CrossJallarel.Current.State == AppBluetoothState.LXBluetoothTrackerStateScanning;
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
                 return false;
             }
 
-            if (!isBluetoothOn() || trackerService.State != AppBluetoothState.TurnedOn)
+            if (!isBluetoothOn() || trackerService.State != AppBluetoothState.LXBluetoothTrackerStatePoweredOn)
             {
                 return false;
             }
