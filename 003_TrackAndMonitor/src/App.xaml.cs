@@ -15,7 +15,7 @@ using AppCenterAnalytics = Microsoft.AppCenter.Analytics.Analytics;
 
 namespace TrackAndMonitor
 {
-    public partial class App : Application
+    public partial class App : Xamarin.Forms.Application
     {
         private static App _instance;
 
@@ -57,7 +57,7 @@ namespace TrackAndMonitor
             // resources and the launch page are built.
             _instance = this;
             InitializeComponent();
-            if (AppContext.OSType == DeviceOSType.Android)
+            if (AppContext.OSType == MobileOSType.ANDROID)
             {
                 Xamarin.Forms.PlatformConfiguration.AndroidSpecific.Application.SetWindowSoftInputModeAdjust(this,
                 WindowSoftInputModeAdjust.Resize);
@@ -70,6 +70,7 @@ namespace TrackAndMonitor
         {
             NavigationService.Configure("LocationServiceOffPage", typeof(LocationServiceOffPage));
             NavigationService.Configure("MainPage", typeof(MainPage));
+            NavigationService.Configure("ErrorPage", typeof(ErrorPage));
             NavigationPage pg = GetLaunchPage();
             NavigationService.Initialize(pg);
             MainPage = pg;

@@ -20,7 +20,7 @@ namespace TrackAndMonitor
         public static IBluetoothManager BluetoothManager { get; internal set; }
         public static ITelemetryManager TelemetryManager { get; set; }
         public static Position TelemetryPosition { get; set; }
-        public static OSPlatform OSType;
+        public static Models.MobileOSType OSType;
         public static IOSHelperService OSHelperService { get; set; }
         public static ISecureStorage SecureStorage { get; set; }
         public static bool IsNativeFG;

@@ -71,10 +71,7 @@ namespace TrackAndMonitor.Helpers
 
         public static double BLEScanBufferTimeInSeconds
         {
-            // The default of 180 is an int literal, so this calls the int overload. It may not
-            // find a value stored by the double setter, depending on how the plugin stores each
-            // type.
-            get => AppSettings.GetValueOrDefault(LastBLEScanTimeKey, 180);
+            get => AppSettings.GetValueOrDefault(LastBLEScanTimeKey, 180d);
             set => AppSettings.AddOrUpdateValue(LastBLEScanTimeKey, value);
         }
 
@@ -139,7 +136,7 @@ namespace TrackAndMonitor.Helpers
         {
             // The key name says "Time", but it holds a buffer length in seconds, defaulting to 180
             // (3 minutes).
-            get => AppSettings.GetValueOrDefault(LastBLETelemetryReportTimeKey, 180);
+            get => AppSettings.GetValueOrDefault(LastBLETelemetryReportTimeKey, 180d);
             set => AppSettings.AddOrUpdateValue(LastBLETelemetryReportTimeKey, value);
         }
 
@@ -265,9 +262,8 @@ namespace TrackAndMonitor.Helpers
         public static bool HasLastKnownLatLongTime()
         {
             // Requires both that the key exists and that it is not DateTime.MinValue. MinValue is
-            // also the read default, so a stored MinValue counts as "no time". Contains is called
-            // without TelemetryPrefFile, while the value is written to that file.
-            return AppSettings.Contains(ELotLastKnownLatLongTime) && (!ELotLastKnownLatLongTimeSetting.Equals(DateTime.MinValue));
+            // also the read default, so a stored MinValue counts as "no time".
+            return AppSettings.Contains(ELotLastKnownLatLongTime, TelemetryPrefFile) && (!ELotLastKnownLatLongTimeSetting.Equals(DateTime.MinValue));
         }
 
         /// <summary>
@@ -276,17 +272,15 @@ namespace TrackAndMonitor.Helpers
         public static bool HasLastKnownPosition()
         {
             // Zero is treated as "no position", so a fix at exactly 0 latitude or 0 longitude
-            // counts as unknown. The Contains checks do not pass TelemetryPrefFile, unlike the
-            // getter and setter.
-            return AppSettings.Contains(ELotLastKnownLatitude) && (!ELotLastKnownLatitudeSetting.Equals(0d)) &&
-                AppSettings.Contains(ELotLastKnownLongitude) && (!ELotLastKnownLongitudeSetting.Equals(0d));
+            // counts as unknown.
+            return AppSettings.Contains(ELotLastKnownLatitude, TelemetryPrefFile) && (!ELotLastKnownLatitudeSetting.Equals(0d)) &&
+                AppSettings.Contains(ELotLastKnownLongitude, TelemetryPrefFile) && (!ELotLastKnownLongitudeSetting.Equals(0d));
         }
 
         public static double LocationScanBufferTimeInSeconds
         {
-            // The default is 180 seconds. The int literal selects the int overload while the
-            // setter writes a double.
-            get => AppSettings.GetValueOrDefault(LocationScanBufferTimeKey, 180);
+            // The default is 180 seconds.
+            get => AppSettings.GetValueOrDefault(LocationScanBufferTimeKey, 180d);
             set => AppSettings.AddOrUpdateValue(LocationScanBufferTimeKey, value);
         }
 

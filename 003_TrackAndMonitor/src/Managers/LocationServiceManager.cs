@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 
 using Plugin.Permissions.Abstractions;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using Plugin.Permissions;
 using Xamarin.Forms;
 

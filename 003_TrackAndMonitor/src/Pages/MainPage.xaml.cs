@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
 
 using TrackAndMonitor.CustomControls;
@@ -65,7 +66,7 @@ namespace TrackAndMonitor.Pages
                 else if (message.Equals("GPSStateOn"))
                 {
                     locationRequiredView.IsVisible = false;
-                    if (locationServicePermission != PermissionResult.Granted)
+                    if (locationServicePermission != PermissionResult.GRANTED)
                     {
                         App.NavigationService.NavigateTo(nameof(LocationServiceOffPage), true);
                     }
@@ -185,7 +186,7 @@ namespace TrackAndMonitor.Pages
                     catch (Exception ex)
                     {
                         ex.Track();
-                        AnalyticsHelper.TrackEvent("Exception in PDF Viewer: " + ex.Message, null);
+                        AnalyticsHelper.TrackEvent("Exception in PDF Viewer: " + ex.Message, (string)null);
                     }
                     finally
                     {
@@ -388,7 +389,7 @@ namespace TrackAndMonitor.Pages
             if (Device.RuntimePlatform == Device.Android && !AppContext.ELotPreferences.IsLocationComplianceDialogDisplayed)
             {
                 var locationPermissionResult = await LocationServiceManager.CheckAppLocationPermission();
-                if (locationPermissionResult != PermissionResult.Granted)
+                if (locationPermissionResult != PermissionResult.GRANTED)
                 {
                     //Display dialog to say why the location permission is required
                     AppContext.ELotPreferences.IsLocationComplianceDialogDisplayed = true;
@@ -429,7 +430,7 @@ namespace TrackAndMonitor.Pages
             }
 
             var phoneStatePermissionStatus = await LocationServiceManager.CheckAppPhoneStatePermission();
-            if (phoneStatePermissionStatus != PermissionResult.Granted)
+            if (phoneStatePermissionStatus != PermissionResult.GRANTED)
             {
                 permissionsToRequest.Add(Permission.Phone);
             }
@@ -623,7 +624,7 @@ namespace TrackAndMonitor.Pages
                 locationRequiredView.IsDeviceLocationEnabled = true;
 
                 // On iOS, scanning restarts directly on resume once location is on and permitted.
-                if (Device.RuntimePlatform == Device.iOS && locationServicePermission == PermissionResult.Granted)
+                if (Device.RuntimePlatform == Device.iOS && locationServicePermission == PermissionResult.GRANTED)
                 {
                     await DoScanInitializeAsyncTask();
                 }

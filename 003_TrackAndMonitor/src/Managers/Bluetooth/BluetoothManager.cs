@@ -464,7 +464,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
         /// </summary>
         public async Task AskPermissionToEnableBLE(Action action = null, Action cancelAction = null)
         {
-            if (!isBluetoothOn() && AppContext.OSType == OSType.Android)
+            if (!isBluetoothOn() && AppContext.OSType == Models.MobileOSType.ANDROID)
             {
                 trackerService.CheckPermission();
             }

@@ -1,0 +1,8 @@
+namespace TrackAndMonitor.Models
+{
+    public enum PermissionResult
+    {
+        GRANTED,
+        DECLINED
+    }
+}
