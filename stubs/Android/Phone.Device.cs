@@ -1,4 +1,8 @@
-// Stand-in for what the phone runs: its Android release and the installed app's package name and version.
+// Stand-in for what the phone runs and keeps: its Android release, the installed app's package name and
+// version, and the app's private data folder.
+using System;
+using System.IO;
+
 namespace AndroidStub
 {
     public static partial class Phone
@@ -10,5 +14,9 @@ namespace AndroidStub
 
         /// <summary>The installed app's version name.</summary>
         public static string AppVersionName { get; set; } = "1.0";
+
+        /// <summary>The app's private data folder: $PHONE_DATA_DIR, else a "phone" folder in the user's local data.</summary>
+        public static string DataDir { get; set; } = Environment.GetEnvironmentVariable("PHONE_DATA_DIR")
+            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "phone");
     }
 }
