@@ -22,7 +22,7 @@ namespace Xamarin.Essentials
 
             protected BasePermission(params string[] androidPermissions) => this.androidPermissions = androidPermissions;
 
-            public Task<PermissionStatus> CheckStatusAsync()
+            internal Task<PermissionStatus> CheckStatusAsync()
                 => Task.FromResult(androidPermissions.All(Phone.IsGranted) ? PermissionStatus.Granted : PermissionStatus.Denied);
         }
 
