@@ -913,7 +913,7 @@ namespace Jallarel
                  (res) =>
                  {
                      JWTTokenDetails tokenDetails = new JWTTokenDetails();
-                     if (res.Length > 2)
+                     if (res.Length > 7)
                      {
                          // The reply carries a two-byte length at bytes 2–3, and then the token.
                          // Only the first 4 token bytes are read here, at bytes 4–7.

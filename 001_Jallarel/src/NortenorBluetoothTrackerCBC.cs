@@ -239,6 +239,11 @@ namespace Jallarel
 		{
 			base.NativeImplement_DidReadValueFromTracker(uuid, data);
 			WiFiScanNotify(uuid, data);
+			if (_buttonPressNotify && data != null && Guid.Parse(uuid).Equals(Guid.Parse(_nativeImplement.ConstantsConfig.ELTERA_LOT_BUTTONPRESS_CBC)))
+			{
+				_buttonPressSubTracker.ButtonPresses = data.GetIntValue(4);
+				_nativeImplement.ButtonPressUpdateFromAdv?.Invoke(_buttonPressSubTracker);
+			}
 		}
 
 		void WiFiScanNotify(string uuid, byte[] byteArr)

@@ -415,6 +415,8 @@ namespace Jallarel
 
             this._otaService?.Dispose();
             this._otaService = null;
+            this._enterpriseTrackerInfoService?.Dispose();
+            this._enterpriseTrackerInfoService = null;
 
             this._nortenorBluetoothTrackerInfoService?.Dispose();
             this._nortenorBluetoothTrackerInfoService = null;
