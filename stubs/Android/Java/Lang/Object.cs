@@ -1,0 +1,25 @@
+// Stand-in for Android's Java.Lang.Object (Mono.Android): the base of the Java-side classes.
+using System;
+
+namespace Java.Lang
+{
+    public class Object : IDisposable
+    {
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+    }
+
+    public class IndexOutOfBoundsException : System.Exception
+    {
+        public IndexOutOfBoundsException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,39 @@
+// Stand-in for Android's Android.Runtime (Mono.Android): binding attributes, resource ids and
+// Java array access.
+using System;
+
+namespace Android.Runtime
+{
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute
+    {
+    }
+
+    public static class ResourceIdManager
+    {
+        /// <summary>The resource ids here are the ones compiled in, so there is nothing to update.</summary>
+        public static void UpdateIdValues()
+        {
+        }
+    }
+
+    /// <summary>A Java array held as a Java object (e.g. a value in a SparseArray).</summary>
+    internal sealed class JavaArray : Java.Lang.Object
+    {
+        internal JavaArray(Array items)
+        {
+            Items = items;
+        }
+
+        internal Array Items { get; }
+    }
+
+    public static class JavaObjectExtensions
+    {
+        public static T[] ToArray<T>(this Java.Lang.Object value)
+        {
+            var items = (Array)((JavaArray)value).Items.Clone();
+            return (T[])items;
+        }
+    }
+}
