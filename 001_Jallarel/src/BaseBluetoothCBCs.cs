@@ -88,7 +88,7 @@ namespace Jallarel
         }
         internal BaseBluetoothCBCs(DalroTec.ILXTrackerBasicService service)
         {
-            _service = new WeakReference<Abstractions.ILXTrackerBasicService>(service);
+            _service = new WeakReference<DalroTec.ILXTrackerBasicService>(service);
         }
         protected ITrackerServiceIOScheduler IOScheduler { get; private set; }
         internal ILXTrackerServiceWithDelegate NativeImplement

@@ -7,7 +7,6 @@ using System.Net.NetworkInformation;
 using DalroTec;
 using Java.Lang;
 using Plugin.CurrentActivity;
-using Jallarel.Services;
 using Jallarel.IOScheduling;
 
 namespace Jallarel

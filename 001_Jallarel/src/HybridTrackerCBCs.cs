@@ -279,7 +279,7 @@ namespace Jallarel
                         return (SafeScanResult)notiBytes[0];
                     }
 
-                    return SafeScanResult.failed;
+                    return SafeScanResult.None;
                 });
 
             return res;
@@ -305,7 +305,7 @@ namespace Jallarel
                         return (SafeScanResult)notiBytes[0];
                     }
 
-                    return SafeScanResult.failed;
+                    return SafeScanResult.None;
                 });
 
             return res;
@@ -397,7 +397,7 @@ namespace Jallarel
         {
             var state = await GetTrackerState(tracker);
             // An unparseable state surfaces as an exception rather than a default mode.
-            if (state.Mode == HybridTrackerMode.unknown)
+            if (state.Mode == HybridTrackerMode.Error)
             {
                 throw new Exception("Get mode failed");
             }
@@ -405,17 +405,17 @@ namespace Jallarel
             {
                 // Tracker modes map onto the shared TrackerMode as follows: down to adt, off to
                 // lost, and normal or init to normal.
-                case HybridTrackerMode.down:
-                    return TrackerMode.adt;
-                case HybridTrackerMode.off:
-                    return TrackerMode.lost;
-                case HybridTrackerMode.normal:
-                    return TrackerMode.normal;
+                case HybridTrackerMode.LimitedZone:
+                    return TrackerMode.AlwaysHome;
+                case HybridTrackerMode.Roaming:
+                    return TrackerMode.Roaming;
+                case HybridTrackerMode.Configuration:
+                    return TrackerMode.NotConfigured;
                 default:
                     throw new ArgumentOutOfRangeException();
-                case HybridTrackerMode.unknown:
-                case HybridTrackerMode.init:
-                    return TrackerMode.normal;
+                case HybridTrackerMode.Error:
+                case HybridTrackerMode.Factory:
+                    return TrackerMode.NotConfigured;
             }
                 
         }
@@ -429,23 +429,23 @@ namespace Jallarel
         {
             bool res = await SetTrackerAction(
                             tracker,
-                            HybridTrackerAction.off);
+                            HybridTrackerAction.Reconfigure);
             if (!res)
             {
                 return false;
             }
 
-            if (mode == TrackerMode.adt)
+            if (mode == TrackerMode.AlwaysHome)
             {
                 return await SetTrackerAction(
                             tracker,
-                            HybridTrackerAction.down);
+                            HybridTrackerAction.LimitedZone);
             }
-            else if (mode == TrackerMode.lost)
+            else if (mode == TrackerMode.Roaming)
             {
                 return await SetTrackerAction(
                             tracker,
-                            HybridTrackerAction.up);
+                            HybridTrackerAction.Roaming);
             }
             return true;
 
@@ -456,7 +456,7 @@ namespace Jallarel
         public async Task<bool> GetArmed(ILXTracker tracker)
         {
             var state = await GetTrackerState(tracker);
-            return state.State == HybridTrackerStates.armed;
+            return state.State == HybridTrackerStates.Armed;
         }
 
         /// <summary>
@@ -469,19 +469,19 @@ namespace Jallarel
             {
                 return await SetTrackerAction(
                             tracker,
-                            HybridTrackerAction.off);
+                            HybridTrackerAction.Reconfigure);
             }
 
             bool res = await SetTrackerAction(
                             tracker,
-                            HybridTrackerAction.up);
+                            HybridTrackerAction.Roaming);
             if (!res)
             {
                 return false;
             }
             return await SetTrackerAction(
                                     tracker,
-                                    HybridTrackerAction.arm);
+                                    HybridTrackerAction.Configured);
 
         }
 
@@ -489,7 +489,7 @@ namespace Jallarel
         {
             var state = await GetTrackerState(tracker);
             // Any sub-state other than unknown counts as configured.
-            return state.SubState != HybridTrackerSubState.unknown;
+            return state.SubState != HybridTrackerSubState.None;
         }
 
 
@@ -499,12 +499,12 @@ namespace Jallarel
             {
                 return await SetTrackerAction(
                             tracker,
-                            HybridTrackerAction.off);
+                            HybridTrackerAction.Reconfigure);
             }
 
             return await SetTrackerAction(
                                     tracker,
-                                    HybridTrackerAction.arm);
+                                    HybridTrackerAction.Configured);
 
         }
 
@@ -512,14 +512,14 @@ namespace Jallarel
         {
             return SetTrackerAction(
                             tracker,
-                            HybridTrackerAction.pause);
+                            HybridTrackerAction.Pause);
         }
 
         public Task<bool> Unpause(ILXTracker tracker)
         {
             return SetTrackerAction(
                                     tracker,
-                                    HybridTrackerAction.unpause);
+                                    HybridTrackerAction.TimeOut);
 
         }
 
@@ -1244,7 +1244,7 @@ namespace Jallarel
 
             return SetTrackerAction(
                 tracker,
-                HybridTrackerAction.ota);
+                HybridTrackerAction.EspOTA);
         }
 
 

@@ -9,9 +9,8 @@ namespace Jallarel
 
     using static Android.Bluetooth.BluetoothGatt;
 
-    using Abstractions;
-    using Abstractions.BarrisCentral.BleTypes;
-    using Java.Util.Concurrent;
+    using DalroTec;
+    using DalroTec.BarrisCentral.BleTypes;
 
     public class LXTracker : ILXTracker, INotifyPropertyChanged, ITrackerDeviceInformationChache, ITrackerDeviceAuthSessionKeyCache, IDisposable
     {

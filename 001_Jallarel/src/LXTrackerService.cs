@@ -8,7 +8,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using DalroTec;
-using DalroTec.DorbeviaCentral.BleTypes;
+using DalroTec.BarrisCentral.BleTypes;
 using Java.Nio;
 using Java.Util;
 using Plugin.CurrentActivity;
@@ -42,10 +42,10 @@ namespace Jallarel
                     var state = (State)intent.GetIntExtra(BluetoothAdapter.ExtraState, int.MinValue);
                     switch (state)
                     {
-                        case State.On:
+                        case Android.Bluetooth.State.On:
                             serv.State = AppBluetoothState.LXBluetoothTrackerStatePoweredOn;
                             break;
-                        case State.Off:
+                        case Android.Bluetooth.State.Off:
                             serv.State = AppBluetoothState.LXBluetoothTrackerStatePoweredOff;
                             break;
                     }
@@ -151,7 +151,7 @@ namespace Jallarel
                         tracker.Gatt = gatt;
 
                         var zangorDfuServiceUuid = UUID.FromString(serv.ConstantsConfig.ZANGOR_DFU_SERVICE_UUID);
-                        tracker.OtaProfile = gatt.Services.Any(s => s.Uuid.Equals(zangorDfuServiceUuid)) ? OtaProfile.Zangor : OtaProfile.Nortenor;
+                        tracker.OtaProfile = gatt.Services.Any(s => s.Uuid.Equals(zangorDfuServiceUuid)) ? OtaProfile.ZangorDfuProfile : OtaProfile.RealtekDfuProfile;
 
                         _setMtuTaskCompletionSource = new TaskCompletionSource<int>();
                         gatt.RequestMtu(185);
@@ -365,7 +365,7 @@ namespace Jallarel
             _context = Application.Context;
 
             _bluetoothAdapter = _bluetoothManager.Adapter;
-            if (_bluetoothAdapter != null && _bluetoothAdapter.State == State.On)
+            if (_bluetoothAdapter != null && _bluetoothAdapter.State == Android.Bluetooth.State.On)
             {
                 State = AppBluetoothState.LXBluetoothTrackerStatePoweredOn;
             }
@@ -423,7 +423,7 @@ namespace Jallarel
                 _connectionSettings = setting;
             }
 
-            if (_bluetoothAdapter.State == State.On)
+            if (_bluetoothAdapter.State == Android.Bluetooth.State.On)
             {
                 if ((int)Build.VERSION.SdkInt >= 21)
                 {
@@ -568,7 +568,7 @@ namespace Jallarel
                             case AndroidConnectionPriority.Balanced:
                                 gatt.RequestConnectionPriority(GattConnectionPriority.Balanced);
                                 break;
-                            case AndroidConnectionPriority.HighPerformance:
+                            case AndroidConnectionPriority.High:
                                 gatt.RequestConnectionPriority(GattConnectionPriority.High);
                                 break;
                             case AndroidConnectionPriority.LowPower:
@@ -863,7 +863,7 @@ namespace Jallarel
                 if (advert is LegacyLoTAdvert lot)
                 {
                     trackerFound.ButtonPresses = lot.ButtonPressCount;
-                    trackerFound.ErrorFlags = (TrackerErrorFlags)lot.LegacyFlags.Value;
+                    trackerFound.ErrorFlags = (TrackerErrorFlags)(lot.LegacyFlags ?? (byte)trackerFound.ErrorFlags);
                     trackerFound.TrackerType = (TrackerType)(byte)lot.DeviceType;                    
                 }
                 else if (advert is DiscoveryAdvert discovery)

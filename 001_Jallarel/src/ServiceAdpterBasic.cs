@@ -158,7 +158,7 @@ namespace Jallarel
             // One shared deadline for all retries, not one per attempt.
             var timeoutTask = this.ConstantsConfig.ConnectionTimeOutInSeconds != -1
                                   ? Task.Delay(TimeSpan.FromSeconds(this.ConstantsConfig.ConnectionTimeOutInSeconds), token)
-                                  : Task.CompletedTask;
+                                  : Task.Delay(Timeout.Infinite, token);
 
             var result = false;
 
