@@ -22,7 +22,8 @@ namespace AndroidStub
 
         public void PostDelayed(Action action, TimeSpan delay)
         {
-            Task.Delay(delay).ContinueWith(_ => Post(action), TaskScheduler.Default);
+            if (delay <= TimeSpan.Zero) Post(action);
+            else Task.Delay(delay).ContinueWith(_ => Post(action), TaskScheduler.Default);
         }
 
         private static void Run(Action action)

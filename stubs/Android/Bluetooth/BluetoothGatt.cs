@@ -23,8 +23,9 @@ namespace Android.Bluetooth
 
     public sealed class BluetoothGatt : Java.Lang.Object
     {
-        /// <summary>How long a link takes to come up with a device in reach.</summary>
-        private static readonly TimeSpan ConnectTime = TimeSpan.FromMilliseconds(100);
+        /// <summary>How long a link takes to come up with a device in reach, and service discovery on it.</summary>
+        private static readonly TimeSpan ConnectTime = TimeSpan.FromMilliseconds(300);
+        private static readonly TimeSpan DiscoveryTime = TimeSpan.FromMilliseconds(400);
         /// <summary>Android gives up on a device that does not answer after this long (status 133).</summary>
         private static readonly TimeSpan ConnectGiveUp = TimeSpan.FromSeconds(30);
 
@@ -127,7 +128,7 @@ namespace Android.Bluetooth
 
         public bool DiscoverServices()
         {
-            return Run(remote =>
+            return Run(DiscoveryTime, remote =>
             {
                 lock (_lock)
                 {
@@ -215,18 +216,20 @@ namespace Android.Bluetooth
         }
 
         /// <summary>Queues a GATT operation on the link; false when there is no link.</summary>
-        private bool Run(Action<BleDevice> operation)
+        private bool Run(Action<BleDevice> operation) => Run(TimeSpan.Zero, operation);
+
+        private bool Run(TimeSpan time, Action<BleDevice> operation)
         {
             lock (_lock)
             {
                 if (_closed || !Connected) return false;
             }
-            _binder.Post(() =>
+            _binder.PostDelayed(() =>
             {
                 BleDevice remote;
                 lock (_lock) remote = _remote;
                 if (remote != null) operation(remote);
-            });
+            }, time);
             return true;
         }
     }
