@@ -1,6 +1,6 @@
 // Part of the phone stand-in (no Android API): a Bluetooth LE device within the phone's reach,
 // e.g. a tracker. Its GATT table holds bytes; writes to it are kept and printed; it can notify,
-// answer writes through a responder, and drop the link.
+// answer writes and reads through responders, and drop the link.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +37,9 @@ namespace AndroidStub
 
         /// <summary>Runs after each write the device receives, with the characteristic and the bytes.</summary>
         public Action<string, byte[]> OnWrite { get; set; }
+
+        /// <summary>Runs before each read the device answers, with the characteristic; it may set the value read.</summary>
+        public Action<string> OnRead { get; set; }
 
         public bool Connected
         {
@@ -116,6 +119,7 @@ namespace AndroidStub
 
         internal byte[] Read(string service, string characteristic)
         {
+            OnRead?.Invoke(characteristic);
             lock (_lock) return (byte[])Find(service, characteristic).Value?.Clone();
         }
 

@@ -17,6 +17,7 @@ namespace TrackAndMonitor.Tests.Sdk
         protected const string Mac = "11:22:33:44:55:66";
         protected const string ProjectKey = "000102030405060708090A0B0C0D0E0F101112131415161718191A1B1C1D1E1F";
         protected const string DeviceKey = "F0E0D0C0B0A090807060504030201000FFEEDDCCBBAA99887766554433221100";
+        protected const string OtaKey = "8899AABBCCDDEEFF0011223344556677FFEEDDCCBBAA99887766554433221100";
         protected const string TrackerService = "0000FE00-0000-1000-8000-00805F9B34FB";
         protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
@@ -85,7 +86,7 @@ namespace TrackAndMonitor.Tests.Sdk
 
         protected class TestConstants : ExampleConstants
         {
-            public TestConstants() : base(ProjectKey, DeviceKey)
+            public TestConstants() : base(ProjectKey, DeviceKey, OtaKey)
             {
             }
 
