@@ -158,7 +158,7 @@ namespace Jallarel
             // One shared deadline for all retries, not one per attempt.
             var timeoutTask = this.ConstantsConfig.ConnectionTimeOutInSeconds != -1
                                   ? Task.Delay(TimeSpan.FromSeconds(this.ConstantsConfig.ConnectionTimeOutInSeconds), token)
-                                  : Task.CompletedTask;
+                                  : Task.Delay(Timeout.Infinite, token);
 
             var result = false;
 
@@ -415,6 +415,8 @@ namespace Jallarel
 
             this._otaService?.Dispose();
             this._otaService = null;
+            this._enterpriseTrackerInfoService?.Dispose();
+            this._enterpriseTrackerInfoService = null;
 
             this._nortenorBluetoothTrackerInfoService?.Dispose();
             this._nortenorBluetoothTrackerInfoService = null;
