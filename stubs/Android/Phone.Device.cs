@@ -7,8 +7,9 @@ namespace AndroidStub
 {
     public static partial class Phone
     {
-        /// <summary>The Android release, as Build.VERSION.Release gives it (e.g. "13").</summary>
-        public static string OsVersion { get; set; } = "13";
+        /// <summary>The Android release of the API level SdkInt, as Build.VERSION.Release gives it (e.g. "13").</summary>
+        public static string OsVersion => SdkInt >= 32 ? $"{SdkInt - 20}" : SdkInt >= 29 ? $"{SdkInt - 19}"
+            : new[] { "5.0", "5.1", "6.0", "7.0", "7.1", "8.0", "8.1", "9" }[Math.Clamp(SdkInt, 21, 28) - 21];
 
         public static string AppPackageName { get; set; } = "trackandmonitor.droid";
 

@@ -126,7 +126,7 @@ namespace Android.Bluetooth
                 _scanner.Deliver(device, rssi, ScanRecord.Parse(scanRecord));
                 foreach (var callback in _leScans)
                 {
-                    Context.MainThread.Post(() => callback.OnLeScan(device, rssi, scanRecord));
+                    Phone.Post(() => callback.OnLeScan(device, rssi, scanRecord));
                 }
             }
         }

@@ -14,9 +14,6 @@ namespace Android.Content
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> Receivers =
             new List<(BroadcastReceiver, IntentFilter, Context)>();
 
-        /// <summary>The app's main thread, where receivers run.</summary>
-        internal static readonly SerialQueue MainThread = new SerialQueue();
-
         public virtual PackageManager PackageManager => new PackageManager();
 
         public virtual Java.Lang.Object GetSystemService(string name)
@@ -41,7 +38,7 @@ namespace Android.Content
                 {
                     if (filter.Matches(intent))
                     {
-                        MainThread.Post(() => receiver.OnReceive(context, intent));
+                        Phone.Post(() => receiver.OnReceive(context, intent));
                     }
                 }
             }

@@ -55,7 +55,7 @@ namespace Android.Bluetooth.LE
             {
                 if (_scans.Any(s => s.Callback == callback))
                 {
-                    Context.MainThread.Post(() => callback.OnScanFailed(ScanFailure.AlreadyStarted));
+                    AndroidStub.Phone.Post(() => callback.OnScanFailed(ScanFailure.AlreadyStarted));
                     return;
                 }
                 _scans.Add((callback, filters?.ToList() ?? new List<ScanFilter>()));
@@ -81,7 +81,7 @@ namespace Android.Bluetooth.LE
                     if (filters.Count == 0 || filters.Any(f => f.Matches(record)))
                     {
                         var result = new ScanResult(device, record, rssi);
-                        Context.MainThread.Post(() => callback.OnScanResult(ScanCallbackType.AllMatches, result));
+                        AndroidStub.Phone.Post(() => callback.OnScanResult(ScanCallbackType.AllMatches, result));
                     }
                 }
             }
