@@ -1,5 +1,7 @@
 // Stand-in for Android's Android.App (Mono.Android): the application context and activities.
 using Android.Content;
+using Android.Content.PM;
+using Android.OS;
 using AndroidStub;
 
 namespace Android.App
@@ -17,6 +19,16 @@ namespace Android.App
         public static Context Context => _context ?? new Application();
     }
 
+    public enum Result
+    {
+        Canceled = 0,
+        Ok = -1,
+        FirstUser = 1
+    }
+
+    /// <summary>
+    /// An activity; the phone drives its lifecycle through the Perform* calls, on the main thread.
+    /// </summary>
     public class Activity : Context
     {
         /// <summary>The phone opens the activity the intent asks for (e.g. the Bluetooth enable prompt).</summary>
@@ -24,5 +36,22 @@ namespace Android.App
         {
             Phone.Show($"activity started: {intent.Action} (request {requestCode})");
         }
+
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnStart() { }
+        protected virtual void OnRestart() { }
+        protected virtual void OnResume() { }
+        protected virtual void OnPause() { }
+        protected virtual void OnStop() { }
+        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
+
+        internal void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+        internal void PerformStart() => OnStart();
+        internal void PerformRestart() => OnRestart();
+        internal void PerformResume() => OnResume();
+        internal void PerformPause() => OnPause();
+        internal void PerformStop() => OnStop();
+        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }
 }

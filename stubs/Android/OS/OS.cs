@@ -15,6 +15,11 @@ namespace Android.OS
         }
     }
 
+    /// <summary>An activity's saved state; the phone never restores one, so activities get null.</summary>
+    public class Bundle : Java.Lang.Object
+    {
+    }
+
     public sealed class ParcelUuid : Java.Lang.Object
     {
         internal ParcelUuid(UUID uuid)

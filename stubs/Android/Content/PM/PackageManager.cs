@@ -7,4 +7,10 @@ namespace Android.Content.PM
 
         public virtual bool HasSystemFeature(string name) => AndroidStub.Phone.SystemFeatures.Contains(name);
     }
+
+    public enum Permission
+    {
+        Denied = -1,
+        Granted = 0
+    }
 }

@@ -1,0 +1,7 @@
+// Stand-in for AndroidX AppCompat: the activity base class Forms activities derive from.
+namespace AndroidX.AppCompat.App
+{
+    public class AppCompatActivity : Android.App.Activity
+    {
+    }
+}
