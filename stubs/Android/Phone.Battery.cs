@@ -1,4 +1,5 @@
-// Stand-in for the phone's battery saver (power save mode), which the Android and Essentials stand-ins read.
+// Stand-in for the phone's power state, which the Android and Essentials stand-ins read: the battery saver
+// (power save mode), the app's exemption from battery optimisation, doze (device idle) and the screen.
 using System;
 
 namespace AndroidStub
@@ -6,6 +7,14 @@ namespace AndroidStub
     public static partial class Phone
     {
         public static bool PowerSaveMode { get; private set; }
+
+        /// <summary>The user exempted the app from battery optimisation.</summary>
+        public static bool IgnoringBatteryOptimizations { get; set; }
+
+        /// <summary>The phone dozes (device idle mode).</summary>
+        public static bool DeviceIdle { get; set; }
+
+        public static bool ScreenOn { get; set; } = true;
 
         /// <summary>Raised when the battery saver is turned on or off.</summary>
         public static event Action PowerSaveModeChanged;

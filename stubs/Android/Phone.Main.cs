@@ -22,6 +22,17 @@ namespace AndroidStub
             MainQueue.Add(action);
         }
 
+        /// <summary>Wraps work the phone runs off the main thread (jobs), so that Settle waits for it too.</summary>
+        internal static Action Busy(Action action)
+        {
+            Interlocked.Increment(ref _busy);
+            return () =>
+            {
+                try { action(); }
+                finally { Interlocked.Decrement(ref _busy); }
+            };
+        }
+
         /// <summary>Runs work on the main thread and waits for it; its exception is rethrown here.</summary>
         public static void Run(Action action)
         {
@@ -45,7 +56,7 @@ namespace AndroidStub
                 ExceptionDispatchInfo.Capture(error).Throw();
         }
 
-        /// <summary>Waits until the main thread has had nothing to do for the given quiet time.</summary>
+        /// <summary>Waits until the main thread (and the jobs) have had nothing to do for the given quiet time.</summary>
         public static void Settle(int quietMilliseconds = 300, int timeoutMilliseconds = 20000)
         {
             var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);

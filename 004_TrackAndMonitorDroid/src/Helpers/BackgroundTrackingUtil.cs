@@ -7,6 +7,7 @@ using Android.Content.PM;
 using Android.Locations;
 using Android.OS;
 using Android.Util;
+using Log = Android.Util.Log;
 using AndroidX.Core.Content;
 using Java.Util;
 using Microsoft.AppCenter.Analytics;

@@ -51,7 +51,7 @@ namespace TrackAndMonitor.Droid.Receiver
                             // drop their work until location is turned back on.
                             AppContext.IsLocationCheckRunning = true;
                             LocalNotificationService lns = new LocalNotificationService();
-                            lns.ShowNotification(new NotificationEvent { Message = "Turning off Location Services will disable location updates. Enable Location Services to continue using Eltera Track and Monitor." }, isInteractive: true, receivedDateTime: default(DateTime));
+                            lns.ShowNotification(new NotificationEvent { Message = "Turning off Location Services will disable location updates. Enable Location Services to continue using Eltera Track and Monitor." }, bIsScheduled: true, timeToExpire: default(DateTime));
                         }
                     }
                     else

@@ -1,4 +1,5 @@
 using Android.Content;
+using Android.App;
 using Android.Net;
 using Microsoft.AppCenter.Analytics;
 using TrackAndMonitor.Droid.Helpers;

@@ -1,4 +1,5 @@
 using Android.Content;
+using Android.App;
 using Android.Gms.Location;
 using Android.Util;
 using TrackAndMonitor.Droid.Helpers;

@@ -7,6 +7,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Gms.Location;
 using Android.Util;
+using Log = Android.Util.Log;
 using AndroidX.Core.Content;
 using TrackAndMonitor.Droid.Helpers;
 using TrackAndMonitor.Droid.Receiver;

@@ -7,6 +7,7 @@ using TrackAndMonitor.Models;
 using Android.App;
 using Android.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TrackAndMonitor.Droid.Services.LocalNotificationService))]
 namespace TrackAndMonitor.Droid.Services
 {
     public class LocalNotificationService : ILocalNotification

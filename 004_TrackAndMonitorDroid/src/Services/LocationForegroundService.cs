@@ -3,6 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Util;
+using Log = Android.Util.Log;
 using TrackAndMonitor.Droid.Helpers;
 using TrackAndMonitor.Helpers;
 using AndroidX.Core.App;

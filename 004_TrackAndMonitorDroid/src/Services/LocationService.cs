@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using static Android.OS.Build;
 using Permission = Android.Content.PM.Permission;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TrackAndMonitor.Droid.Services.LocationService))]
 namespace TrackAndMonitor.Droid.Services
 {
     public class LocationService : ILocationService

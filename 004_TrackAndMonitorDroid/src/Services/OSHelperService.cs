@@ -12,6 +12,7 @@ using Android.Runtime;
 using Android.Widget;
 using Plugin.Permissions.Abstractions;
 using Plugin.Permissions;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using TrackAndMonitor.Helpers;
 using Android.Bluetooth;
 using Android.Locations;

@@ -13,6 +13,7 @@ using static Android.Provider.ContactsContract.CommonDataKinds;
 using Android.Net;
 using Android.App;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TrackAndMonitor.Droid.Services.PhoneSettingsService))]
 namespace TrackAndMonitor.Droid.Services
 {
     public class PhoneSettingsService : IPhoneSettings

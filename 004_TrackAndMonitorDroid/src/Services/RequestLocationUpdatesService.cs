@@ -3,6 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Util;
+using Log = Android.Util.Log;
 using Java.Lang;
 using TrackAndMonitor.Droid.Helpers;
 using Xamarin.Essentials;

@@ -31,10 +31,12 @@ namespace Android.App
     /// </summary>
     public class Activity : Context
     {
-        /// <summary>The phone opens the activity the intent asks for (e.g. the Bluetooth enable prompt).</summary>
+        /// <summary>The phone opens the activity the intent asks for (e.g. the Bluetooth enable prompt); its
+        /// result comes back when the phone finishes it (Phone.FinishActivity).</summary>
         public virtual void StartActivityForResult(Intent intent, int requestCode)
         {
-            Phone.Show($"activity started: {intent.Action} (request {requestCode})");
+            Phone.WaitingForResult = (this, requestCode);
+            Phone.Show($"activity started: {intent} (request {requestCode})");
         }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }

@@ -1,5 +1,5 @@
 // Stand-in for Android's Android.Runtime (Mono.Android): binding attributes, resource ids and
-// Java array access.
+// Java arrays held as Java objects.
 using System;
 
 namespace Android.Runtime
@@ -26,14 +26,5 @@ namespace Android.Runtime
         }
 
         internal Array Items { get; }
-    }
-
-    public static class JavaObjectExtensions
-    {
-        public static T[] ToArray<T>(this Java.Lang.Object value)
-        {
-            var items = (Array)((JavaArray)value).Items.Clone();
-            return (T[])items;
-        }
     }
 }

@@ -1,5 +1,7 @@
-// Stand-in for Android's Android.Util (Mono.Android): the log and SparseArray.
+// Stand-in for Android's Android.Util (Mono.Android): the log, SparseArray and Base64.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Android.Util
 {
@@ -25,5 +27,30 @@ namespace Android.Util
         public int KeyAt(int index) => _items.Keys[index];
 
         public Java.Lang.Object ValueAt(int index) => _items.Values[index];
+
+        public SparseArray Clone()
+        {
+            var copy = new SparseArray();
+            foreach (var item in _items) copy.Put(item.Key, item.Value);
+            return copy;
+        }
+    }
+
+    [Flags]
+    public enum Base64Flags
+    {
+        NoPadding = 1,
+        NoWrap = 2
+    }
+
+    public static class Base64
+    {
+        /// <summary>Unless NoWrap, lines of 76 characters, each ended by '\n' (the last one too), as Android does.</summary>
+        public static string EncodeToString(byte[] input, Base64Flags flags)
+        {
+            var text = Convert.ToBase64String(input);
+            if (flags.HasFlag(Base64Flags.NoPadding)) text = text.TrimEnd('=');
+            return flags.HasFlag(Base64Flags.NoWrap) ? text : string.Concat(text.Chunk(76).Select(line => new string(line) + "\n"));
+        }
     }
 }

@@ -1,9 +1,12 @@
 // Stand-in for Android's Android.Bluetooth.LE (Mono.Android): the LE scanner with its filters,
 // settings and callback, and scan results with their parsed scan record. Results go to the
-// running scans whose filters match, on the main thread.
+// running scans whose filters match: to a callback on the main thread, or (API 26+) as an intent
+// to the PendingIntent the scan was started with (extras: the callback type and the list of
+// results, or an error code).
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
@@ -43,7 +46,12 @@ namespace Android.Bluetooth.LE
 
     public sealed class BluetoothLeScanner : Java.Lang.Object
     {
+        public const string ExtraListScanResult = "android.bluetooth.le.extra.LIST_SCAN_RESULT";
+        internal const string ExtraCallbackType = "android.bluetooth.le.extra.CALLBACK_TYPE";
+        internal const string ExtraErrorCode = "android.bluetooth.le.extra.ERROR_CODE";
+
         private readonly List<(ScanCallback Callback, IList<ScanFilter> Filters)> _scans = new List<(ScanCallback, IList<ScanFilter>)>();
+        private readonly List<(PendingIntent Intent, IList<ScanFilter> Filters)> _intentScans = new List<(PendingIntent, IList<ScanFilter>)>();
 
         internal BluetoothLeScanner()
         {
@@ -62,14 +70,44 @@ namespace Android.Bluetooth.LE
             }
         }
 
+        /// <summary>Starts a scan whose results go to the PendingIntent; 0 (success) or, when it already
+        /// runs, its PendingIntent gets the error "already started".</summary>
+        public int StartScan(IList<ScanFilter> filters, ScanSettings settings, PendingIntent callbackIntent)
+        {
+            lock (_scans)
+            {
+                if (_intentScans.Any(s => s.Intent == callbackIntent))
+                {
+                    callbackIntent.Send(new Intent().PutExtra(ExtraErrorCode, (int)ScanFailure.AlreadyStarted));
+                    return 0;
+                }
+                _intentScans.Add((callbackIntent, filters?.ToList() ?? new List<ScanFilter>()));
+            }
+            return 0;
+        }
+
         public void StopScan(ScanCallback callback)
         {
             lock (_scans) _scans.RemoveAll(s => s.Callback == callback);
         }
 
+        public void StopScan(PendingIntent callbackIntent)
+        {
+            lock (_scans) _intentScans.RemoveAll(s => s.Intent == callbackIntent);
+        }
+
+        /// <summary>Results are delivered as they come, so none wait to be flushed.</summary>
+        public void FlushPendingScanResults(ScanCallback callback)
+        {
+        }
+
         internal void StopAll()
         {
-            lock (_scans) _scans.Clear();
+            lock (_scans)
+            {
+                _scans.Clear();
+                _intentScans.Clear();
+            }
         }
 
         internal void Deliver(BluetoothDevice device, int rssi, ScanRecord record)
@@ -84,11 +122,16 @@ namespace Android.Bluetooth.LE
                         AndroidStub.Phone.Post(() => callback.OnScanResult(ScanCallbackType.AllMatches, result));
                     }
                 }
+                foreach (var (intent, filters) in _intentScans.Where(s => s.Filters.Count == 0 || s.Filters.Any(f => f.Matches(record))).ToList())
+                {
+                    var results = new List<ScanResult> { new ScanResult(device, record, rssi) };
+                    intent.Send(new Intent().PutExtra(ExtraCallbackType, (int)ScanCallbackType.AllMatches).Put(ExtraListScanResult, results));
+                }
             }
         }
     }
 
-    public sealed class ScanResult : Java.Lang.Object
+    public sealed class ScanResult : Java.Lang.Object, IParcelable
     {
         internal ScanResult(BluetoothDevice device, ScanRecord scanRecord, int rssi)
         {

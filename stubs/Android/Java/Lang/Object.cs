@@ -5,6 +5,9 @@ namespace Java.Lang
 {
     public class Object : IDisposable
     {
+        /// <summary>The items of a Java array held as this object.</summary>
+        public T[] ToArray<T>() => (T[])((Android.Runtime.JavaArray)this).Items.Clone();
+
         public void Dispose()
         {
             Dispose(true);

@@ -1,0 +1,62 @@
+// Part of the phone stand-in (no Android API): the system settings table, the permission and network
+// switches, system broadcasts, the answer of an activity opened for a result, and the installed app's classes.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using Android.App;
+using Android.Content;
+
+namespace AndroidStub
+{
+    public static partial class Phone
+    {
+        private static readonly ConcurrentDictionary<Assembly, Type[]> AppTypesByAssembly = new ConcurrentDictionary<Assembly, Type[]>();
+
+        /// <summary>Settings.Secure and Settings.Global values by name.</summary>
+        public static readonly ConcurrentDictionary<string, string> SystemSettings = new ConcurrentDictionary<string, string>
+        {
+            ["location_mode"] = "3",
+            ["ble_scan_always_enabled"] = "1",
+            ["wifi_scan_always_enabled"] = "1",
+            ["android_id"] = Convert.ToHexString(RandomNumberGenerator.GetBytes(8)).ToLowerInvariant()
+        };
+
+        /// <summary>The activity waiting for the result of the one it opened, and its request code.</summary>
+        internal static (Activity Activity, int RequestCode)? WaitingForResult { get; set; }
+
+        public static void SetPermission(string permission, bool granted)
+        {
+            lock (DeniedPermissions)
+            {
+                if (granted) DeniedPermissions.Remove(permission);
+                else DeniedPermissions.Add(permission);
+            }
+        }
+
+        public static void SetNetwork(bool on) => NetworkOn = on;
+
+        /// <summary>The system sends a broadcast (e.g. android.intent.action.BOOT_COMPLETED), with an optional data URI.</summary>
+        public static void Broadcast(string action, string data = null)
+            => Application.Context.SendBroadcast(new Intent(action, data == null ? null : Android.Net.Uri.Parse(data)));
+
+        /// <summary>The activity opened for a result (a settings screen, the contact picker) finishes with this result.</summary>
+        public static void FinishActivity(Result result, Intent data = null)
+        {
+            var waiting = WaitingForResult;
+            WaitingForResult = null;
+            if (waiting is { } w) Post(() => w.Activity.PerformActivityResult(w.RequestCode, result, data));
+        }
+
+        /// <summary>The classes of the installed app: those of the loaded assemblies built against Mono.Android.</summary>
+        internal static IEnumerable<Type> AppTypes() => AppDomain.CurrentDomain.GetAssemblies()
+            .Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android"))
+            .SelectMany(a => AppTypesByAssembly.GetOrAdd(a, x =>
+            {
+                try { return x.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+            }));
+    }
+}
