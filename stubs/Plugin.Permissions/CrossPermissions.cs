@@ -1,5 +1,7 @@
 // Stand-in for Plugin.Permissions (CrossPermissions, the permission classes, Permission, PermissionStatus):
-// checks read the phone's permission state; a request shows the system dialog and answers with the phone's setting.
+// checks read the phone's permission state; a request asks the current activity for the permissions (the phone's
+// system dialog), and the activity hands the result back through OnRequestPermissionsResult.
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidStub;
@@ -32,11 +34,17 @@ namespace Plugin.Permissions
 
         internal PermissionStatus Status => androidPermissions.All(Phone.IsGranted) ? PermissionStatus.Granted : PermissionStatus.Denied;
 
-        internal PermissionStatus Request()
+        internal Task<PermissionStatus> Request()
         {
-            var status = Status;
-            Phone.Show($"Permission dialog: {string.Join(", ", androidPermissions)} -> {status}");
-            return status;
+            var result = new TaskCompletionSource<PermissionStatus>(TaskCreationOptions.RunContinuationsAsynchronously);
+            int requestCode;
+            lock (PermissionsImplementation.Pending)
+            {
+                requestCode = PermissionsImplementation.Pending.Count == 0 ? 1 : PermissionsImplementation.Pending.Keys.Max() + 1;
+                PermissionsImplementation.Pending[requestCode] = result;
+            }
+            Phone.RequestPermissions(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity, androidPermissions, requestCode);
+            return result.Task;
         }
     }
 
@@ -67,13 +75,28 @@ namespace Plugin.Permissions
 
     public class PermissionsImplementation
     {
+        public static PermissionsImplementation Current { get; } = new PermissionsImplementation();
+
         public Task<PermissionStatus> CheckPermissionStatusAsync<T>() where T : BasePermission, new() => Task.FromResult(new T().Status);
 
-        public Task<PermissionStatus> RequestPermissionAsync<T>() where T : BasePermission, new() => Task.FromResult(new T().Request());
+        internal static readonly Dictionary<int, TaskCompletionSource<PermissionStatus>> Pending = new Dictionary<int, TaskCompletionSource<PermissionStatus>>();
+
+        public Task<PermissionStatus> RequestPermissionAsync<T>() where T : BasePermission, new() => new T().Request();
+
+        public void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+            TaskCompletionSource<PermissionStatus> result;
+            lock (Pending)
+            {
+                if (!Pending.Remove(requestCode, out result))
+                    return;
+            }
+            result.SetResult(grantResults.All(g => g == Android.Content.PM.Permission.Granted) ? PermissionStatus.Granted : PermissionStatus.Denied);
+        }
     }
 
     public static class CrossPermissions
     {
-        public static PermissionsImplementation Current { get; } = new PermissionsImplementation();
+        public static PermissionsImplementation Current => PermissionsImplementation.Current;
     }
 }

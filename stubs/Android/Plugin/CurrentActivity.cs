@@ -6,11 +6,15 @@ namespace Plugin.CurrentActivity
     public interface ICurrentActivity
     {
         Activity Activity { get; set; }
+
+        void Init(Activity activity, Android.OS.Bundle bundle);
     }
 
     public class CurrentActivityImplementation : ICurrentActivity
     {
         public Activity Activity { get; set; }
+
+        public void Init(Activity activity, Android.OS.Bundle bundle) => Activity = activity;
     }
 
     public static class CrossCurrentActivity

@@ -1,0 +1,88 @@
+// Part of the phone stand-in (no Android API): it starts the app's activity and moves it between the
+// foreground and the background, answers the permission dialogs, and is the user on the screen: reads it,
+// answers alerts, taps, types, and is the web page calling the app.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content.PM;
+using Android.Webkit;
+using Plugin.CurrentActivity;
+using Xamarin.Forms.Platform.Android;
+
+namespace AndroidStub
+{
+    public static partial class Phone
+    {
+        /// <summary>The app's activity the phone started.</summary>
+        public static Activity Activity { get; private set; }
+
+        /// <summary>Starts the activity as the launcher does: OnCreate, OnStart, OnResume on the main thread.</summary>
+        public static Activity Launch(Type activityType)
+        {
+            Run(() =>
+            {
+                Activity = (Activity)Activator.CreateInstance(activityType);
+                CrossCurrentActivity.Current.Activity = Activity;
+                Activity.PerformCreate(null);
+                Activity.PerformStart();
+                Activity.PerformResume();
+            });
+            return Activity;
+        }
+
+        /// <summary>The user leaves the app (OnPause, OnStop) or comes back to it (OnRestart, OnStart, OnResume).</summary>
+        public static void SetForeground(bool foreground)
+        {
+            Run(() =>
+            {
+                if (foreground)
+                {
+                    Activity.PerformRestart();
+                    Activity.PerformStart();
+                    Activity.PerformResume();
+                }
+                else
+                {
+                    Activity.PerformPause();
+                    Activity.PerformStop();
+                }
+            });
+        }
+
+        /// <summary>Shows the system permission dialog; the user answers with the phone's setting, and the activity gets the result.</summary>
+        public static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
+        {
+            var results = permissions.Select(p => IsGranted(p) ? Permission.Granted : Permission.Denied).ToArray();
+            Show($"permission dialog: {string.Join(", ", permissions)} -> {(results.All(r => r == Permission.Granted) ? "granted" : "denied")}");
+            Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, results));
+        }
+
+        /// <summary>The page on screen and its visible texts.</summary>
+        public static IList<string> Screen() => AppScreen.Current?.Describe() ?? new List<string> { "screen: (nothing)" };
+
+        /// <summary>Presses a button of the alert on screen.</summary>
+        public static bool Answer(string button) => AppScreen.Current?.Answer(button) ?? false;
+
+        public static bool Tap(string target)
+        {
+            var tapped = false;
+            Run(() => tapped = AppScreen.Current?.Tap(target) ?? false);
+            return tapped;
+        }
+
+        public static bool Type(string text)
+        {
+            var typed = false;
+            Run(() => typed = AppScreen.Current?.Type(text) ?? false);
+            return typed;
+        }
+
+        /// <summary>The web page calls a method of the app's JavaScript interface (e.g. jsBridge.scanQRCode()).</summary>
+        public static bool CallPage(string interfaceName, string method, params string[] args)
+        {
+            lock (WebView.Shown)
+                return WebView.Shown.Any(view => view.CallInterface(interfaceName, method, args));
+        }
+    }
+}
