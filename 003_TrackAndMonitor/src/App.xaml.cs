@@ -113,7 +113,7 @@ namespace TrackAndMonitor
 
         public static NavigationPage GetLaunchPage()
         {
-            var main = new MainPage();
+            var main = new SelectEnvironmentPage();
             // The navigation page takes the main page's background colour so both use the same
             // colour.
             return new NavigationPage(main)

@@ -3,7 +3,9 @@
 // answers alerts, taps, types, and is the web page calling the app.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Android.App;
 using Android.Content.PM;
 using Android.Webkit;
@@ -16,6 +18,21 @@ namespace AndroidStub
     {
         /// <summary>The app's activity the phone started.</summary>
         public static Activity Activity { get; private set; }
+
+        /// <summary>
+        /// Taps the app's icon: starts the launcher activity (action MAIN, category LAUNCHER) that the app's
+        /// AndroidManifest.xml, installed beside the app, names.
+        /// </summary>
+        public static Activity LaunchApp()
+        {
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
+            var launcher = manifest.Descendants("activity").First(a => a.Descendants("action").Any(e => (string)e.Attribute(android + "name") == "android.intent.action.MAIN")
+                && a.Descendants("category").Any(e => (string)e.Attribute(android + "name") == "android.intent.category.LAUNCHER"));
+            var name = (string)launcher.Attribute(android + "name");
+            var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name, false, true)).First(t => t != null);
+            return Launch(type);
+        }
 
         /// <summary>Starts the activity as the launcher does: OnCreate, OnStart, OnResume on the main thread.</summary>
         public static Activity Launch(Type activityType)
