@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Android.App;
+using Android.Content;
 using Android.Content.PM;
 using Android.Webkit;
 using Plugin.CurrentActivity;
@@ -30,8 +31,9 @@ namespace AndroidStub
             var launcher = manifest.Descendants("activity").First(a => a.Descendants("action").Any(e => (string)e.Attribute(android + "name") == "android.intent.action.MAIN")
                 && a.Descendants("category").Any(e => (string)e.Attribute(android + "name") == "android.intent.category.LAUNCHER"));
             var name = (string)launcher.Attribute(android + "name");
-            var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name, false, true)).First(t => t != null);
-            return Launch(type);
+            // The activity's class lives in the app assembly named like its namespace (TrackAndMonitor.Droid).
+            var assembly = System.Reflection.Assembly.Load(name.Substring(0, name.LastIndexOf('.')));
+            return Launch(assembly.GetType(name, true, true));
         }
 
         /// <summary>Starts the activity as the launcher does: OnCreate, OnStart, OnResume on the main thread.</summary>
@@ -78,8 +80,42 @@ namespace AndroidStub
         /// <summary>The page on screen and its visible texts.</summary>
         public static IList<string> Screen() => AppScreen.Current?.Describe() ?? new List<string> { "screen: (nothing)" };
 
-        /// <summary>Presses a button of the alert on screen.</summary>
-        public static bool Answer(string button) => AppScreen.Current?.Answer(button) ?? false;
+        private static readonly List<(Activity Activity, Intent Intent, int RequestCode)> OpenedForResult = new List<(Activity, Intent, int)>();
+
+        /// <summary>
+        /// Opens the screen the intent asks for over the activity, which pauses until the user answers it
+        /// (Answer): "Allow" gives Result.Ok, any other button Result.Canceled.
+        /// </summary>
+        public static void StartActivityForResult(Activity activity, Intent intent, int requestCode)
+        {
+            lock (OpenedForResult) OpenedForResult.Add((activity, intent, requestCode));
+            Show($"activity started: {intent.Action} (request {requestCode}) [Allow] [Deny]");
+            Post(activity.PerformPause);
+        }
+
+        /// <summary>Presses a button of the alert on screen, else of the screen opened over the activity.</summary>
+        public static bool Answer(string button)
+        {
+            if (AppScreen.Current?.Answer(button) == true)
+                return true;
+            (Activity Activity, Intent Intent, int RequestCode) opened;
+            lock (OpenedForResult)
+            {
+                if (OpenedForResult.Count == 0)
+                    return false;
+                opened = OpenedForResult[OpenedForResult.Count - 1];
+                OpenedForResult.RemoveAt(OpenedForResult.Count - 1);
+            }
+            var result = button == "Allow" ? Result.Ok : Result.Canceled;
+            if (result == Result.Ok && opened.Intent.Action == Android.Bluetooth.BluetoothAdapter.ActionRequestEnable)
+                SetBluetooth(true);
+            Run(() =>
+            {
+                opened.Activity.PerformActivityResult(opened.RequestCode, result, null);
+                opened.Activity.PerformResume();
+            });
+            return true;
+        }
 
         public static bool Tap(string target)
         {

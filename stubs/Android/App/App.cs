@@ -31,11 +31,8 @@ namespace Android.App
     /// </summary>
     public class Activity : Context
     {
-        /// <summary>The phone opens the activity the intent asks for (e.g. the Bluetooth enable prompt).</summary>
-        public virtual void StartActivityForResult(Intent intent, int requestCode)
-        {
-            Phone.Show($"activity started: {intent.Action} (request {requestCode})");
-        }
+        /// <summary>The phone opens the activity the intent asks for (e.g. the Bluetooth enable prompt) over this one.</summary>
+        public virtual void StartActivityForResult(Intent intent, int requestCode) => Phone.StartActivityForResult(this, intent, requestCode);
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
