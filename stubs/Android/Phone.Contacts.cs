@@ -20,12 +20,26 @@ namespace AndroidStub
             lock (Contacts) Contacts.Add((Contacts.Count + 1, name, entries));
         }
 
-        /// <summary>The user picks the contact with this name in the picker the app opened.</summary>
-        public static void PickContact(string name)
+        /// <summary>The user picks the contact with this name in the contact picker the app opened; false when none is open.</summary>
+        public static bool PickContact(string name)
         {
             long id;
             lock (Contacts) id = Contacts.First(c => c.Name == name).Id;
-            FinishActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.Parse($"{ContactsUri}contacts/{id}")));
+            (Activity Activity, Intent Intent, int RequestCode) picker;
+            lock (OpenedForResult)
+            {
+                int index = OpenedForResult.FindLastIndex(o => o.Intent.Action == Intent.ActionPick);
+                if (index < 0) return false;
+                picker = OpenedForResult[index];
+                OpenedForResult.RemoveAt(index);
+            }
+            var data = new Intent().SetData(Android.Net.Uri.Parse($"{ContactsUri}contacts/{id}"));
+            Run(() =>
+            {
+                picker.Activity.PerformActivityResult(picker.RequestCode, Result.Ok, data);
+                picker.Activity.PerformResume();
+            });
+            return true;
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 // Part of the phone stand-in (no Android API): the system settings table, the permission and network
-// switches, system broadcasts, the answer of an activity opened for a result, and the installed app's classes.
+// switches, system broadcasts, and the installed app's classes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,9 +24,6 @@ namespace AndroidStub
             ["android_id"] = Convert.ToHexString(RandomNumberGenerator.GetBytes(8)).ToLowerInvariant()
         };
 
-        /// <summary>The activity waiting for the result of the one it opened, and its request code.</summary>
-        internal static (Activity Activity, int RequestCode)? WaitingForResult { get; set; }
-
         public static void SetPermission(string permission, bool granted)
         {
             lock (DeniedPermissions)
@@ -41,14 +38,6 @@ namespace AndroidStub
         /// <summary>The system sends a broadcast (e.g. android.intent.action.BOOT_COMPLETED), with an optional data URI.</summary>
         public static void Broadcast(string action, string data = null)
             => Application.Context.SendBroadcast(new Intent(action, data == null ? null : Android.Net.Uri.Parse(data)));
-
-        /// <summary>The activity opened for a result (a settings screen, the contact picker) finishes with this result.</summary>
-        public static void FinishActivity(Result result, Intent data = null)
-        {
-            var waiting = WaitingForResult;
-            WaitingForResult = null;
-            if (waiting is { } w) Post(() => w.Activity.PerformActivityResult(w.RequestCode, result, data));
-        }
 
         /// <summary>The classes of the installed app: those of the loaded assemblies built against Mono.Android.</summary>
         internal static IEnumerable<Type> AppTypes() => AppDomain.CurrentDomain.GetAssemblies()

@@ -31,13 +31,8 @@ namespace Android.App
     /// </summary>
     public class Activity : Context
     {
-        /// <summary>The phone opens the activity the intent asks for (e.g. the Bluetooth enable prompt); its
-        /// result comes back when the phone finishes it (Phone.FinishActivity).</summary>
-        public virtual void StartActivityForResult(Intent intent, int requestCode)
-        {
-            Phone.WaitingForResult = (this, requestCode);
-            Phone.Show($"activity started: {intent} (request {requestCode})");
-        }
+        /// <summary>The phone opens the activity the intent asks for (e.g. the Bluetooth enable prompt) over this one.</summary>
+        public virtual void StartActivityForResult(Intent intent, int requestCode) => Phone.StartActivityForResult(this, intent, requestCode);
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
