@@ -39,6 +39,9 @@ namespace AndroidStub
         /// <summary>Starts the activity as the launcher does: OnCreate, OnStart, OnResume on the main thread.</summary>
         public static Activity Launch(Type activityType)
         {
+            // As on Android, the app's personal folder (SpecialFolder.Personal) is in its private data folder.
+            Environment.SetEnvironmentVariable("HOME", DataDir);
+            Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
             Run(() =>
             {
                 Activity = (Activity)Activator.CreateInstance(activityType);

@@ -3,8 +3,8 @@
 # reads device events from standard input (see stubs/Phone/Program.cs); the backend stops with the phone.
 set -euo pipefail
 cd "$(dirname "$0")/../.."
-dotnet build stubs/Phone/Phone.csproj -nologo -v q -clp:ErrorsOnly
-dotnet build stubs/Server/Server.csproj -nologo -v q -clp:ErrorsOnly
+dotnet build stubs/Phone/Phone.csproj -nologo -v q -clp:NoSummary
+dotnet build stubs/Server/Server.csproj -nologo -v q -clp:NoSummary
 dotnet run --no-build --project stubs/Server -- --urls http://127.0.0.1:5080 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT

@@ -9,6 +9,7 @@ using TrackAndMonitor.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomWebView), typeof(TrackAndMonitor.Droid.Renderers.CustomWebViewRenderer))]
 namespace TrackAndMonitor.Droid.Renderers
 {
     public class CustomWebViewRenderer : WebViewRenderer
