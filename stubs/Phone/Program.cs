@@ -13,7 +13,7 @@ namespace PhoneStub
         {
             "js <bridge method> [arg]             the web page calls jsBridge",
             "advert <mac> <rssi> <hex manufacturer data> [service uuid...]",
-            "location <lat> <lon> [accuracy] [speed]",
+            "location <lat> <lon> [accuracy] [speed] [mock]   mock: from a mock location app",
             "gps|bluetooth|network|powersave on|off",
             "permission <name> granted|denied     camera, location, phone, storage or android.permission.*",
             "scan <text> <format>                 the camera sees a code (QR_CODE, CODE_128, ...)",
@@ -57,7 +57,7 @@ namespace PhoneStub
                     Phone.Advertise(args[0], int.Parse(args[1]), Convert.FromHexString(args[2]), args.Skip(3).ToArray());
                     return true;
                 case "location":
-                    Phone.SetLocation(double.Parse(args[0]), double.Parse(args[1]), args.Length > 2 ? float.Parse(args[2]) : 10f, args.Length > 3 ? float.Parse(args[3]) : (float?)null);
+                    Phone.SetLocation(double.Parse(args[0]), double.Parse(args[1]), args.Length > 2 ? float.Parse(args[2]) : 10f, args.Length > 3 ? float.Parse(args[3]) : (float?)null, args.Length > 4 && args[4] == "mock");
                     return true;
                 case "gps":
                     Phone.SetGps(On(args));

@@ -70,7 +70,7 @@ namespace TrackAndMonitor.Droid.Helpers
         /// <summary>
         /// The background location request and motion updates start first. After that, the BLE scan
         /// job and alarms are chosen by API level: from API 26, network every 3 minutes and
-        /// location every 10 minutes; below it, location and network every 5 minutes and BLE every
+        /// location every 10 minutes (BLE every 60); below it, location and network every 5 minutes and BLE every
         /// 1 minute.
         /// </summary>
         public void EnqueueLOTListeners(Context context)
@@ -86,6 +86,7 @@ namespace TrackAndMonitor.Droid.Helpers
                 RequestLocationUpdatesService.EnqueueWork(context, serviceIntent);
                 EnqueueNetworkAlarmAndroidO(context);
                 EnqueueLocationAlarmAndroidO(context);
+                EnqueueBLECheckAndroidO(context);
             }
             else
             {
@@ -558,7 +559,7 @@ namespace TrackAndMonitor.Droid.Helpers
             if (_mBluetoothAdapter != null && _mBluetoothAdapter.IsEnabled)
             {
                 Intent bleScannerIntent = new Intent(context, typeof(BLEUpdateBroadcastReceiver));
-                bleScannerIntent.SetAction(AndroidConstants.INTENT_ACTION_BLE_SCAN_STOP_ANDROID_O);
+                bleScannerIntent.SetAction(AndroidConstants.INTENT_ACTION_BLE_SCAN_ANDROID_O);
                 bleScannerIntent.PutExtra("o-scan", true);
                 PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, 14876,
                     bleScannerIntent, PendingIntentFlags.UpdateCurrent);

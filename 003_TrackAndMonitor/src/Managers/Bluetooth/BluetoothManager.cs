@@ -149,6 +149,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
             if (!isBluetoothOn() && state == AppBluetoothState.LXBluetoothTrackerStatePoweredOff)
             {
                 StopScanning();
+                Xamarin.Forms.MessagingCenter.Send("BluetoothOff", "BluetoothOff");
             }
 
             if (state == AppBluetoothState.LXBluetoothTrackerStatePoweredOn
