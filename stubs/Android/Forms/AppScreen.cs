@@ -76,11 +76,15 @@ namespace Xamarin.Forms.Platform.Android
             Appear(showing);
         }
 
-        /// <summary>Creates the exported renderer of each element of the page that has one and none yet.</summary>
+        /// <summary>
+        /// Puts each element of the page on the platform (which lets a page show its alerts) and creates the
+        /// exported renderer of each that has one and none yet.
+        /// </summary>
         private void Render(Element element)
         {
             if (element is VisualElement visual && !_renderers.TryGetValue(element, out _))
             {
+                visual.IsPlatformEnabled = true;
                 var rendererType = Registrar.Registered.GetHandlerType(element.GetType());
                 if (rendererType != null && typeof(IVisualElementRenderer).IsAssignableFrom(rendererType))
                 {
