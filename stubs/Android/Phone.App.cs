@@ -42,6 +42,8 @@ namespace AndroidStub
             // As on Android, the app's personal folder (SpecialFolder.Personal) is in its private data folder.
             Environment.SetEnvironmentVariable("HOME", DataDir);
             Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
+            if (File.Exists(DeniedPermissionsFile))
+                DeniedPermissions.UnionWith(File.ReadAllLines(DeniedPermissionsFile));
             Run(() =>
             {
                 Activity = (Activity)Activator.CreateInstance(activityType);

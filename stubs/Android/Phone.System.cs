@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -24,14 +25,19 @@ namespace AndroidStub
             ["android_id"] = Convert.ToHexString(RandomNumberGenerator.GetBytes(8)).ToLowerInvariant()
         };
 
+        /// <summary>The user grants or denies one of the app's permissions; the phone keeps the choice for the app's next starts.</summary>
         public static void SetPermission(string permission, bool granted)
         {
             lock (DeniedPermissions)
             {
                 if (granted) DeniedPermissions.Remove(permission);
                 else DeniedPermissions.Add(permission);
+                Directory.CreateDirectory(DataDir);
+                File.WriteAllLines(DeniedPermissionsFile, DeniedPermissions);
             }
         }
+
+        private static string DeniedPermissionsFile => Path.Combine(DataDir, "denied_permissions");
 
         public static void SetNetwork(bool on) => NetworkOn = on;
 

@@ -3,7 +3,7 @@
 // the app version from data.json (or --data PATH).
 // Start: dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080
 //
-// GET  /api/eventhub/token?deviceId=ID
+// GET  /api/eventhub/token?deviceId=ID   (printed as "token ID until EXPIRY")
 //      200 {"authorizationToken":"SharedAccessSignature sr=ID&sig=SIG&se=EXPIRY",
 //           "eventHubUrl":"http://HOST/eventhub/ID/messages","expiryTimestamp":EXPIRY (Unix seconds),
 //           "sourceId":N,"appName":"..."}; 400 without a device id
@@ -44,6 +44,7 @@ app.MapGet("/api/eventhub/token", (string deviceId, HttpRequest request) =>
     }
     var expiry = DateTimeOffset.UtcNow.AddMinutes((double)data["tokenLifetimeMinutes"]).ToUnixTimeSeconds();
     var device = Uri.EscapeDataString(deviceId);
+    Console.WriteLine($"token {deviceId} until {DateTimeOffset.FromUnixTimeSeconds(expiry):u}");
     return Results.Json(new
     {
         authorizationToken = $"SharedAccessSignature sr={device}&sig={Uri.EscapeDataString(Sign(deviceId, expiry))}&se={expiry}",

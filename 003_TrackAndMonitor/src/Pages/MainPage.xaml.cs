@@ -588,6 +588,7 @@ namespace TrackAndMonitor.Pages
             // Check network connection
             if (CrossConnectivity.Current.IsConnected)
             {
+                await CheckAppUpdateAvailable();
                 // Set after system dialogs, viewers or overlays, so that coming back to this page
                 // does not re-run the permission sequence.
                 if (!AppContext.IsPauseMainPageOnAppearing)

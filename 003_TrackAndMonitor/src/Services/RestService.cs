@@ -42,7 +42,7 @@ namespace TrackAndMonitor
         /// CUSTOM_URL is stored as the front environment (the telemetry one is then CSIT), so it is
         /// checked first; otherwise the telemetry environment names the address, and NONE has none.
         /// </summary>
-        internal static string BaseUrl
+        public static string BaseUrl
         {
             get
             {

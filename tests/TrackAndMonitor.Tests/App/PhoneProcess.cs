@@ -41,14 +41,14 @@ namespace TrackAndMonitor.Tests.App
         public static PhoneProcess StartPhone(string dataDir = null) =>
             new PhoneProcess("Phone.dll", "", dataDir ?? Directory.CreateTempSubdirectory("phone").FullName);
 
-        /// <summary>The backend stand-in on a free port of this machine.</summary>
-        public static PhoneProcess StartBackend(out string url)
+        /// <summary>The backend stand-in on a free port of this machine, with its data file or another.</summary>
+        public static PhoneProcess StartBackend(out string url, string dataFile = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
             listener.Stop();
-            var backend = new PhoneProcess("Server.dll", $"--urls {url}", null);
+            var backend = new PhoneProcess("Server.dll", $"--urls {url}" + (dataFile == null ? "" : $" --data {dataFile}"), null);
             backend.WaitFor("Now listening|Application started");
             return backend;
         }
