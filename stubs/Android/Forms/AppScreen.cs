@@ -36,7 +36,12 @@ namespace Xamarin.Forms.Platform.Android
             var screen = new AppScreen(context, application);
             Current = screen;
             application.NavigationProxy.Inner = screen;
-            MessagingCenter.Subscribe<Page, AlertArguments>(screen, Page.AlertSignalName, (page, args) => screen.ShowAlert(args));
+            // As on Android, a page taken off the screen (popped, its Parent cleared) shows no alerts.
+            MessagingCenter.Subscribe<Page, AlertArguments>(screen, Page.AlertSignalName, (page, args) =>
+            {
+                if (page.Parent != null || page == application.MainPage)
+                    screen.ShowAlert(args);
+            });
             application.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage))
