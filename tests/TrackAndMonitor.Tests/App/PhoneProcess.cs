@@ -20,7 +20,7 @@ namespace TrackAndMonitor.Tests.App
         private readonly List<string> _lines = new List<string>();
         private int _read;
 
-        private PhoneProcess(string program, string arguments, string dataDir)
+        private PhoneProcess(string program, string arguments, string dataDir, int sdkInt = 33)
         {
             var start = new ProcessStartInfo("dotnet", $"{Path.Combine(System.AppContext.BaseDirectory, program)} {arguments}")
             {
@@ -30,6 +30,7 @@ namespace TrackAndMonitor.Tests.App
                 WorkingDirectory = System.AppContext.BaseDirectory,
             };
             start.Environment["PHONE_DATA_DIR"] = dataDir;
+            start.Environment["PHONE_SDK_INT"] = sdkInt.ToString();
             _process = Process.Start(start);
             _process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
             _process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
@@ -37,20 +38,29 @@ namespace TrackAndMonitor.Tests.App
             _process.BeginErrorReadLine();
         }
 
-        /// <summary>The app on a phone whose data folder is dataDir (a new one when null).</summary>
-        public static PhoneProcess StartPhone(string dataDir = null) =>
-            new PhoneProcess("Phone.dll", "", dataDir ?? Directory.CreateTempSubdirectory("phone").FullName);
+        /// <summary>The app on a phone (of that Android API level) whose data folder is dataDir (a new one when null).</summary>
+        public static PhoneProcess StartPhone(string dataDir = null, int sdkInt = 33) =>
+            new PhoneProcess("Phone.dll", "", dataDir ?? Directory.CreateTempSubdirectory("phone").FullName, sdkInt);
 
         /// <summary>The backend stand-in on a free port of this machine, with its data file or another.</summary>
-        public static PhoneProcess StartBackend(out string url, string dataFile = null)
+        public static PhoneProcess StartBackend(out string url, string dataFile = null) => StartBackend(url = FreeUrl(), dataFile);
+
+        /// <summary>The backend stand-in on the given address.</summary>
+        public static PhoneProcess StartBackend(string url, string dataFile = null)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-            listener.Stop();
             var backend = new PhoneProcess("Server.dll", $"--urls {url}" + (dataFile == null ? "" : $" --data {dataFile}"), null);
             backend.WaitFor("Now listening|Application started");
             return backend;
+        }
+
+        /// <summary>An address on this machine that nothing listens on yet.</summary>
+        public static string FreeUrl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+            listener.Stop();
+            return url;
         }
 
         public void Send(string line) => _process.StandardInput.WriteLine(line);

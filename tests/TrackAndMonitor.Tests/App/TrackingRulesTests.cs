@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using AndroidStub;
+using TrackAndMonitor.Droid.Helpers;
+using TrackAndMonitor.Droid.Services;
+using TrackAndMonitor.Helpers;
+using TrackAndMonitor.Managers;
+using TrackAndMonitor.Managers.Bluetooth;
+using TrackAndMonitor.Models.DB;
+using Xunit;
+
+namespace TrackAndMonitor.Tests.App
+{
+    public class TrackingRulesTests
+    {
+        [Fact]
+        public void AnUploadKeepsTheOldestRowOfEachAddressAndMinuteSet()
+        {
+            var db = new DBManager(Path.Combine(Directory.CreateTempSubdirectory("db").FullName, "rows.db3"));
+            // Newest first, as GetLatestTelemetryItemsByCount reads them.
+            var rows = new List<TelemetryItem>
+            {
+                new TelemetryItem { ID = 4, AddressHash = "a", MinuteSet = 2 },
+                new TelemetryItem { ID = 3, AddressHash = "b", MinuteSet = 1 },
+                new TelemetryItem { ID = 2, AddressHash = "a", MinuteSet = 1 },
+                new TelemetryItem { ID = 1, AddressHash = "a", MinuteSet = 1 }
+            };
+            Assert.Equal(new[] { 4, 1, 3 }, db.GetLatestFilteredTelemetryItemsByCount(rows).Select(r => r.ID));
+        }
+
+        [Fact]
+        public async Task InTheForegroundBluetoothOnStartsTheTrackerScanThatKeepsTrackersFoundAndBluetoothOffStopsIt()
+        {
+            Phone.DataDir = Directory.CreateTempSubdirectory("phone").FullName;
+            BackgroundTrackingUtil.Instance.LoadAppPreferences();
+            AppContext.OSHelperService ??= new OSHelperService();
+            AppContext.ELotPreferences.UuidFilterList = string.Join(",", Settings.UUIDDefaultList);
+            AppContext.IsNativeFG = true;
+            Phone.SetBluetooth(false);
+            Phone.Settle();
+            var manager = new BluetoothManager();
+            try
+            {
+                Phone.SetBluetooth(true);
+                Phone.Settle();
+                Assert.True(manager.IsScanning());
+                Phone.Advertise("11:22:33:44:55:66", -61, Convert.FromHexString("380622665544332211C0000002"), "0000FE00-0000-1000-8000-00805F9B34FB");
+                for (var i = 0; i < 100 && manager.ObservedTrackers.Count == 0; i++)
+                    await Task.Delay(20);
+                Assert.Equal("11:22:33:44:55:66", Assert.Single(manager.ObservedTrackers).Tracker.Mac);
+
+                Phone.SetBluetooth(false);
+                Phone.Settle();
+                Assert.False(manager.IsScanning());
+                Assert.Empty(manager.ObservedTrackers);
+            }
+            finally
+            {
+                manager.UnWireTrackerEvents();
+                Phone.SetBluetooth(true);
+                Phone.Settle();
+            }
+        }
+    }
+}
