@@ -74,11 +74,18 @@ namespace TrackAndMonitor.Tests.App
                 phone.Send("js getGeoCoordinate");
                 phone.WaitFor(@"^page runs: passGeoCoordinate\(-33.86,151.2\)$");
 
+                // Without a fix the service stops itself after a minute; with one the receiver stops it.
                 phone.Send("background");
                 phone.Send("time 10");
                 phone.WaitFor("^foreground service started: LocationForegroundService ACTION_START_LOCATION_FG_SERVICE$");
                 phone.WaitFor("^notification 15000: Track and Monitor: Getting Location$");
                 Thread.Sleep(1000); // the service asks for fixes half a second after it starts
+                phone.Send("time 1");
+                phone.WaitFor("^LocationForegroundService leaves the foreground, notification removed$");
+                phone.WaitFor("^LocationForegroundService stops itself$");
+                phone.Send("time 9");
+                phone.WaitFor("^foreground service started: LocationForegroundService ");
+                Thread.Sleep(1000);
                 phone.Send("location -33.87 151.21 12 1.5");
                 phone.WaitFor("^service stopped: LocationForegroundService$");
 
