@@ -33,6 +33,7 @@ namespace Xamarin.Forms.Platform.Android
 
         internal static void Show(Context context, Application application)
         {
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             var screen = new AppScreen(context, application);
             Current = screen;
             application.NavigationProxy.Inner = screen;
