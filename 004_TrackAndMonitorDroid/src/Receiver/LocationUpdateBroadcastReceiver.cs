@@ -13,7 +13,7 @@ namespace TrackAndMonitor.Droid.Receiver
     {
         public override void OnReceive(Context context, Intent intent)
         {
-            Log.Debug(AndroidConstants.AndroidLogTag, "LocationUpdateBroadcastReceiver : onReceive");
+            Log.Debug(AndroidConstants.AndroidLogTag, "LocationUpdateBroadcastReceiver : onReceive", true);
             // When the app is not in the foreground the process may have been started just for
             // this broadcast, so preferences and launch setup are loaded first.
             if (!AppContext.IsNativeFG)

@@ -8,9 +8,9 @@ namespace Android.Util
     public static class Log
     {
         /// <summary>Logcat is not on screen; entries go to the debug output.</summary>
-        public static int Debug(string tag, string msg)
+        public static int Debug(string tag, string format, params object[] args)
         {
-            System.Diagnostics.Debug.WriteLine($"D/{tag}: {msg}");
+            System.Diagnostics.Debug.WriteLine($"D/{tag}: {(args.Length == 0 ? format : string.Format(format, args))}");
             return 0;
         }
     }
