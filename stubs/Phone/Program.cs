@@ -18,7 +18,7 @@ namespace PhoneStub
             "permission <name> granted|denied     camera, location, phone, storage or android.permission.*",
             "scan <text> <format>                 the camera sees a code (QR_CODE, CODE_128, ...)",
             "answer <button text>                 to the alert or system screen on screen",
-            "tap <text or name>   type <text>     on the page on screen",
+            "tap <text, name or image file>   type <text>   on the page on screen",
             "background   foreground   time <minutes>   broadcast <action> [data]   screen   quit",
         };
 

@@ -155,15 +155,25 @@ namespace Xamarin.Forms.Platform.Android
                 case ActivityIndicator spinner when spinner.IsRunning:
                     lines.Add("  spinner");
                     break;
+                case Image image when image.GestureRecognizers.Count > 0 && image.Source is FileImageSource file:
+                    lines.Add($"  image: {file.File}");
+                    break;
+                case ContentView view when view.Content == null:
+                    lines.Add("  blank view");
+                    break;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Describe(child, lines);
         }
 
-        /// <summary>Taps the visible button, list item, or tappable element with the given text or name; false when there is none.</summary>
+        /// <summary>
+        /// Taps the visible button, list item, or tappable element with the given text, name or image file (a button
+        /// before a label of the same text); false when there is none.
+        /// </summary>
         internal bool Tap(string target)
         {
-            var element = Find(TopPage, e => Names(e).Contains(target) || (e is ListView l && l.ItemsSource?.Cast<object>().Any(i => $"{i}" == target) == true));
+            Func<Element, bool> named = e => Names(e).Contains(target) || (e is ListView l && l.ItemsSource?.Cast<object>().Any(i => $"{i}" == target) == true);
+            var element = Find(TopPage, e => e is Button && named(e)) ?? Find(TopPage, named);
             switch (element)
             {
                 case null:
@@ -202,6 +212,8 @@ namespace Xamarin.Forms.Platform.Android
                 yield return label.Text;
             if (element is Button button)
                 yield return button.Text;
+            if (element is Image image && image.Source is FileImageSource file)
+                yield return file.File;
         }
 
         private static Element Find(Element element, Func<Element, bool> match)
