@@ -17,11 +17,7 @@ namespace Xamarin.Forms
         {
             Context = activity;
             if (IsInitialized)
-            {
-                // A later Init (e.g. the app's activity after a test's): the renderers of the assemblies loaded since.
-                Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
                 return;
-            }
             Device.PlatformServices = new Platform.Android.PlatformServices();
             Device.Info = new Platform.Android.PhoneDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
