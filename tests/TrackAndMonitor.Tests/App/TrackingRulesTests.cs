@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidStub;
-using TrackAndMonitor.Droid.Helpers;
-using TrackAndMonitor.Droid.Services;
 using TrackAndMonitor.Helpers;
 using TrackAndMonitor.Managers;
 using TrackAndMonitor.Managers.Bluetooth;
@@ -34,11 +32,17 @@ namespace TrackAndMonitor.Tests.App
         [Fact]
         public async Task InTheForegroundBluetoothOnStartsTheTrackerScanThatKeepsTrackersFoundAndBluetoothOffStopsIt()
         {
-            Phone.DataDir = Directory.CreateTempSubdirectory("phone").FullName;
-            BackgroundTrackingUtil.Instance.LoadAppPreferences();
-            AppContext.OSHelperService ??= new OSHelperService();
+            if (Phone.Activity == null)
+            {
+                Phone.DataDir = Directory.CreateTempSubdirectory("phone").FullName;
+                Phone.LaunchApp();
+            }
+            // The app in the foreground, past any screen an earlier start opened over it, with MainPage's filter.
+            Phone.Settle(2000);
+            while (Phone.Answer("Deny"))
+                Phone.Settle();
+            Assert.True(AppContext.IsNativeFG);
             AppContext.ELotPreferences.UuidFilterList = string.Join(",", Settings.UUIDDefaultList);
-            AppContext.IsNativeFG = true;
             Phone.SetBluetooth(false);
             Phone.Settle();
             var manager = new BluetoothManager();
@@ -60,6 +64,7 @@ namespace TrackAndMonitor.Tests.App
             finally
             {
                 manager.UnWireTrackerEvents();
+                Jallarel.CrossJallarel.Current.StopScan(true);
                 Phone.SetBluetooth(true);
                 Phone.Settle();
             }
