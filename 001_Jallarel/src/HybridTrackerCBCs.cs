@@ -403,8 +403,8 @@ namespace Jallarel
             }
             switch (state.Mode)
             {
-                // Tracker modes map onto the shared TrackerMode as follows: down to adt, off to
-                // lost, and normal or init to normal.
+                // Tracker modes map onto the shared TrackerMode as follows: LimitedZone to AlwaysHome,
+                // Roaming to Roaming, and Configuration, Error or Factory to NotConfigured.
                 case HybridTrackerMode.LimitedZone:
                     return TrackerMode.AlwaysHome;
                 case HybridTrackerMode.Roaming:
@@ -488,7 +488,7 @@ namespace Jallarel
         public async Task<bool> GetConfigured(ILXTracker tracker)
         {
             var state = await GetTrackerState(tracker);
-            // Any sub-state other than unknown counts as configured.
+            // Any sub-state other than None counts as configured.
             return state.SubState != HybridTrackerSubState.None;
         }
 

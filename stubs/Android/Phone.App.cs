@@ -114,6 +114,8 @@ namespace AndroidStub
             var result = button == "Allow" ? Result.Ok : Result.Canceled;
             if (result == Result.Ok && opened.Intent.Action == Android.Bluetooth.BluetoothAdapter.ActionRequestEnable)
                 SetBluetooth(true);
+            if (result == Result.Ok && opened.Intent.Action == Android.Provider.Settings.ActionRequestIgnoreBatteryOptimizations)
+                IgnoringBatteryOptimizations = true;
             Run(() =>
             {
                 opened.Activity.PerformActivityResult(opened.RequestCode, result, null);
@@ -135,6 +137,9 @@ namespace AndroidStub
             Run(() => typed = AppScreen.Current?.Type(text) ?? false);
             return typed;
         }
+
+        /// <summary>What the web page answers to a script the app runs in it (by script); other scripts get "null".</summary>
+        public static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> PageAnswers = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
 
         /// <summary>The web page calls a method of the app's JavaScript interface (e.g. jsBridge.scanQRCode()).</summary>
         public static bool CallPage(string interfaceName, string method, params string[] args)

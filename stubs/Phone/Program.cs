@@ -3,6 +3,7 @@
 // to the phone (AndroidStub.Phone), and the phone prints what the device shows or does.
 using System;
 using System.Linq;
+using Android.Gms.Location;
 using AndroidStub;
 
 namespace PhoneStub
@@ -14,11 +15,13 @@ namespace PhoneStub
             "js <bridge method> [arg]             the web page calls jsBridge",
             "advert <mac> <rssi> <hex manufacturer data> [service uuid...]",
             "location <lat> <lon> [accuracy] [speed] [mock]   mock: from a mock location app",
+            "motion walking|running|vehicle|bicycle|foot|still|unknown   activity recognition detects it",
             "gps|bluetooth|network|powersave on|off",
             "permission <name> granted|denied     camera, location, phone, storage or android.permission.*",
             "scan <text> <format>                 the camera sees a code (QR_CODE, CODE_128, ...)",
             "answer <button text>                 to the alert or system screen on screen",
             "tap <text, name or image file>   type <text>   on the page on screen",
+            "page <script> <value>                the web page answers value to the script (e.g. page isSmbUser() true)",
             "background   foreground   time <minutes>   broadcast <action> [data]   screen   quit",
         };
 
@@ -58,6 +61,12 @@ namespace PhoneStub
                     return true;
                 case "location":
                     Phone.SetLocation(double.Parse(args[0]), double.Parse(args[1]), args.Length > 2 ? float.Parse(args[2]) : 10f, args.Length > 3 ? float.Parse(args[3]) : (float?)null, args.Length > 4 && args[4] == "mock");
+                    return true;
+                case "motion":
+                    Phone.SetMotion(Motion(args[0]));
+                    return true;
+                case "page":
+                    Phone.PageAnswers[args[0]] = args[1];
                     return true;
                 case "gps":
                     Phone.SetGps(On(args));
@@ -102,6 +111,21 @@ namespace PhoneStub
         }
 
         private static bool On(string[] args) => args[0] == "on";
+
+        private static int Motion(string name)
+        {
+            switch (name)
+            {
+                case "walking": return DetectedActivity.Walking;
+                case "running": return DetectedActivity.Running;
+                case "vehicle": return DetectedActivity.InVehicle;
+                case "bicycle": return DetectedActivity.OnBicycle;
+                case "foot": return DetectedActivity.OnFoot;
+                case "still": return DetectedActivity.Still;
+                case "unknown": return DetectedActivity.Unknown;
+                default: throw new ArgumentException($"no motion {name}");
+            }
+        }
 
         private static string[] Permissions(string name)
         {

@@ -48,12 +48,12 @@ namespace Android.Webkit
 
         public void Reload() => LoadUrl(Url);
 
-        /// <summary>The page runs the script; it answers "null", as a page whose function returns nothing.</summary>
+        /// <summary>The page runs the script; it answers what the user gave for it (Phone.PageAnswers), else "null", as a page whose function returns nothing.</summary>
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
             Phone.Show($"page runs: {script}");
             if (resultCallback != null)
-                Phone.Post(() => resultCallback.OnReceiveValue(new Java.Lang.String("null")));
+                Phone.Post(() => resultCallback.OnReceiveValue(new Java.Lang.String(Phone.PageAnswers.TryGetValue(script, out var answer) ? answer : "null")));
         }
 
         /// <summary>
