@@ -43,9 +43,8 @@ namespace DalroTec
 			wifi.Channel = Convert.ToInt16(bytes[7] & 0x0F);
 			wifi.IsSecure = Convert.ToInt16((bytes[7] >> 4) & 0x03) != 0;
 			wifi.IsUsed = Convert.ToInt16((bytes[7] >> 6)) != 0;
-			// Subtracting 0xFF maps a raw value of 0x91 to -110. The Nortenor parser subtracts
-			// 0x100 instead, so the two give different values for the same byte.
-			wifi.Rssi = Convert.ToInt16(bytes[8]) - 0xFF;
+			// The RSSI byte is signed: a raw value of 0x91 is -111, as in the Nortenor parser.
+			wifi.Rssi = Convert.ToInt16(bytes[8]) - 0x100;
 			// Any bytes after the RSSI are the SSID. A 9-byte record yields an empty SSID.
 			wifi.SSID = Encoding.UTF8.GetString(bytes, 9, bytes.Length - 9);
 			return wifi;

@@ -94,10 +94,27 @@ namespace TrackAndMonitor.Tests.Sdk
         }
 
         [Fact]
-        public void UnknownHeaderIsNotAnAdvert()
+        public void AccelerometerElementWithoutOrientationLeavesTheAxesZero()
+        {
+            var bytes = Header(0x0638, LxBleAdvert.RevisionEnum.LX_GenericData)
+                .Bits(4, 3).Address(Address).Bits(15, 4)
+                .Variable((ulong)GenericDataElement.DataTypeEnum.Accelerometer, 5)
+                .Bits(0, 1).Bits(1, 1).Bits(10, 5).Bits(0, 1).Bits(0, 1).Bits(0, 1).Bits(0, 1)
+                .Variable(0, 5).ToArray();
+
+            Assert.True(LxBleAdvert.TryBuild(bytes, out var advert));
+            var accelerometer = Assert.IsType<AccelerometerDataElement>(Assert.Single(((GenericDataAdvert)advert).DataElements));
+            Assert.Equal(new[] { 0f, 0f, 0f }, new[] { accelerometer.x_g, accelerometer.y_g, accelerometer.z_g });
+        }
+
+        [Fact]
+        public void UnknownHeaderOrTooShortPayloadIsNotAnAdvert()
         {
             Assert.False(LxBleAdvert.TryBuild(new byte[] { 0x4C, 0x00, 0x02, 0x15 }, out var advert));
             Assert.Null(advert);
+            var discoveryWithoutAddress = Header(0x0638, LxBleAdvert.RevisionEnum.LX_Discovery).Bits(3, 3).ToArray();
+            Assert.False(LxBleAdvert.TryBuild(discoveryWithoutAddress, out advert));
+            Assert.False(LxBleAdvert.TryBuild(new byte[] { 0x38 }, out advert));
         }
 
         [Fact]
@@ -133,7 +150,7 @@ namespace TrackAndMonitor.Tests.Sdk
             Assert.Equal(6, wifi.Channel);
             Assert.True(wifi.IsSecure);
             Assert.True(wifi.IsUsed);
-            Assert.Equal(-110, wifi.Rssi);
+            Assert.Equal(-111, wifi.Rssi);
             Assert.Equal("Ho", wifi.SSID);
             Assert.Null(WiFiGateway.InitWithBytes(new byte[8]));
 

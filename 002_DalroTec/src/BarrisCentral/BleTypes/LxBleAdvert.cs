@@ -54,38 +54,45 @@ namespace DalroTec.BarrisCentral.BleTypes
 
 		public static bool TryBuild(byte[] rawPayload, out LxBleAdvert builtAdvert)
 		{
-			var stream = new BitStream(rawPayload);
-			// The header is read from the low bits first, so 0x0638 is the value of bytes 38 06.
-			var headerValue = stream.ReadValue(16);
-			if (headerValue == (ulong)0x0638 || headerValue == (ulong)0x0145)
+			try
 			{
-				var revision = (RevisionEnum)stream.ReadValue(RevisionBitCount);
-				if (revision == RevisionEnum.LoT_NoData || revision == RevisionEnum.LoT_TemperatureHumidity)
+				var stream = new BitStream(rawPayload);
+				// The header is read from the low bits first, so 0x0638 is the value of bytes 38 06.
+				var headerValue = stream.ReadValue(16);
+				if (headerValue == (ulong)0x0638 || headerValue == (ulong)0x0145)
 				{
-					builtAdvert = new LegacyLoTAdvert(revision == RevisionEnum.LoT_NoData, stream);
-					// Header 0x0145 overrides the device type read from the stream with Nortenor.
-					if (headerValue == (ulong)0x0145)
+					var revision = (RevisionEnum)stream.ReadValue(RevisionBitCount);
+					if (revision == RevisionEnum.LoT_NoData || revision == RevisionEnum.LoT_TemperatureHumidity)
 					{
-						((LegacyLoTAdvert)builtAdvert).DeviceType = LxBleAdvert.DeviceTypeEnum.Nortenor;
+						builtAdvert = new LegacyLoTAdvert(revision == RevisionEnum.LoT_NoData, stream);
+						// Header 0x0145 overrides the device type read from the stream with Nortenor.
+						if (headerValue == (ulong)0x0145)
+						{
+							((LegacyLoTAdvert)builtAdvert).DeviceType = LxBleAdvert.DeviceTypeEnum.Nortenor;
+						}
+						return true;
 					}
-					return true;
+					else if (revision == RevisionEnum.LX_Discovery)
+					{
+						builtAdvert = new DiscoveryAdvert(stream);
+						return true;
+					}
+					else if (revision == RevisionEnum.LX_GenericData)
+					{
+						builtAdvert = new GenericDataAdvert(stream);
+						return true;
+					}
+					else if (headerValue == (ulong)0x0145)
+					{
+						builtAdvert = new LegacyLoTAdvert(revision == RevisionEnum.LoT_NoData, stream);
+						((LegacyLoTAdvert)builtAdvert).DeviceType = LxBleAdvert.DeviceTypeEnum.Nortenor;
+						return true;
+					}
 				}
-				else if (revision == RevisionEnum.LX_Discovery)
-				{
-					builtAdvert = new DiscoveryAdvert(stream);
-					return true;
-				}
-				else if (revision == RevisionEnum.LX_GenericData)
-				{
-					builtAdvert = new GenericDataAdvert(stream);
-					return true;
-				}
-				else if (headerValue == (ulong)0x0145)
-				{
-					builtAdvert = new LegacyLoTAdvert(revision == RevisionEnum.LoT_NoData, stream);
-					((LegacyLoTAdvert)builtAdvert).DeviceType = LxBleAdvert.DeviceTypeEnum.Nortenor;
-					return true;
-				}
+			}
+			catch (IndexOutOfRangeException)
+			{
+				// A payload shorter than the fields its advert type reads is no advert.
 			}
 
 			builtAdvert = null;

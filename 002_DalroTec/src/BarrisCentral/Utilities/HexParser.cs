@@ -290,7 +290,7 @@ namespace DalroTec.BarrisCentral.Utilities
 		{
 			return bytes.All(b => b == 0 || 
 			                      !((b >= 128) || char.IsControl((char)b)) ||
-				                    char.IsWhiteSpace((char)b));
+				                    (b < 128 && char.IsWhiteSpace((char)b)));
 		}
 
 		/// <summary>

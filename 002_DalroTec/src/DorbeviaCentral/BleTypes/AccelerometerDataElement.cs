@@ -159,7 +159,7 @@ namespace DalroTec.DorbeviaCentral.BleTypes
                     OrientationGreenLookup((int)value, ref z_g, ref y_g);
                 }    
             }
-            else
+            else if (value != null)
             {
                 value = value - 30;
                 // Groups of 8 choose the dominant axis. The low three bits then negate x, y and z
