@@ -169,7 +169,8 @@ namespace Jallarel
         }
 
         /// <summary>
-        /// Returns null if notifications cannot be enabled or the start write fails. Throws
+        /// Returns null if notifications cannot be enabled, the start write fails or a result read
+        /// gets no answer (e.g. the link dropped). Throws
         /// TimeoutException if the tracker never reports that the scan started within
         /// ConnectionTimeOutInSeconds.
         /// </summary>
@@ -231,8 +232,8 @@ namespace Jallarel
                     }
 
                     // Results are read one gateway per read until the tracker sends the single
-                    // byte 0xFF. A null read is retried, so this loop ends only on that marker or
-                    // on an exception from the read.
+                    // byte 0xFF. A null read (no answer, or the link dropped) ends the scan with
+                    // null.
                     while (true)
                     {
                         byte[] notiBytes = await _io.ReadBytesAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
@@ -249,6 +250,10 @@ namespace Jallarel
                             {
                                 wifiScanResults.Add(item);
                             }
+                        }
+                        else
+                        {
+                            return null;
                         }
                     }
 
@@ -561,6 +566,12 @@ namespace Jallarel
                                      _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
                 });
 
+            // No reply in time, or one too short for command and status, gives default(T) too.
+            if (res == null || res.Length < 2)
+            {
+                return default(T);
+            }
+
             // HOME_GET_TOKEN skips the status check, so a "token not set" status (0x04) still
             // reaches the handler and can be reported.
             if (command == HOME_GET_TOKEN && res[0] == command)
@@ -654,7 +665,7 @@ namespace Jallarel
                         /*validate HomeWiFi has to be X seconds*/ 70);
                 });
 
-            if (res[0] != command || res[1] != API_STATUS_SUCCESS)
+            if (res == null || res.Length < 2 || res[0] != command || res[1] != API_STATUS_SUCCESS)
             {
                 return false;
             }
@@ -737,8 +748,17 @@ namespace Jallarel
                 return null;
             }
 
-            // Resolves only when GetSafeZoneNotify sees the two-byte end reply.
-            var zoneIDs = await _getSafeZoneResult.Task;
+            // Resolves only when GetSafeZoneNotify sees the two-byte end reply. If that does not
+            // come within InfoAPITimeOutInSeconds (-1: no limit), the result is null.
+            var zoneTask = _getSafeZoneResult.Task;
+            int timeoutSeconds = _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds;
+            if (timeoutSeconds != -1 && await Task.WhenAny(zoneTask, Task.Delay(TimeSpan.FromSeconds(timeoutSeconds))) != zoneTask)
+            {
+                _getSafeZoneResult = null;
+                _getSafeZoneList = null;
+                return null;
+            }
+            var zoneIDs = await zoneTask;
             return zoneIDs;
         }
 
@@ -1076,7 +1096,11 @@ namespace Jallarel
 
             // The raw bytes are joined as hex digits and then parsed as a decimal number. {0x12,
             // 0x34} gives "1234", which becomes 1234. A byte holding a hex letter makes the parse
-            // fail, and -1 is returned.
+            // fail, and -1 is returned, as it is when no reply comes.
+            if (res == null)
+            {
+                return -1;
+            }
             var hexString = BitConverter.ToString(res).Replace("-", "");
 
             int tempValue;
@@ -1103,7 +1127,11 @@ namespace Jallarel
 
 
             // Parsed the same way as the battery voltage: {0x03, 0x30} gives 330. A hex letter in
-            // any byte gives -1.
+            // any byte gives -1, and so does no reply.
+            if (res == null)
+            {
+                return -1;
+            }
             var hexString = BitConverter.ToString(res).Replace("-", "");
 
             int tempValue;
@@ -1130,7 +1158,11 @@ namespace Jallarel
                 });
 
 
-            // The first reply byte is cast directly to ChargeState.
+            // The first reply byte is cast directly to ChargeState. No reply throws TimeoutException.
+            if (res == null || res.Length == 0)
+            {
+                throw new TimeoutException("The tracker did not answer the charge state read");
+            }
             return (ChargeState)res[0];
         }
 
@@ -1149,8 +1181,8 @@ namespace Jallarel
 
 
 
-            // 0x00 in the first reply byte means the self-test passed.
-            return res[0] == 0x00;
+            // 0x00 in the first reply byte means the self-test passed. No reply means it failed.
+            return res != null && res.Length > 0 && res[0] == 0x00;
 
         }
 
@@ -1413,7 +1445,7 @@ namespace Jallarel
         /// </summary>
         /// <param name="jwtTokenMd5Hash">MD5 hash of the device JWT token (16 bytes)</param>
         /// <returns>True if the factory reset command was successfully sent</returns>
-        public Task<bool> PerformLostModeFactoryReset(ILXTracker tracker, byte[] jwtTokenMd5Hash)
+        public async Task<bool> PerformLostModeFactoryReset(ILXTracker tracker, byte[] jwtTokenMd5Hash)
         {
             // The auth payload must be exactly the 16-byte MD5 digest. Any other length throws
             // before anything is written.
@@ -1422,13 +1454,13 @@ namespace Jallarel
                 throw new ArgumentException("MD5 hash must be exactly 16 bytes long", "jwtTokenMd5Hash");
             }
 
-            var result = AuthCommandFuncTemplate(
+            var result = await AuthCommandFuncTemplate(
                 tracker,
                 RESET_COMMAND.ToByteArray(),
                 _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds,
                 jwtTokenMd5Hash,
                 false);
-            Task.Delay(100);
+            await Task.Delay(100);
             return result;
         }
 

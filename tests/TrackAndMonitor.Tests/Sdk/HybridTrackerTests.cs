@@ -82,5 +82,50 @@ namespace TrackAndMonitor.Tests.Sdk
             _tokenReply = new byte[] { 0x07, 0x04 };
             Assert.Equal("Not Set", (await Hybrid.GetJWTToked(tracker)).Token);
         }
+
+        [Fact]
+        public async Task CommandsTheTrackerLeavesUnansweredGiveTheirFailureValues()
+        {
+            Constants.InfoTimeout = 1;
+            Tracker.Device.Characteristic(TrackerService, Constants.ELTERA_LOT_BARRIS_GET_PARAM_CBC, notify: true);
+            var written = Tracker.Device.OnWrite;
+            // The tracker answers no parameter read, and never ends the zone list.
+            Tracker.Device.OnWrite = (characteristic, value) =>
+            {
+                if (Guid.Parse(characteristic) == Guid.Parse(Constants.ELTERA_LOT_SAFE_CONFIG_CBC) && value[0] != 0x10) written(characteristic, value);
+            };
+            var tracker = await ConnectedTracker();
+
+            Assert.Equal(0, await Hybrid.GetPauseDurationInSeconds(tracker));
+            _tokenReply = new byte[] { 0x07 };
+            Assert.Null(await Hybrid.GetJWTToked(tracker));
+            Assert.Null(await Hybrid.GetSafeZones(tracker).WaitAsync(Wait));
+            Assert.Equal(-1, await Hybrid.GetBatteryVoltage(tracker));
+            Assert.Equal(-1, await Hybrid.GetRailVoltage(tracker));
+            await Assert.ThrowsAsync<TimeoutException>(() => Hybrid.GetChargeStatus(tracker));
+            Assert.False(await Hybrid.AccelerometerSelfTest(tracker));
+        }
+
+        [Fact]
+        public async Task WiFiScanAndHomeWiFiValidationFailWhenTheLinkDrops()
+        {
+            Tracker.Device.Characteristic(TrackerService, Constants.ELTERA_LOT_WIFI_SCAN_CBC, notify: true);
+            var written = Tracker.Device.OnWrite;
+            Tracker.Device.OnWrite = (characteristic, value) =>
+            {
+                written(characteristic, value);
+                if (Guid.Parse(characteristic) == Guid.Parse(Constants.ELTERA_LOT_WIFI_SCAN_CBC))
+                {
+                    // The scan completes, then the tracker drops the link before any result.
+                    Tracker.Device.Notify(characteristic, new byte[] { 0x00 });
+                    Tracker.Device.Disconnect();
+                }
+            };
+            var tracker = await ConnectedTracker();
+
+            Assert.Null(await Hybrid.WiFiScan(tracker).WaitAsync(Wait));
+            await Eventually(() => !tracker.Connected);
+            Assert.False(await Hybrid.ValidateHomeWiFi(tracker));
+        }
     }
 }
