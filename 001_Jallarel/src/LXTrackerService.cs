@@ -725,8 +725,10 @@ namespace Jallarel
             }
 
             WriteDescriptEvent = new AutoResetEvent(false);
-            result &= tracker.Gatt.WriteDescriptor(desc);
-            WriteDescriptEvent.WaitOne();
+            // No callback comes for a write that did not start or a link that drops first, so
+            // the wait ends at the info timeout.
+            var timeout = ConstantsConfig.InfoAPITimeOutInSeconds;
+            result &= tracker.Gatt.WriteDescriptor(desc) && WriteDescriptEvent.WaitOne(timeout == -1 ? Timeout.Infinite : timeout * 1000);
 
             return result;
         }

@@ -267,7 +267,9 @@ namespace Jallarel
             var result = false;
             try
             {
-                var timeout = Task.Delay(TimeSpan.FromSeconds(this.ConstantsConfig.ConnectionTimeOutInSeconds));
+                var timeout = this.ConstantsConfig.ConnectionTimeOutInSeconds != -1
+                                  ? Task.Delay(TimeSpan.FromSeconds(this.ConstantsConfig.ConnectionTimeOutInSeconds))
+                                  : Task.Delay(Timeout.Infinite);
 
                 // A refused native request completes the task with false right away instead of
                 // waiting for the timeout.
@@ -286,6 +288,8 @@ namespace Jallarel
             }
             finally
             {
+                // Joined callers get false if the native call threw.
+                disconnectSource.TrySetResult(false);
                 this._disconnectSourcePool.TryRemove(tracker.Mac, out _);
             }
 

@@ -47,6 +47,8 @@ namespace TrackAndMonitor.Tests.Sdk
             Constants.ConnectTimeout = -1;
             var tracker = await FoundTracker();
             Assert.True(await Sdk.ConnectToTracker(tracker));
+            Assert.True(await Sdk.DisconnectFromTracker(tracker));
+            Assert.False(Tracker.Device.Connected);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using DalroTec;
 using Jallarel;
@@ -44,6 +45,21 @@ namespace TrackAndMonitor.Tests.Sdk
             var pressed = Next<ILXTracker>(handler => Sdk.ButtonPressedFromTracker += handler);
             Tracker.PressButton();
             Assert.Equal(3, (await pressed).ButtonPresses);
+        }
+
+        [Fact]
+        public async Task ButtonPressNotifyFailsWhenTheLinkDropsMeanwhile()
+        {
+            Constants.InfoTimeout = 1;
+            var tracker = await ConnectedTracker();
+            using var busy = new ManualResetEventSlim();
+            // The tracker leaves while the phone is still answering a read, so the descriptor write gets no answer.
+            Tracker.Device.OnRead = _ => { busy.Wait(); Tracker.Device.Disconnect(); };
+            _ = Info.GetButtonPressCount(tracker);
+            var enabling = Task.Run(() => Info.EnableButtonPressNotify(tracker, true));
+            await Task.Delay(200);
+            busy.Set();
+            Assert.False(await enabling.WaitAsync(Wait));
         }
 
         [Fact]
