@@ -406,12 +406,11 @@ namespace Jallarel
         /// Byte form: the content plus a 2-byte CRC is zero-padded to a multiple of 16. The CRC
         /// covers everything except the last two bytes, padding included, and is stored low byte
         /// then high byte at the end. Example: 8+2+8+2 = 20 is padded to 32, with the CRC at
-        /// offsets 30 and 31. commandParameters must not be null here.
+        /// offsets 30 and 31. Null parameters count as empty.
         /// </summary>
         byte[] AuthCommandTempelate(byte[] token, byte[] command, byte[] commandParameters, bool isLxDevice)
         {
-            // A null commandParameters, which is the default of the byte overload caller, throws
-            // here.
+            commandParameters = commandParameters ?? new byte[0];
             var allLength = token.Length + command.Length + commandParameters.Length + 2;
 
             if (allLength % 16 != 0)
@@ -502,33 +501,32 @@ namespace Jallarel
             return isSuccess;
         }
 
-        public Task<bool> PerformFactoryReset(ILXTracker tracker, string token)
+        public async Task<bool> PerformFactoryReset(ILXTracker tracker, string token)
         {
-            var result = AuthCommandFuncTemplate(tracker, RESET_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, token);
-            // The delay task is not awaited, so it has no effect on timing. The command task is
-            // returned directly.
-            Task.Delay(100);
+            var result = await AuthCommandFuncTemplate(tracker, RESET_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, token);
+            // The command's result is returned after a short pause.
+            await Task.Delay(100);
             return result;
         }
 
-        public Task<bool> PerformFactoryReset(ILXTracker tracker)
+        public async Task<bool> PerformFactoryReset(ILXTracker tracker)
         {
-            var result = AuthCommandFuncTemplate(tracker, RESET_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, null);
-            Task.Delay(500);
+            var result = await AuthCommandFuncTemplate(tracker, RESET_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, null);
+            await Task.Delay(500);
             return result;
         }
 
-        public Task<bool> GotoShippingMode(ILXTracker tracker, string token)
+        public async Task<bool> GotoShippingMode(ILXTracker tracker, string token)
         {
-            var result = AuthCommandFuncTemplate(tracker, GOTO_SHIP_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, token);
-            Task.Delay(500);
+            var result = await AuthCommandFuncTemplate(tracker, GOTO_SHIP_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, token);
+            await Task.Delay(500);
             return result;
         }
 
-        public Task<bool> GotoShippingMode(ILXTracker tracker)
+        public async Task<bool> GotoShippingMode(ILXTracker tracker)
         {
-            var result = AuthCommandFuncTemplate(tracker, GOTO_SHIP_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, null);
-            Task.Delay(100);
+            var result = await AuthCommandFuncTemplate(tracker, GOTO_SHIP_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, null);
+            await Task.Delay(100);
             return result;
         }
 
