@@ -367,8 +367,11 @@ namespace Jallarel
         /// </summary>
         public virtual void Dispose()
         {
-            _nativeImplement.DidReadValueFromTracker -= NativeImplement_DidReadValueFromTracker;
-            _nativeImplement.DidWriteValueFromTracker -= NativeImplement_DidWriteValueFromTracker;
+            if (_nativeImplement != null)
+            {
+                _nativeImplement.DidReadValueFromTracker -= NativeImplement_DidReadValueFromTracker;
+                _nativeImplement.DidWriteValueFromTracker -= NativeImplement_DidWriteValueFromTracker;
+            }
             _nativeImplement = null;
             IOScheduler?.Dispose();
             IOScheduler = null;

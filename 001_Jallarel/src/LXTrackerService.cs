@@ -332,7 +332,7 @@ namespace Jallarel
                 {
                     return null;
                 }
-                return _trackersFound.Cast<ILXTracker>().ToList();
+                lock (_trackersFound) return _trackersFound.Cast<ILXTracker>().ToList();
             }
         }
         private BluetoothGattCallbackHandler _gattCallBack;
@@ -488,12 +488,12 @@ namespace Jallarel
         #region Get tracker info
         public LXTracker FindTrackerWithMac(string mac)
         {
-            return _trackersFound.FirstOrDefault(o => o.Mac == mac);
+            lock (_trackersFound) return _trackersFound.FirstOrDefault(o => o.Mac == mac);
         }
 
         public LXTracker FindTrackerWithGatt(BluetoothGatt gatt)
         {
-            return _trackersFound.FirstOrDefault(o => o.Gatt == gatt);
+            lock (_trackersFound) return _trackersFound.FirstOrDefault(o => o.Gatt == gatt);
         }
         #endregion
 
@@ -547,11 +547,14 @@ namespace Jallarel
 
                 if (gatt == null)
                 {
+                    StartScan();
                     return false;
                 }
 
                 if (!gatt.Connect())
                 {
+                    gatt.Close();
+                    StartScan();
                     return false;
                 }
 
@@ -901,7 +904,7 @@ namespace Jallarel
 
                 if (firstDiscovered)
                 {
-                    _trackersFound.Add(trackerFound);
+                    lock (_trackersFound) _trackersFound.Add(trackerFound);
 
                     DidFindTracker(this, trackerFound);
                 }
@@ -934,7 +937,7 @@ namespace Jallarel
                             ErrorFlags = (TrackerErrorFlags)0
                         };
 
-                        _trackersFound.Add(trackerFound);
+                        lock (_trackersFound) _trackersFound.Add(trackerFound);
 
                         DidFindTracker(this, trackerFound);
                     }

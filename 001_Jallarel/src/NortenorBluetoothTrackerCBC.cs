@@ -300,15 +300,15 @@ namespace Jallarel
 			// Each waiter holds the source current at the time it starts. A cancelled source ends
 			// its waiter without a result. The waiter that runs out its delay, or whose source
 			// completes, sets the captured completion source.
+			var processCompletionSource = _wifiScanProcessCompletionSource;
 			Task.Run(async () =>
 			{
 				var _scanTimeoutTask = Task.Delay(TimeSpan.FromSeconds(10));
-				var scanCompletedTask = await Task.WhenAny(_wifiScanProcessCompletionSource.Task, _scanTimeoutTask);
+				var scanCompletedTask = await Task.WhenAny(processCompletionSource.Task, _scanTimeoutTask);
 				if (!scanCompletedTask.IsCanceled)
 				{
-					// If this fires after the scan has already been completed, SetResult throws
-					// inside the background task and the exception goes unobserved.
-					scanCompletedNotification.SetResult(true);
+					// A scan that is already complete stays as it is.
+					scanCompletedNotification.TrySetResult(true);
 				}
 			});
 		}

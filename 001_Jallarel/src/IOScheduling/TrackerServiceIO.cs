@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using DalroTec;
 
 namespace Jallarel.IOScheduling
@@ -89,7 +90,7 @@ namespace Jallarel.IOScheduling
             }
             finally
             {
-                _waitReadResults.TryRemove(uuid, out TaskCompletionSource<byte[]> readResult);
+                _waitReadResults.TryRemove(new KeyValuePair<Guid, TaskCompletionSource<byte[]>>(uuid, apiTask));
             }
         }
         public async Task<int> ReadIntAPITemplate(ILXTracker tracker, string CBCUUID, int dataLength, int timeOutInSecond, string SVCUUID = null)
@@ -161,7 +162,7 @@ namespace Jallarel.IOScheduling
             }
             finally
             {
-                _waitWriteResults.TryRemove(uuid, out TaskCompletionSource<byte[]> writeResult);
+                _waitWriteResults.TryRemove(new KeyValuePair<Guid, TaskCompletionSource<byte[]>>(uuid, apiTask));
             }
         }
 
@@ -223,7 +224,7 @@ namespace Jallarel.IOScheduling
             }
             finally
             {
-                _waitWriteResults.TryRemove(uuid, out TaskCompletionSource<byte[]> writeResult);
+                _waitWriteResults.TryRemove(new KeyValuePair<Guid, TaskCompletionSource<byte[]>>(uuid, apiTask));
             }
         }
 
@@ -282,7 +283,7 @@ namespace Jallarel.IOScheduling
             }
             finally
             {
-                _waitReadResults.TryRemove(uuid, out TaskCompletionSource<byte[]> readResult);
+                _waitReadResults.TryRemove(new KeyValuePair<Guid, TaskCompletionSource<byte[]>>(uuid, apiTask));
             }
         }
     }
