@@ -306,6 +306,7 @@ namespace Jallarel
         private BluetoothAdapter.ILeScanCallback _oldCallback;
 
         private Context _context;
+        private CustomReceiver _receiver;
 
         public AppBluetoothState State
         {
@@ -372,8 +373,8 @@ namespace Jallarel
 
             var filter = new IntentFilter(BluetoothAdapter.ActionStateChanged);
 
-            var receiver = new CustomReceiver(this);
-            _context.RegisterReceiver(receiver, filter);
+            _receiver = new CustomReceiver(this);
+            _context.RegisterReceiver(_receiver, filter);
 
             AuthHelper = new Authentication();
             AuthHelper.AES256 = new AES256Helper();
@@ -751,6 +752,8 @@ namespace Jallarel
             (_gattCallBack as IDisposable)?.Dispose();
             _gattCallBack = null;
             _trackersFound = null;
+            if (_receiver != null) _context.UnregisterReceiver(_receiver);
+            _receiver = null;
         }
         #endregion
         #region BLE helper

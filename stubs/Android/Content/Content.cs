@@ -58,6 +58,14 @@ namespace Android.Content
             return null;
         }
 
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (Receivers)
+            {
+                Receivers.RemoveAll(r => r.Receiver == receiver);
+            }
+        }
+
         public virtual void SendBroadcast(Intent intent)
         {
             if (intent.ComponentType != null)
