@@ -6,7 +6,7 @@ namespace TrackAndMonitor.Interfaces
     public interface IDataEncryptionManager
     {
         void DataEncryptionSetup();
-        string EncryptAes(string data);
+        string EncryptAes(string data, bool fixedIv = false);
         string DecryptAes(string data);
     }
 }

@@ -16,6 +16,7 @@ namespace TrackAndMonitor.Managers
         /// </summary>
         public List<LotTracker> ObservedTrackers { get; private set; }
 
+        private bool _bluetoothWasOff;
 
 
         public BLETrackerManager()
@@ -75,10 +76,16 @@ namespace TrackAndMonitor.Managers
 
         private void OnBluetoothStateChanged(AppBluetoothState state)
         {
-            // A scan is restarted when Bluetooth reports Off.
+            // A scan is restarted when Bluetooth is back on after Off. A stopped scan also reports
+            // PoweredOn, so a start that finds the adapter still off is tried again at the next one.
             if(state == AppBluetoothState.LXBluetoothTrackerStatePoweredOff)
             {
+                _bluetoothWasOff = true;
+            }
+            else if (state == AppBluetoothState.LXBluetoothTrackerStatePoweredOn && _bluetoothWasOff)
+            {
                 StartScanning();
+                _bluetoothWasOff = _trackerService.State != AppBluetoothState.LXBluetoothTrackerStateScanning;
             }
         }
 

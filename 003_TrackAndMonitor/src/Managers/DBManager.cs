@@ -68,9 +68,9 @@ namespace TrackAndMonitor.Managers
         public async Task<int> PurgeOldTelemetryItemsByCount(int count)
         {
             int currentTelementryCount = await database.Table<TelemetryItem>().CountAsync();
-            // If the table holds fewer than count minus 50 rows, Take gets zero or a negative
-            // number and nothing is deleted.
-            var oldItems = await database.Table<TelemetryItem>().OrderBy(item => item.ID).Take((currentTelementryCount + 50) - count).ToListAsync();
+            // If the table holds fewer than count minus 50 rows, Take gets zero and nothing is
+            // deleted.
+            var oldItems = await database.Table<TelemetryItem>().OrderBy(item => item.ID).Take(Math.Max(0, (currentTelementryCount + 50) - count)).ToListAsync();
             var t = await DeleteItemsAsync(oldItems);
             return t;
         }

@@ -39,7 +39,7 @@ namespace TrackAndMonitor.Managers
             return PCLCrypto.WinRTCrypto.CryptographicBuffer.GenerateRandom(lengthInBytes);
         }
 
-        public string EncryptAes(string data)
+        public string EncryptAes(string data, bool fixedIv = false)
         {
             // Lazily reloads the salt if setup has not populated it.
             if(Salt == null)
@@ -47,7 +47,7 @@ namespace TrackAndMonitor.Managers
                 Salt = SecureStorage.Retrieve("SALT_KEY");
             }
 
-            return EncryptAes(data, Salt);
+            return EncryptAes(data, Salt, fixedIv);
         }
 
         public string DecryptAes(string data)
@@ -60,7 +60,7 @@ namespace TrackAndMonitor.Managers
             return DecryptAes(data, Salt);
         }
 
-        private string EncryptAes(String data, byte[] salt)
+        private string EncryptAes(String data, byte[] salt, bool fixedIv)
         {
             // Null or empty input returns null instead of a ciphertext.
             if (data.IsNullOrEmpty())
@@ -80,8 +80,12 @@ namespace TrackAndMonitor.Managers
 
             keyToEncrypt = System.Text.Encoding.UTF8.GetBytes(data);
 
-            // Output is Base64 so it can be stored as text.
-            return Convert.ToBase64String(WinRTCrypto.CryptographicEngine.Encrypt(symetricKey, keyToEncrypt));
+            // Output is Base64 so it can be stored as text. A random IV goes before the ciphertext
+            // as "iv:ciphertext"; with fixedIv, CBC starts from a zero block, so equal text gives
+            // equal output.
+            var iv = fixedIv ? null : WinRTCrypto.CryptographicBuffer.GenerateRandom(16);
+            var cipherText = Convert.ToBase64String(WinRTCrypto.CryptographicEngine.Encrypt(symetricKey, keyToEncrypt, iv));
+            return iv == null ? cipherText : Convert.ToBase64String(iv) + ":" + cipherText;
         }
 
         /// <summary>
@@ -104,10 +108,12 @@ namespace TrackAndMonitor.Managers
 
             var symetricKey = aes.CreateSymmetricKey(aesKey);
 
-            // Throws on input that is not valid Base64.
-            keyToEncrypt = Convert.FromBase64String(data);
+            // Throws on input that is not valid Base64. Text without an "iv:" part was written with
+            // the zero IV.
+            var parts = data.Split(':');
+            keyToEncrypt = Convert.FromBase64String(parts[parts.Length - 1]);
 
-            decryptedKey = WinRTCrypto.CryptographicEngine.Decrypt(symetricKey, keyToEncrypt);
+            decryptedKey = WinRTCrypto.CryptographicEngine.Decrypt(symetricKey, keyToEncrypt, parts.Length > 1 ? Convert.FromBase64String(parts[0]) : null);
 
             return Encoding.UTF8.GetString(decryptedKey, 0, decryptedKey.Length);
         }

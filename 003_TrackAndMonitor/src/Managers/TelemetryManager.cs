@@ -148,7 +148,7 @@ namespace TrackAndMonitor.Managers
                 // Address and payload are both AES-encrypted. The encrypted address is also the
                 // lookup key in GetTelemetryItemCountByTimeAsync, so it has to encrypt the same
                 // way every time.
-                string encryptedAddress = dataEncryptionManager.EncryptAes(address);
+                string encryptedAddress = dataEncryptionManager.EncryptAes(address, fixedIv: true);
                 string serializedData = Newtonsoft.Json.JsonConvert.SerializeObject(item);
                 // Encrypt before saving to DB
                 serializedData = dataEncryptionManager.EncryptAes(serializedData);

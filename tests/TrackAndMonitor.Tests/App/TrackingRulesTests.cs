@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidStub;
+using DalroTec;
 using TrackAndMonitor.Helpers;
 using TrackAndMonitor.Managers;
 using TrackAndMonitor.Managers.Bluetooth;
@@ -27,6 +28,59 @@ namespace TrackAndMonitor.Tests.App
                 new TelemetryItem { ID = 1, AddressHash = "a", MinuteSet = 1 }
             };
             Assert.Equal(new[] { 4, 1, 3 }, db.GetLatestFilteredTelemetryItemsByCount(rows).Select(r => r.ID));
+        }
+
+        [Fact]
+        public async Task APurgeDeletesNothingWhileTheTableIsWellUnderTheLimit()
+        {
+            var db = new DBManager(Path.Combine(Directory.CreateTempSubdirectory("db").FullName, "rows.db3"));
+            for (var i = 0; i < 3; i++)
+                await db.SaveItemAsync(new TelemetryItem { AddressHash = "a", Data = "reading" });
+            Assert.Equal(0, await db.PurgeOldTelemetryItemsByCount(1000));
+            Assert.Equal(3, await db.GetTelemetryCount());
+        }
+
+        [Fact]
+        public void EqualReadingsAreStoredAsDifferentTextThatDecryptsWhileAnAddressEncryptsTheSameEachTime()
+        {
+            if (Phone.Activity == null)
+                Phone.DataDir = Directory.CreateTempSubdirectory("phone").FullName;
+            var encryption = new DataEncryptionManager(new TrackAndMonitor.Droid.Services.SecureStorage());
+            var reading = "{\"Macaddress\":\"11:22:33:44:55:66\",\"Latitude\":-33.86}";
+            var first = encryption.EncryptAes(reading);
+            var second = encryption.EncryptAes(reading);
+            Assert.NotEqual(first.Substring(0, 22), second.Substring(0, 22));
+            Assert.Equal(reading, encryption.DecryptAes(first));
+            Assert.Equal(reading, encryption.DecryptAes(second));
+
+            var address = encryption.EncryptAes("11:22:33:44:55:66", fixedIv: true);
+            Assert.Equal(address, encryption.EncryptAes("11:22:33:44:55:66", fixedIv: true));
+            Assert.Equal("11:22:33:44:55:66", encryption.DecryptAes(address));
+        }
+
+        [Fact]
+        public void TheTrackerManagerScansAgainWhenBluetoothIsBackOnAndAStoppedScanStaysStopped()
+        {
+            Phone.SetBluetooth(true);
+            var manager = new BLETrackerManager();
+            try
+            {
+                manager.StartScanning();
+                Phone.SetBluetooth(false);
+                Phone.Settle();
+                Phone.SetBluetooth(true);
+                Phone.Settle();
+                Assert.Equal(AppBluetoothState.LXBluetoothTrackerStateScanning, Jallarel.CrossJallarel.Current.State);
+                manager.StopScanning();
+                Phone.Settle();
+                Assert.Equal(AppBluetoothState.LXBluetoothTrackerStatePoweredOn, Jallarel.CrossJallarel.Current.State);
+            }
+            finally
+            {
+                Jallarel.CrossJallarel.Dispose();
+                Phone.SetBluetooth(true);
+                Phone.Settle();
+            }
         }
 
         [Fact]
