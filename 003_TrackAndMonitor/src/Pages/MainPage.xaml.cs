@@ -212,8 +212,8 @@ namespace TrackAndMonitor.Pages
                     try
                     {
                         // Only one scan page may be open at a time. The close, cancel and help
-                        // handlers reset this counter to 0, and so does a denied camera permission
-                        // below.
+                        // handlers reset this counter to 0, and so do a denied camera permission
+                        // and a failure below.
                         if (_scanPageCount > 0)
                         {
                             return;
@@ -262,6 +262,8 @@ namespace TrackAndMonitor.Pages
                     }
                     catch (Exception ex)
                     {
+                        _scanPageCount = 0;
+                        ex.Track();
                     }
                 });
             });
@@ -643,6 +645,7 @@ namespace TrackAndMonitor.Pages
             // refusal alert.
             if (_isCameraPermissionPopupshown && status == PermissionStatus.Granted && Device.RuntimePlatform == Device.Android)
             {
+                _isCameraPermissionPopupshown = false;
                 trackAndMonitorWebView.Reload();
             }
 

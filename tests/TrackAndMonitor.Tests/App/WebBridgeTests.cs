@@ -108,6 +108,19 @@ namespace TrackAndMonitor.Tests.App
         }
 
         [Fact]
+        public void AScanThatFailsOnThePagesAnswerLetsTheNextOneOpen()
+        {
+            using var phone = StartOnMainPage();
+            phone.Send("page isSmbUser() maybe");
+            phone.Send("js scanQRCode");
+            phone.WaitFor(@"^page runs: isSmbUser\(\)$");
+            phone.Send("page isSmbUser() false");
+            phone.Send("js scanQRCode");
+            phone.Send("screen");
+            phone.WaitFor("^screen: CodeScanPage$");
+        }
+
+        [Fact]
         public void ScanPageCancelAndHelpTellThePage()
         {
             using var phone = StartOnMainPage();
