@@ -44,7 +44,7 @@ namespace TrackAndMonitor.Helpers
             try
             {
                 string stackTrace = ex.GetBaseException().StackTrace;
-                if (stackTrace.Length > 101)
+                if (stackTrace?.Length > 101)
                 {
                     stackTrace = stackTrace.Substring(0, 100);
                 }

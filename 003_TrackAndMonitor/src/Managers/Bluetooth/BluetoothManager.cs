@@ -44,9 +44,9 @@ namespace TrackAndMonitor.Managers.Bluetooth
 
 
         /// <summary>
-        /// Shared between event handlers running on the thread pool and the pruning loop;
-        /// OnUpdatedTracker and the worker take lock(this) around it, but StartScanning,
-        /// StopScanning, ClearObservedTrackers and GetDevice touch it without the lock.
+        /// Shared between event handlers running on the thread pool and the pruning loop; every
+        /// method here takes lock(this) around it, but callers of ObservedTrackers read it without
+        /// the lock.
         /// </summary>
         internal List<LotTracker> observedTrackers = new List<LotTracker>();
 
@@ -246,13 +246,16 @@ namespace TrackAndMonitor.Managers.Bluetooth
         {
             if (trackerService.State == AppBluetoothState.LXBluetoothTrackerStateScanning)
             {
-                var dev = observedTrackers.FirstOrDefault(o => o.Tracker.Mac == macAddress);
-                if (dev != null && !dev.Tracker.IsDisposed)
+                lock (this)
                 {
-                    return dev.Tracker;
-                }
+                    var dev = observedTrackers.FirstOrDefault(o => o.Tracker.Mac == macAddress);
+                    if (dev != null && !dev.Tracker.IsDisposed)
+                    {
+                        return dev.Tracker;
+                    }
 
-                return null;
+                    return null;
+                }
             }
 
             return null;
@@ -347,7 +350,10 @@ namespace TrackAndMonitor.Managers.Bluetooth
             }
 
             // Clearing first means entries from an earlier scan never carry over.
-            observedTrackers.Clear();
+            lock (this)
+            {
+                observedTrackers.Clear();
+            }
             trackerService.StartScan();
             isBLEScanRunning = true;
         }
@@ -370,7 +376,10 @@ namespace TrackAndMonitor.Managers.Bluetooth
         {
             trackerService.StopScan();
             isBLEScanRunning = false;
-            observedTrackers.Clear();
+            lock (this)
+            {
+                observedTrackers.Clear();
+            }
         }
 
         public async Task RestartScanning()
@@ -414,7 +423,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
 
                 // Splitting "a,b" gives ["a","b"] and Reverse makes it ["b","a"]; a non-empty
                 // string always gives at least one item.
-                IList<string> elteraUuidList = elteraUuidListString.Split(',').ToList();
+                List<string> elteraUuidList = elteraUuidListString.Split(',').ToList();
                 elteraUuidList.Reverse();
 
                 if (elteraUuidList != null && elteraUuidList.Count() >= 1)
@@ -457,7 +466,10 @@ namespace TrackAndMonitor.Managers.Bluetooth
 
         public void ClearObservedTrackers()
         {
-            observedTrackers.Clear();
+            lock (this)
+            {
+                observedTrackers.Clear();
+            }
         }
 
         /// <summary>
