@@ -127,8 +127,9 @@ namespace TrackAndMonitor.Managers
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ex.Track();
             }
         }
 

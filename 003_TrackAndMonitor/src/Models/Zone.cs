@@ -49,8 +49,8 @@ namespace TrackAndMonitor.Models
         }
 
         /// <summary>
-        /// FriendlyName is not copied, so a copy has a null name. Coordinates are assigned to the
-        /// backing fields and raise no change notification, while ZoneId goes through its setter.
+        /// Coordinates are assigned to the backing fields and raise no change notification, while
+        /// ZoneId and FriendlyName go through their setters.
         /// </summary>
         public Zone Copy()
         {
@@ -59,7 +59,8 @@ namespace TrackAndMonitor.Models
                 latitude = this.latitude,
                 longitude = this.longitude,
                 radius = this.radius,
-                ZoneId = this.ZoneId
+                ZoneId = this.ZoneId,
+                FriendlyName = this.FriendlyName
             };
         }
     }

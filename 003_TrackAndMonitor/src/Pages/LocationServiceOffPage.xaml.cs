@@ -31,6 +31,7 @@ namespace TrackAndMonitor.Pages
             // when permission is granted, so it stays up after resumes without it.
             if(LocationServiceManager.IsLocationPermissionGranted().Result)
             {
+                MessagingCenter.Unsubscribe<App>(this, "App Resumed");
                 Navigation.PopAsync();
             }
         }

@@ -89,17 +89,19 @@ namespace TrackAndMonitor.Services
 
                 return response;
             }
-            catch (OperationCanceledException opx)
+            catch (OperationCanceledException opx) when (cancellationToken.IsCancellationRequested)
             {
-                // Cancellation is reported as status 100 with reason "HttpRequestCancelled", so
-                // callers tell it apart by that phrase rather than by an exception.
+                // Cancellation by the caller's token is reported as status 100 with reason
+                // "HttpRequestCancelled", so callers tell it apart by that phrase rather than by an
+                // exception.
                 var httpResponse = new HttpResponseMessage(HttpStatusCode.Continue) { ReasonPhrase = "HttpRequestCancelled" };
                 opx.Track("HTTP METHOD : GET; HTTP URI : " + uriBuilder.Uri.ToString() + "; OperationCanceledException EXCEPTION : " + opx.Message);
                 return httpResponse;
             }
-            catch (TimeoutException tiex)
+            catch (Exception tiex) when (tiex is TimeoutException || tiex is OperationCanceledException)
             {
-                // TimeoutException maps to 408.
+                // A TimeoutException, or the client's own cancellation when its Timeout passes,
+                // maps to 408.
                 var httpResponse = new HttpResponseMessage(HttpStatusCode.RequestTimeout) { ReasonPhrase = "HttpRequestTimeout" };
                 tiex.Track("HTTP METHOD : GET; HTTP URI : " + uriBuilder.Uri.ToString() + "; TimeoutException EXCEPTION : " + tiex.Message);
                 return httpResponse;
@@ -156,14 +158,14 @@ namespace TrackAndMonitor.Services
                 return response;
                
             }
-            catch (OperationCanceledException opx)
+            catch (OperationCanceledException opx) when (cancellationToken.IsCancellationRequested)
             {
                 var httpResponse = new HttpResponseMessage(HttpStatusCode.Continue) { ReasonPhrase = "HttpRequestCancelled" };
                 // Both POST and PUT log as POST, using the raw uriString.
                 opx.Track("HTTP METHOD : POST; HTTP URI : " + uriString + "; OperationCanceledException EXCEPTION : " + opx.Message);
                 return httpResponse;
             }
-            catch (TimeoutException tiex)
+            catch (Exception tiex) when (tiex is TimeoutException || tiex is OperationCanceledException)
             {
                 var httpResponse = new HttpResponseMessage(HttpStatusCode.RequestTimeout) { ReasonPhrase = "HttpRequestTimeout" };
                 tiex.Track("HTTP METHOD : POST; HTTP URI : " + uriString + "; TimeoutException EXCEPTION : " + tiex.Message);
