@@ -11,11 +11,6 @@ namespace TrackAndMonitor.Droid.Receiver
     {
         public override void OnReceive(Context context, Intent intent)
         {
-            // Only results that arrive in the first 15 seconds of a minute are handled; for
-            // example 10:04:12 is handled and 10:04:40 is dropped.
-            if (DateTime.UtcNow.Second > 15)
-                return;
-
             if (intent?.Action == AndroidConstants.INTENT_ACTION_BLE_SCAN_ANDROID_O)
             {
                 if (AppContext.IsLocationCheckRunning)

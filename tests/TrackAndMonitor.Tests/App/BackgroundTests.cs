@@ -13,8 +13,7 @@ namespace TrackAndMonitor.Tests.App
 {
     /// <summary>
     /// The background jobs of the app on the phone stand-in, started as the app starts them and driven by the
-    /// phone's events. API 25 phones scan by callback; from API 26 the scan reaches a receiver only in the first
-    /// 15 seconds of a minute (of the real clock), so those tests wait for one.
+    /// phone's events. API 25 phones scan by callback; from API 26 the scan reaches a receiver by PendingIntent.
     /// </summary>
     public class BackgroundTests
     {
@@ -129,7 +128,7 @@ namespace TrackAndMonitor.Tests.App
                 phone.Send("bluetooth on");
                 phone.Send("time 60");
                 Sync(phone);
-                while (DateTime.UtcNow.Second > 8)
+                while (DateTime.UtcNow.Second < 20 || DateTime.UtcNow.Second > 45) // trackers heard late in a minute count too
                     Thread.Sleep(200);
                 phone.Send(Advert);
                 phone.Send("location -33.86 151.2 12 1.5");
