@@ -17,12 +17,11 @@ namespace TrackAndMonitor.Droid.Receiver
         public override void OnReceive(Context context, Intent intent)
         {
             BackgroundTrackingUtil.Instance.LoadAppPreferences();
-            // While a location check is running, every alarm action is dropped, including the
-            // re-arming of the next alarm, so the chain of alarms is not renewed from here.
+            // While a location check is running, each branch below still re-arms its alarm, so the
+            // chain of alarms goes on, but drops its work until location is turned back on.
             if (AppContext.IsLocationCheckRunning)
             {
                 Analytics.TrackEvent("BGAlarmBroadcastReceiver_GPS_OFF", null);
-                return;
             }
 
             if (intent?.Action == AndroidConstants.INTENT_ACTION_REQ_60MIN_ALARM_ANDROID_O)
@@ -34,8 +33,7 @@ namespace TrackAndMonitor.Droid.Receiver
                     // continues even if the location check below fails.
                     BackgroundTrackingUtil.Instance.EnqueueBLECheckAndroidO(context);
 
-                    // IsLocationCheckRunning is always false at this point because the method
-                    // returned earlier when it was true, so only the location check decides.
+                    // While a location check is running, EnqueueWork drops the scan work.
                     if (BackgroundTrackingUtil.Instance.CheckIfLocationAvailable(context) || AppContext.IsLocationCheckRunning)
                     {
                         Intent alarmIntent = new Intent(context, typeof(RequestLocationUpdatesService));
@@ -52,7 +50,7 @@ namespace TrackAndMonitor.Droid.Receiver
                     // survives a disabled location setting.
                     BackgroundTrackingUtil.Instance.EnqueueLocationAlarmAndroidO(context);
 
-                    if (!BackgroundTrackingUtil.Instance.CheckIfLocationAvailable(context))
+                    if (!BackgroundTrackingUtil.Instance.CheckIfLocationAvailable(context) || AppContext.IsLocationCheckRunning)
                         return;
 
                     if (AppContext.IsNativeFG)

@@ -241,7 +241,7 @@ namespace TrackAndMonitor.Tests.App
         }
 
         [Fact]
-        public void GpsOffInTheBackgroundNotifiesAndHoldsTheAlarmsUntilARebootRestartsThem()
+        public void GpsOffInTheBackgroundNotifiesAndHoldsTheLocationServiceWhileTheAlarmsGoOn()
         {
             using (var backend = PhoneProcess.StartBackend(out var url))
             using (var phone = StartApp(url))
@@ -250,10 +250,11 @@ namespace TrackAndMonitor.Tests.App
                 phone.Send("gps off");
                 phone.WaitFor("^notification 0: Turning off Location Services will disable location updates");
                 phone.Send("time 10");
-                phone.Send("gps on");
-                phone.Send("time 10");
                 phone.Send("screen");
                 Assert.DoesNotContain(UnreadUntil(phone, "^screen: "), line => line.Contains("LocationForegroundService"));
+                phone.Send("gps on");
+                phone.Send("time 10");
+                phone.WaitFor("^foreground service started: LocationForegroundService ");
 
                 phone.Send("broadcast android.intent.action.BOOT_COMPLETED");
                 phone.Send("time 10");
