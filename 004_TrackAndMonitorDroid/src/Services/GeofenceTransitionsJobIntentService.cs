@@ -62,7 +62,7 @@ namespace TrackAndMonitor.Droid.Services
         }
         public void ProcessLocationResult(Android.Locations.Location location)
         {
-            // Runs asynchronously, so OnHandleWork returns before this finishes.
+            // Waited for, so OnHandleWork returns only when this has finished.
             Task.Run(async () =>
             {
                 AppContext.ELotPreferences.IsLocationFromMockProvider = location.IsFromMockProvider;
@@ -113,7 +113,7 @@ namespace TrackAndMonitor.Droid.Services
                         }
                     }
                 }
-            });
+            }).Wait();
         }
     }
 }

@@ -68,12 +68,12 @@ namespace TrackAndMonitor.Droid.Services
                 if (p0.Action == AndroidConstants.INTENT_ACTION_REQ_NETWORK_SEND)
                 {
                     Log.Debug(AndroidConstants.AndroidLogTag, $"HandleWork : REQ_SEND_NETWORK");
-                    // Fire-and-forget: OnHandleWork returns before sending completes, so the job
-                    // can finish while telemetry is still in flight.
+                    // OnHandleWork waits for the send, so the job lasts until telemetry is sent
+                    // and a failure surfaces here.
                     Task.Run(async () =>
                     {
                         await BackgroundTrackingUtil.Instance.SendTelemetry();
-                    });
+                    }).Wait();
                 }
                 else if (p0.Action == AndroidConstants.INTENT_ACTION_REQ_NETWORK_SEND_URGENT)
                 {
@@ -81,7 +81,7 @@ namespace TrackAndMonitor.Droid.Services
                     Task.Run(async () =>
                     {
                         await BackgroundTrackingUtil.Instance.SendTelemetry(true);
-                    });
+                    }).Wait();
                 }
                 else if (p0.Action == AndroidConstants.INTENT_ACTION_REQ_BLE_SCAN_26)
                 {
@@ -91,6 +91,8 @@ namespace TrackAndMonitor.Droid.Services
                 else if (p0.Action == AndroidConstants.INTENT_ACTION_REQ_BLE_SCAN_25)
                 {
                     Log.Debug(AndroidConstants.AndroidLogTag, $"HandleWork : REQ_SCAN_BLE_25");
+                    // An earlier scan of this service instance may have ended and nulled the callback.
+                    BackgroundTrackingUtil.Instance.SetUpBTScanner();
                     BackgroundTrackingUtil.Instance.VerifyAndLaunchBLEScanner25(this);
                 }
                 else if (p0.Action == AndroidConstants.INTENT_ACTION_REPORT_BLE)
