@@ -30,17 +30,16 @@ namespace TrackAndMonitor.Droid.Renderers
                 Control.SetWebViewClient(new CustomWebViewClient(CustomWebView));
                 Control.SetWebChromeClient(new GeoWebChromeClient());
             }
-            if (e.NewElement != null)
-            {
-                Control.AddJavascriptInterface(new JSBridge(this), "jsBridge");
-            }
-
             // Removing JS interface to stop Crash: Bad set of Markers in Remote Objects Table.Please clear App data from App Info.
 
             if (e.OldElement != null)
             {
                 Control.RemoveJavascriptInterface("jsBridge");
                 (e.OldElement as CustomWebView)?.CleanupAction();
+            }
+            if (e.NewElement != null)
+            {
+                Control.AddJavascriptInterface(new JSBridge(this), "jsBridge");
             }
         }
 
@@ -61,7 +60,9 @@ namespace TrackAndMonitor.Droid.Renderers
 
         public override bool ShouldOverrideUrlLoading(Android.Webkit.WebView view, IWebResourceRequest request)
         {
-            _isRedirect = true;
+            // A navigation that starts while a page is still loading is a redirect.
+            if (!_loadingFinished)
+                _isRedirect = true;
             _loadingFinished = false;
 
             return base.ShouldOverrideUrlLoading(view, request);
@@ -99,6 +100,11 @@ namespace TrackAndMonitor.Droid.Renderers
                     await System.Threading.Tasks.Task.Run(() => reset.WaitOne());
                     return response;
                 };
+            }
+            else
+            {
+                // The redirect's page is done; the page it leads to finishes as any other.
+                _isRedirect = false;
             }
         }
 
@@ -226,8 +232,12 @@ namespace TrackAndMonitor.Droid.Renderers
         public override void OnPermissionRequest(PermissionRequest request)
         {
             string[] requestedResources = request.GetResources();
+            // Only the app's own web page (the origin of the web view's source) gets what it asks
+            // for; a request from any other origin is denied.
+            var appUrl = (App.Instance.customWebView?.Source as UrlWebViewSource)?.Url;
 
-            if (requestedResources.Count() > 0)
+            if (requestedResources.Count() > 0 && appUrl != null && Uri.TryCreate(request.Origin?.ToString(), UriKind.Absolute, out var origin)
+                && Uri.Compare(origin, new Uri(appUrl), UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 foreach (var resource in requestedResources)
                 {
@@ -238,6 +248,10 @@ namespace TrackAndMonitor.Droid.Renderers
                 {
                     request.Grant(request.GetResources());
                 });
+            }
+            else
+            {
+                request.Deny();
             }
         }
         public override bool OnConsoleMessage(ConsoleMessage consoleMessage)

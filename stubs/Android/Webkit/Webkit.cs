@@ -109,7 +109,11 @@ namespace Android.Webkit
     {
         public string[] GetResources() => Array.Empty<string>();
 
+        public Android.Net.Uri Origin { get; }
+
         public void Grant(string[] resources) { }
+
+        public void Deny() { }
     }
 
     public class ConsoleMessage : Java.Lang.Object
