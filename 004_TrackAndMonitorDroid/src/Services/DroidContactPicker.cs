@@ -115,12 +115,13 @@ namespace TrackAndMonitor.Droid.Services
                                     PhoneDataKind type = (PhoneDataKind)cp.GetInt(cp.GetColumnIndex(ContactsContract.CommonDataKinds.Phone.InterfaceConsts.Type));
                                     // Converts the phone type into its display label, with the
                                     // custom label column used for custom types.
-                                    con.Label = ContactsContract.CommonDataKinds.Phone.GetTypeLabel(MainActivity.ActivityContext.Resources, type, cp.GetString(cp.GetColumnIndex(ContactsContract.Data.InterfaceConsts.DataAdjustment)));
+                                    con.Label = ContactsContract.CommonDataKinds.Phone.GetTypeLabel(MainActivity.ActivityContext.Resources, type, cp.GetString(cp.GetColumnIndex(ContactsContract.CommonDataKinds.Phone.InterfaceConsts.Label)));
                                     cons.Add(con);
                                 }
                             }
                             while (cp.MoveToNext());
                         }
+                        cp.Close();
 
                         // Find out how many emails they have
                         ICursor ce = MainActivity.ActivityContext.ContentResolver.Query(ContactsContract.CommonDataKinds.Email.ContentUri, null, ContactsContract.Data.InterfaceConsts.ContactId + " = ?", new[] { contactId }, null);
@@ -143,6 +144,7 @@ namespace TrackAndMonitor.Droid.Services
                             }
                             while (ce.MoveToNext());
                         }
+                        ce.Close();
 
                         // A contact with no valid mobile or email still comes back, with an empty
                         // list.
@@ -150,11 +152,13 @@ namespace TrackAndMonitor.Droid.Services
                     }
                     while (cursor.MoveToNext());
 
+                    cursor.Close();
                     return contact;
                 }
                 else
                 {
                     // no results
+                    cursor.Close();
                     return null;
                 }
             }

@@ -13,6 +13,7 @@ namespace Android.Database
         int GetColumnIndex(string columnName);
         string GetString(int columnIndex);
         int GetInt(int columnIndex);
+        void Close();
     }
 
     internal sealed class MatrixCursor : Java.Lang.Object, ICursor
@@ -46,6 +47,8 @@ namespace Android.Database
         public string GetString(int columnIndex) => _rows[_position][columnIndex];
 
         public int GetInt(int columnIndex) => int.TryParse(GetString(columnIndex), out var value) ? value : 0;
+
+        public void Close() { }
 
         private bool Move(int position)
         {

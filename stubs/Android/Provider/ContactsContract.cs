@@ -31,9 +31,6 @@ namespace Android.Provider
             public static class InterfaceConsts
             {
                 public const string ContactId = "contact_id";
-
-                /// <summary>The data row's third column: for a phone number, its custom label.</summary>
-                public const string DataAdjustment = "data3";
             }
         }
 
@@ -47,6 +44,9 @@ namespace Android.Provider
                 {
                     public const string Number = "data1";
                     public const string Type = "data2";
+
+                    /// <summary>The custom label of a phone number.</summary>
+                    public const string Label = "data3";
                 }
 
                 /// <summary>The custom label for a custom type, else the type's name (e.g. "Mobile").</summary>
