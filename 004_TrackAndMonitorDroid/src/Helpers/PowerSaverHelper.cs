@@ -89,8 +89,10 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             if ((int)Build.VERSION.SdkInt < 21) return false;
             IntentFilter intentFilter = new IntentFilter();
-            // Listens only for device-idle changes; the receiver fires when doze starts or ends.
-            intentFilter.AddAction(PowerManager.ActionDeviceIdleModeChanged);
+            // The receiver fires when battery saver is switched on or off, and from API 23 (where
+            // device idle mode exists) also when doze starts or ends.
+            intentFilter.AddAction(PowerManager.ActionPowerSaveModeChanged);
+            if ((int)Build.VERSION.SdkInt >= 23) intentFilter.AddAction(PowerManager.ActionDeviceIdleModeChanged);
             context.RegisterReceiver(receiver, intentFilter);
             return true;
         }

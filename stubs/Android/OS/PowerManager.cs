@@ -17,6 +17,8 @@ namespace Android.OS
     {
         public const string ActionDeviceIdleModeChanged = "android.os.action.DEVICE_IDLE_MODE_CHANGED";
 
+        public const string ActionPowerSaveModeChanged = "android.os.action.POWER_SAVE_MODE_CHANGED";
+
         internal static readonly PowerManager Instance = new PowerManager();
 
         private PowerManager()
