@@ -159,9 +159,9 @@ namespace TrackAndMonitor.Droid.Services
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                //Do nothing
+                e.Track("GeofenceServiceManager RestoreGeoFences Exception");
             }
         }
 

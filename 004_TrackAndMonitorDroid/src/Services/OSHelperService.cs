@@ -111,9 +111,9 @@ namespace TrackAndMonitor.Droid.Services
                     var status = await CrossPermissions.Current.CheckPermissionStatusAsync<PhonePermission>();
                     if (status == PermissionStatus.Granted)
                     {
-                        // ToLower is culture-sensitive, so the text that gets hashed can differ
-                        // between device locales.
-                        deviceImei = Build.Serial.ToLower();
+                        // ToLowerInvariant gives the same text, and so the same hash, in every
+                        // device locale.
+                        deviceImei = Build.Serial.ToLowerInvariant();
                         Android.Util.Log.Debug(AndroidConstants.AndroidLogTag, String.Format("Android SDK Version={0}, MobileID : {1}", Build.VERSION.SdkInt, deviceImei));
                     }
                 }

@@ -51,8 +51,9 @@ namespace TrackAndMonitor.Droid.Services
                 intent.AddFlags(ActivityFlags.NewTask);
                 Android.App.Application.Context.StartActivity(intent);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ex.Track("Open Location Settings Start Activity Exception");
             }
 
         }
