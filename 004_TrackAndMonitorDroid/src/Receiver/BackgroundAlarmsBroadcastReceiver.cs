@@ -102,7 +102,9 @@ namespace TrackAndMonitor.Droid.Receiver
                 // We need to check location every 5 min minimum interval.
                 BackgroundTrackingUtil.Instance.Enqueue5MinutesAlarmForLocationPreAndroidO(context);
                 // This is the pre-O path: the 5-minute alarm re-arms itself and then starts the
-                // location request directly.
+                // location request directly, unless a location check is running.
+                if (AppContext.IsLocationCheckRunning)
+                    return;
                 BackgroundTrackingUtil.Instance.StartBackgroundLocationRequest(context, false);
             }
             else if (intent?.Action == AndroidConstants.INTENT_ACTION_REQ_1MIN_ALARM_PRE_O_BLE)
