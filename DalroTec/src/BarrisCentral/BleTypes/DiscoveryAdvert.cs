@@ -31,7 +31,7 @@ namespace DalroTec.BarrisCentral.BleTypes
 			Revision = RevisionEnum.LX_Discovery;
 			UserEventCount = (int)stream.ReadValue(UserEventBitCount);
 			BleAddress = HexParser.BytesToAddress(stream.ReadBlock(BleAddressBitCount), true);
-			BatteryLevel = (float)(stream.ReadValue(BatteryLevelBitCount) * 100) / ((1 << 4) - 1);
+			BatteryLevel = (float)(stream.ReadValue(BatteryLevelBitCount) * 100) / ((1 << BatteryLevelBitCount) - 1);
 			DeviceType = (DeviceTypeEnum)stream.ReadVariableValue(DeviceTypeFixedBitCount);
 
 			// Tagged fields repeat until a None tag appears or the data runs out. Fields that are

@@ -16,7 +16,7 @@ namespace DalroTec.BarrisCentral.BleTypes
 			Revision = RevisionEnum.LX_GenericData;
 			DataIndex = (int)stream.ReadValue(DataIndexBitCount);
 			BleAddress = HexParser.BytesToAddress(stream.ReadBlock(BleAddressBitCount), true);
-			BatteryLevel = (float)(stream.ReadValue(BatteryLevelBitCount) * 100) / ((1 << 4) - 1);
+			BatteryLevel = (float)(stream.ReadValue(BatteryLevelBitCount) * 100) / ((1 << BatteryLevelBitCount) - 1);
 
 			// Collects elements until TryBuild fails or yields null.
 			while (GenericDataElement.TryBuild(stream, out GenericDataElement dataElement) && dataElement != null)

@@ -28,7 +28,7 @@ namespace DalroTec.BarrisCentral.BleTypes
 			stream.ReadValue(NotifierBitCount);
 			ButtonPressCount = (int)stream.ReadValue(ButtonPressesBitCount);
 			// The 4-bit level is scaled to 0 to 100. For example, 15 gives 100 and 6 gives 40.
-			BatteryLevel = (float)(stream.ReadValue(BatteryLevelBitCount) * 100) / ((1 << 4) - 1);
+			BatteryLevel = (float)(stream.ReadValue(BatteryLevelBitCount) * 100) / ((1 << BatteryLevelBitCount) - 1);
 
 			// Short payloads end after the battery field; the flags and the temperature are each
 			// optional.
