@@ -87,8 +87,7 @@ namespace DalroTec.DorbeviaCentral.BleTypes
                 const ulong QualityResolution = 5;
                 // Air quality uses steps of 5. Raw 20 gives an index of 100, and the 7-bit maximum
                 // of 127 gives 635.
-                ulong q = (ulong)((ulong)raw * QualityResolution);
-                AirQuality_iaq = (int)q;
+                AirQuality_iaq = (int)((ulong)raw * QualityResolution);
             }
 
             stream.ReadValue(1);   // unused bits
