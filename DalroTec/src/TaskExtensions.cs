@@ -38,8 +38,7 @@ namespace DalroTec
 		public static async Task<TOut> MapTo<TIn, TOut>(this Task<TIn> task, Func<TIn, TOut> transform)
 		{
 			var input = await task;
-			var output = transform(input);
-			return output;
+			return transform(input);
 		}
 
 		/// <summary>
