@@ -80,10 +80,10 @@ namespace DalroTec
 		/// </summary>
 		public static async Task<T> TimeExecution<T>(Func<Task<T>> createTaskToTime, Action<TimeSpan> onCompleted)
 		{
-			var w = Stopwatch.StartNew();
+			var stopwatch = Stopwatch.StartNew();
 			var result = await createTaskToTime();
-			w.Stop();
-			onCompleted(w.Elapsed);
+			stopwatch.Stop();
+			onCompleted(stopwatch.Elapsed);
 			return result;
 		}
 	}
