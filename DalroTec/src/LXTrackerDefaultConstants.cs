@@ -21,10 +21,10 @@ namespace DalroTec
             get
             {
                 var serviceuuid = new List<string>();
-                serviceuuid.Add("0000FE00-0000-1000-8000-00805F9B34FB");
-                serviceuuid.Add("00006287-3C17-D293-8E48-14FE2E4DA212");
-                serviceuuid.Add("0000FDD4-0000-1000-8000-00805F9B34FB");
-                serviceuuid.Add("0000FDA4-0000-1000-8000-00805F9B34FB");
+                serviceuuid.Add(ELTERA_LOT_UUID_LX_0);
+                serviceuuid.Add(ELTERA_LOT_UUID_OTA);
+                serviceuuid.Add(ELTERA_LOT_UUID_LX_2);
+                serviceuuid.Add(ELTERA_LOT_UUID_NORTENOR);
                 return serviceuuid;
             }
         }
