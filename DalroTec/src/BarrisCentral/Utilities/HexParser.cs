@@ -141,8 +141,8 @@ namespace DalroTec.BarrisCentral.Utilities
 			var tempList = new List<byte>();
 			// Any text between the 0x tokens is ignored. The regex already limits the digits to
 			// hex, so the null check below cannot fail.
-			var verificationList = Regex.Matches(input, @"0x[0-9A-Fa-f]{2}");
-			foreach (var match in verificationList)
+			var matches = Regex.Matches(input, @"0x[0-9A-Fa-f]{2}");
+			foreach (var match in matches)
 			{
 				var matchString = match.ToString();
 				var highNibble = ConvertCharToByte(matchString[2]);
