@@ -11,7 +11,7 @@ using TrackAndMonitor.Models;
 using TrackAndMonitor.Services;
 using static TrackAndMonitor.Helpers.Constants;
 
-// In the root namespace: TelemetryManager and 004's BackgroundTrackingUtil name RestService without
+// In the root namespace: TelemetryManager and the Droid project's BackgroundTrackingUtil name RestService without
 // importing TrackAndMonitor.Services.
 namespace TrackAndMonitor
 {
