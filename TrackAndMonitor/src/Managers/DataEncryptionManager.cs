@@ -68,8 +68,7 @@ namespace TrackAndMonitor.Managers
                 return null;
             }
 
-            byte[] keyToEncrypt = null;
-            string responseObjectClone = string.Empty;
+            byte[] plainBytes = null;
 
             // The key is derived again on every call, which costs 1000 iterations each time.
             var aesKey = CreateDerivedKey(SYMMETRICKEY, salt);
@@ -78,13 +77,13 @@ namespace TrackAndMonitor.Managers
             var symetricKey = aes.CreateSymmetricKey(aesKey);
 
 
-            keyToEncrypt = System.Text.Encoding.UTF8.GetBytes(data);
+            plainBytes = System.Text.Encoding.UTF8.GetBytes(data);
 
             // Output is Base64 so it can be stored as text. A random IV goes before the ciphertext
             // as "iv:ciphertext"; with fixedIv, CBC starts from a zero block, so equal text gives
             // equal output.
             var iv = fixedIv ? null : WinRTCrypto.CryptographicBuffer.GenerateRandom(16);
-            var cipherText = Convert.ToBase64String(WinRTCrypto.CryptographicEngine.Encrypt(symetricKey, keyToEncrypt, iv));
+            var cipherText = Convert.ToBase64String(WinRTCrypto.CryptographicEngine.Encrypt(symetricKey, plainBytes, iv));
             return iv == null ? cipherText : Convert.ToBase64String(iv) + ":" + cipherText;
         }
 
@@ -99,8 +98,8 @@ namespace TrackAndMonitor.Managers
                 return null;
             }
 
-            byte[] keyToEncrypt = null;
-            byte[] decryptedKey = null;
+            byte[] cipherBytes = null;
+            byte[] plainBytes = null;
 
             var aesKey = CreateDerivedKey(SYMMETRICKEY, salt);
 
@@ -111,11 +110,11 @@ namespace TrackAndMonitor.Managers
             // Throws on input that is not valid Base64. Text without an "iv:" part was written with
             // the zero IV.
             var parts = data.Split(':');
-            keyToEncrypt = Convert.FromBase64String(parts[parts.Length - 1]);
+            cipherBytes = Convert.FromBase64String(parts[parts.Length - 1]);
 
-            decryptedKey = WinRTCrypto.CryptographicEngine.Decrypt(symetricKey, keyToEncrypt, parts.Length > 1 ? Convert.FromBase64String(parts[0]) : null);
+            plainBytes = WinRTCrypto.CryptographicEngine.Decrypt(symetricKey, cipherBytes, parts.Length > 1 ? Convert.FromBase64String(parts[0]) : null);
 
-            return Encoding.UTF8.GetString(decryptedKey, 0, decryptedKey.Length);
+            return Encoding.UTF8.GetString(plainBytes, 0, plainBytes.Length);
         }
 
         /// <summary>
