@@ -36,8 +36,8 @@ namespace TrackAndMonitor.Managers
         {
             // Counts only readings for this address newer than the window: 60 seconds when
             // IsNativeFG is true, otherwise BLEScanBufferTimeInSeconds.
-            double twiceBufferSeconds = AppContext.IsNativeFG == true ? 60 : AppContext.ELotPreferences.BLEScanBufferTimeInSeconds;
-            DateTime incomingBufferTime = DateTime.UtcNow.AddSeconds(-twiceBufferSeconds);
+            double bufferSeconds = AppContext.IsNativeFG == true ? 60 : AppContext.ELotPreferences.BLEScanBufferTimeInSeconds;
+            DateTime incomingBufferTime = DateTime.UtcNow.AddSeconds(-bufferSeconds);
 
             return database.Table<TelemetryItem>().Where(item => item.AddressHash.Equals(addressHash) && item.UtcTimeStamp > incomingBufferTime).CountAsync();
         }
@@ -71,8 +71,7 @@ namespace TrackAndMonitor.Managers
             // If the table holds fewer than count minus 50 rows, Take gets zero and nothing is
             // deleted.
             var oldItems = await database.Table<TelemetryItem>().OrderBy(item => item.ID).Take(Math.Max(0, (currentTelementryCount + 50) - count)).ToListAsync();
-            var t = await DeleteItemsAsync(oldItems);
-            return t;
+            return await DeleteItemsAsync(oldItems);
         }
 
         public Task<List<TelemetryItem>> GetTelemetryItemsAsync()
@@ -324,8 +323,7 @@ namespace TrackAndMonitor.Managers
         }
         public async Task<IList<ZoneGeofence>> GetGeoFencedZonesAsync()
         {
-            var existingGeoFences = await database.Table<ZoneGeofence>().ToListAsync();
-            return existingGeoFences;
+            return await database.Table<ZoneGeofence>().ToListAsync();
         }
         #endregion
     }
