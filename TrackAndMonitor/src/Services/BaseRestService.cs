@@ -56,12 +56,12 @@ namespace TrackAndMonitor.Services
 
             // A new client and native handler per request, disposed in finally, so no header state
             // carries over between calls.
-            var constHttpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+            var httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
 
             try
             {
-                constHttpClient.Timeout = TimeSpan.FromSeconds(timeoutSeconds);
-                constHttpClient.DefaultRequestHeaders.Clear();
+                httpClient.Timeout = TimeSpan.FromSeconds(timeoutSeconds);
+                httpClient.DefaultRequestHeaders.Clear();
 
                 if (DeviceInfo.Platform == DevicePlatform.Android)
                 {
@@ -77,15 +77,15 @@ namespace TrackAndMonitor.Services
                 request.Headers.Add("Accept", "application/json");
                 if (headerParams != null)
                 {
-                    foreach (KeyValuePair<string, string> dic in headerParams)
+                    foreach (KeyValuePair<string, string> header in headerParams)
                     {
                         // Headers.Add throws on a duplicate or invalid name, which the general
                         // catch turns into a 500 response.
-                        request.Headers.Add(dic.Key, dic.Value);
+                        request.Headers.Add(header.Key, header.Value);
                     }
                 }
 
-                var response = await constHttpClient.SendAsync(request, cancellationToken);
+                var response = await httpClient.SendAsync(request, cancellationToken);
 
                 return response;
             }
@@ -114,7 +114,7 @@ namespace TrackAndMonitor.Services
             }
             finally
             {
-                constHttpClient?.Dispose();
+                httpClient?.Dispose();
             }
 
         }
@@ -138,21 +138,21 @@ namespace TrackAndMonitor.Services
             // The body is serialized before the try, so a serialization failure throws to the
             // caller instead of becoming a 500 response.
             var itemAsJson = JsonConvert.SerializeObject(itemToPost);
-            var HttpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+            var httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
             var httpContent = new StringContent(itemAsJson, Encoding.UTF8, "application/json");
             var request = new HttpRequestMessage() { RequestUri = uriBuilder.Uri, Method = (putMethod) ? HttpMethod.Put : HttpMethod.Post };            
 
             try
             {
-                HttpClient.Timeout = TimeSpan.FromSeconds((double)timeoutSeconds);
-                HttpClient.DefaultRequestHeaders.Clear();
+                httpClient.Timeout = TimeSpan.FromSeconds((double)timeoutSeconds);
+                httpClient.DefaultRequestHeaders.Clear();
                 request.Headers.Add("Accept", "application/json");
                 
                 
                 
                 request.Content = httpContent;  
                 await PrintRequest(request);
-                var response = await HttpClient.SendAsync(request, cancellationToken); 
+                var response = await httpClient.SendAsync(request, cancellationToken); 
                 // Reads the response body once before returning it.
                 await PrintResponse(response);
                 return response;
@@ -179,7 +179,7 @@ namespace TrackAndMonitor.Services
             }
             finally
             {
-                HttpClient?.Dispose();                
+                httpClient?.Dispose();                
             }
         
         }
