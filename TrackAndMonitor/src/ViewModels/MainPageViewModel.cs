@@ -90,8 +90,7 @@ namespace TrackAndMonitor.ViewModels
         {
             // Joins the default UUID list with commas, e.g. two entries become "a,b", and writes
             // the same string to both settings stores.
-            var data = Helpers.Settings.UUIDDefaultList;
-            var serviceUUIDFilter = string.Join(",", data);
+            var serviceUUIDFilter = string.Join(",", Helpers.Settings.UUIDDefaultList);
             Helpers.PersistentSettings.UuidFilterList = serviceUUIDFilter;
             AppContext.ELotPreferences.UuidFilterList = serviceUUIDFilter;
         }
