@@ -380,8 +380,7 @@ namespace TrackAndMonitor.Pages
             }
 
             // Platforms other than iOS and Android get null, so they are never prompted.
-            var latestVersion = (Device.RuntimePlatform == Device.iOS) ? info.version_ios : (Device.RuntimePlatform == Device.Android) ? info.version_android : null;
-            return latestVersion;
+            return (Device.RuntimePlatform == Device.iOS) ? info.version_ios : (Device.RuntimePlatform == Device.Android) ? info.version_android : null;
         }
 
         private async Task ComplianceDeclaration()

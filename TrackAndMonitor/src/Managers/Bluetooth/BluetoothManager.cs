@@ -265,8 +265,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
         {            
             if (detectedTracker != null)
             {
-                bool authenticated = await trackerInfoService.AuthenticateTracker(detectedTracker);
-                return authenticated;
+                return await trackerInfoService.AuthenticateTracker(detectedTracker);
             }
 
             return false;
