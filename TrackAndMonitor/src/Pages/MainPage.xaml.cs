@@ -237,11 +237,11 @@ namespace TrackAndMonitor.Pages
                                 var msg = Device.RuntimePlatform == Device.Android ? "Camera access is required to scan QR codes." : "To scan, provide camera access via Settings";
                                 // With a null accept button, "Ok" is the cancel button, so
                                 // pressing it returns false and opens the app settings.
-                                var userPresseOk = await DisplayAlert("Camera Permissions Required", msg, null, "Ok");
+                                var accepted = await DisplayAlert("Camera Permissions Required", msg, null, "Ok");
                                 // OnAppResumed reads this flag to reload the web view once the
                                 // user comes back from settings with the camera granted.
                                 _isCameraPermissionPopupshown = true;
-                                if (!userPresseOk) 
+                                if (!accepted) 
                                 {
                                     // User refused the permission opening the app settings
                                     DependencyService.Get<IPhoneSettings>().OpenAppSettings();
