@@ -13,7 +13,7 @@ namespace Jallarel
         /// With PublicationOnly, a race on first access can build several instances, but only one
         /// is ever returned.
         /// </summary>
-        private static Lazy<ILXTrackerBasicService> Implementation = new Lazy<ILXTrackerBasicService>(CreateTEditor, System.Threading.LazyThreadSafetyMode.PublicationOnly);
+        private static Lazy<ILXTrackerBasicService> Implementation = new Lazy<ILXTrackerBasicService>(CreateImplementation, System.Threading.LazyThreadSafetyMode.PublicationOnly);
 
         /// <summary>
         /// Gets the current.
@@ -31,7 +31,7 @@ namespace Jallarel
             }
         }
 
-        private static ILXTrackerBasicService CreateTEditor()
+        private static ILXTrackerBasicService CreateImplementation()
         {
             return new Jallarel.ServiceAdpterBasic();
         }
@@ -52,7 +52,7 @@ namespace Jallarel
             {
                 Implementation.Value.Dispose();
                 Implementation = new Lazy<ILXTrackerBasicService>(
-                    CreateTEditor,
+                    CreateImplementation,
                     System.Threading.LazyThreadSafetyMode.PublicationOnly);
             }
         }
