@@ -25,11 +25,11 @@ namespace Jallarel
     {
         public int MaxCharacteristicWriteLength { get; private set; } = 20;
 
-        private class CustomReceiver : BroadcastReceiver
+        private class BluetoothStateReceiver : BroadcastReceiver
         {
             private WeakReference<LXTrackerService> _service;
 
-            public CustomReceiver(LXTrackerService service)
+            public BluetoothStateReceiver(LXTrackerService service)
             {
                 _service = new WeakReference<LXTrackerService>(service);
             }
@@ -306,7 +306,7 @@ namespace Jallarel
         private BluetoothAdapter.ILeScanCallback _oldCallback;
 
         private Context _context;
-        private CustomReceiver _receiver;
+        private BluetoothStateReceiver _receiver;
 
         public AppBluetoothState State
         {
@@ -373,7 +373,7 @@ namespace Jallarel
 
             var filter = new IntentFilter(BluetoothAdapter.ActionStateChanged);
 
-            _receiver = new CustomReceiver(this);
+            _receiver = new BluetoothStateReceiver(this);
             _context.RegisterReceiver(_receiver, filter);
 
             AuthHelper = new Authentication();
