@@ -947,7 +947,7 @@ namespace Jallarel
                          tokenDetails.Length = 0;
                          // A short reply means no token. Status 0x04 means the token is not set;
                          // any other status is reported as an error.
-                         tokenDetails.Token = res[1] == 0x04 ? "Not Set" : "Error";
+                         tokenDetails.Token = res[1] == API_STATUS_TOKEN_NOT_SET ? "Not Set" : "Error";
                      }
                      
 
@@ -1250,7 +1250,7 @@ namespace Jallarel
                     return _io.WriteAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_PROGRAM_CBC,
-                                    new byte[] { 0x01 },
+                                    new byte[] { WIFI_PROGRAM_START },
                                     1,
                                     _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds,
                                     true);
@@ -1264,7 +1264,7 @@ namespace Jallarel
                     return _io.WriteAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_PROGRAM_CBC,
-                                    new byte[] { 0x00 },
+                                    new byte[] { WIFI_PROGRAM_RESET },
                                     1,
                                     _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds,
                                     true);
@@ -1451,7 +1451,7 @@ namespace Jallarel
             // before anything is written.
             if (jwtTokenMd5Hash.Length != 16)
             {
-                throw new ArgumentException("MD5 hash must be exactly 16 bytes long", "jwtTokenMd5Hash");
+                throw new ArgumentException("MD5 hash must be exactly 16 bytes long", nameof(jwtTokenMd5Hash));
             }
 
             var result = await AuthCommandFuncTemplate(

@@ -37,7 +37,7 @@ namespace Jallarel
             public override void OnReceive(Context context, Intent intent)
             {
                 String action = intent.Action;
-                if (action == "android.bluetooth.adapter.action.STATE_CHANGED" && _service.TryGetTarget(out var serv))
+                if (action == BluetoothAdapter.ActionStateChanged && _service.TryGetTarget(out var serv))
                 {
                     var state = (State)intent.GetIntExtra(BluetoothAdapter.ExtraState, int.MinValue);
                     switch (state)
@@ -537,7 +537,7 @@ namespace Jallarel
                     _gattCallBack = new BluetoothGattCallbackHandler(this);
                 }
 
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     gatt = lxTracker.Device.ConnectGatt(_context, false, _gattCallBack, BluetoothTransports.Le, ScanSettingsPhy.AllSupported);
                 }
@@ -937,7 +937,7 @@ namespace Jallarel
                             Device = device,
                             ReceivedAdvertismentCount = 1,
                             Rssi = rssi,
-                            ErrorFlags = (TrackerErrorFlags)0
+                            ErrorFlags = TrackerErrorFlags.None
                         };
 
                         lock (_trackersFound) _trackersFound.Add(trackerFound);
@@ -948,7 +948,7 @@ namespace Jallarel
                     {
                         trackerFound.TrackerServiceUUID = serviceUUID;
                         trackerFound.Rssi = rssi;
-                        trackerFound.ErrorFlags = (TrackerErrorFlags)0;
+                        trackerFound.ErrorFlags = TrackerErrorFlags.None;
                         trackerFound.ReceivedAdvertismentCount += 1;
 
                         DidUpdateTracker(this, trackerFound);
