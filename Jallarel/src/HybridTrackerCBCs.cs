@@ -194,9 +194,9 @@ namespace Jallarel
             var wifiScanResults = new List<WiFiGateway>();
 
             return await IOScheduler.RunIoSequence(
-                async (_io) =>
+                async (io) =>
                 {
-                    res = await _io.WriteAPITemplate(
+                    res = await io.WriteAPITemplate(
                         tracker,
                         _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC,
                         WIFI_SCAN_COMMAND.ToByteArray(),
@@ -236,7 +236,7 @@ namespace Jallarel
                     // null.
                     while (true)
                     {
-                        byte[] notiBytes = await _io.ReadBytesAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
+                        byte[] notiBytes = await io.ReadBytesAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
                         if (notiBytes != null)
                         {
                             if (notiBytes.Length == 1 && notiBytes[0] == 0xFF)
@@ -267,9 +267,9 @@ namespace Jallarel
 
 
             var res = await IOScheduler.RunIoSequence(
-                async (_io) =>
+                async (io) =>
                 {
-                    var notiBytes = await _io.WriteWithNotifyAPITemplate(
+                    var notiBytes = await io.WriteWithNotifyAPITemplate(
                     tracker,
                     _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC,
                     SAFE_SCAN_COMMAND.ToByteArray(),
@@ -296,9 +296,9 @@ namespace Jallarel
 
 
             var res = await IOScheduler.RunIoSequence(
-                async (_io) =>
+                async (io) =>
                 {
-                    var notiBytes = await _io.WriteWithNotifyAPITemplate(
+                    var notiBytes = await io.WriteWithNotifyAPITemplate(
                     tracker,
                     _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC,
                     HOME_SCAN_COMMAND.ToByteArray(),
@@ -328,9 +328,9 @@ namespace Jallarel
             var param = new byte[] { (byte)action };
 
             return IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteAPITemplate(
+                    return io.WriteAPITemplate(
                     tracker,
                     _nativeImplement.ConstantsConfig.ELTERA_LOT_ACTION_STATE_CBC,
                     param,
@@ -346,9 +346,9 @@ namespace Jallarel
             
 
             byte[] data = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.ReadBytesAPITemplate(
+                    return io.ReadBytesAPITemplate(
                     tracker,
                     _nativeImplement.ConstantsConfig.ELTERA_LOT_ACTION_STATE_CBC,
                     _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
@@ -557,9 +557,9 @@ namespace Jallarel
 
 
             var res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                      tracker,
                                      _nativeImplement.ConstantsConfig.ELTERA_LOT_SAFE_CONFIG_CBC,
                                      commandBytes,
@@ -653,12 +653,12 @@ namespace Jallarel
 
 
             var res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
                     // Validation uses a fixed 70-second timeout instead of
                     // InfoAPITimeOutInSeconds, because the tracker must try to join the network
                     // before it replies.
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                      tracker,
                                      _nativeImplement.ConstantsConfig.ELTERA_LOT_SAFE_CONFIG_CBC,
                                      commandBytes,
@@ -729,10 +729,10 @@ namespace Jallarel
             _getSafeZoneList = new List<string>();
 
             res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
                     
-                    return _io.WriteAPITemplate(
+                    return io.WriteAPITemplate(
                                      tracker,
                                      _nativeImplement.ConstantsConfig.ELTERA_LOT_SAFE_CONFIG_CBC,
                                      new byte[] { ZONE_GET_COMMAND },
@@ -1083,9 +1083,9 @@ namespace Jallarel
         {
 
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_BATTER_VOLTAGE },
@@ -1115,9 +1115,9 @@ namespace Jallarel
         {
             
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_RAIL_VOLTAGE },
@@ -1148,9 +1148,9 @@ namespace Jallarel
 
 
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_CHARGE_STATE },
@@ -1170,9 +1170,9 @@ namespace Jallarel
         {
 
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_ACCELEROMETER_TEST },
@@ -1190,9 +1190,9 @@ namespace Jallarel
         {
 
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_ESP_VERSION },
@@ -1219,9 +1219,9 @@ namespace Jallarel
         {
 
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_ESP_MAC },
@@ -1243,11 +1243,11 @@ namespace Jallarel
         {
 
             return IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
                     // 0x01 starts the WiFi programming mode (WIFI_PROGRAM_START). 0x00 below
                     // resets it (WIFI_PROGRAM_RESET).
-                    return _io.WriteAPITemplate(
+                    return io.WriteAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_PROGRAM_CBC,
                                     new byte[] { WIFI_PROGRAM_START },
@@ -1259,9 +1259,9 @@ namespace Jallarel
         public Task<bool> WiFiProgramReset(ILXTracker tracker)
         {
             return IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteAPITemplate(
+                    return io.WriteAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_PROGRAM_CBC,
                                     new byte[] { WIFI_PROGRAM_RESET },
