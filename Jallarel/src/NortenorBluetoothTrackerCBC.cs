@@ -190,7 +190,7 @@ namespace Jallarel
 					_nativeImplement.ConstantsConfig.CATM1_NORTENOR_MODEL_NUMBER_INFO_CBC,
 					_nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds,
 					_nativeImplement.ConstantsConfig.CATM1_NORTENOR_DEVICE_INFO_SVC_UUID);
-				var _modelNumber = modelNumber == null
+				var modelNumberStr = modelNumber == null
 					? "N/A"
 					: Encoding.UTF8.GetString(modelNumber, 0, modelNumber.Length);
 
@@ -226,7 +226,7 @@ namespace Jallarel
 					? "N/A"
 					: Encoding.UTF8.GetString(softV, 0, softV.Length);
 
-                return new DeviceInformation(hardwareVersion, serialNumberStr, manufacturerName, _modelNumber, firmware, softwareVersion);
+                return new DeviceInformation(hardwareVersion, serialNumberStr, manufacturerName, modelNumberStr, firmware, softwareVersion);
             });
 			if (deviceInfoCache != null)
 			{
@@ -303,8 +303,8 @@ namespace Jallarel
 			var processCompletionSource = _wifiScanProcessCompletionSource;
 			Task.Run(async () =>
 			{
-				var _scanTimeoutTask = Task.Delay(TimeSpan.FromSeconds(10));
-				var scanCompletedTask = await Task.WhenAny(processCompletionSource.Task, _scanTimeoutTask);
+				var scanTimeoutTask = Task.Delay(TimeSpan.FromSeconds(10));
+				var scanCompletedTask = await Task.WhenAny(processCompletionSource.Task, scanTimeoutTask);
 				if (!scanCompletedTask.IsCanceled)
 				{
 					// A scan that is already complete stays as it is.
