@@ -201,8 +201,7 @@ namespace Jallarel
                     throw new TimeoutException("Did not receive a notification for the status characteristic within the timeout period");
                 }
 
-                var notificationValue = await statusCharacteristicNotificationCompletionSource.Task;
-                return notificationValue;
+                return await statusCharacteristicNotificationCompletionSource.Task;
             }
             finally
             {
@@ -281,7 +280,7 @@ namespace Jallarel
             ILXTracker tracker,
             StatusType histogramType)
         {
-            var histogram = await IOScheduler.RunIoSequence(async (io) =>
+            return await IOScheduler.RunIoSequence(async (io) =>
             {
                 // The waiter is created before the write because the read handler only completes a
                 // source that already exists. A notification that arrived before this point would
@@ -328,8 +327,6 @@ namespace Jallarel
 
                 return histogram;
             });
-
-            return histogram;
         }
 
         private static async Task<StatusReadResult> ReadStatusCharacteristicFromIO(ITrackerServiceIO io, ILXTrackerConstants config, ILXTracker tracker)

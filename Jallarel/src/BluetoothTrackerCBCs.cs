@@ -107,8 +107,7 @@ namespace Jallarel
                     _buzzerTuneSurpressNotify = true;
                     // The tune is a single byte. Suppression stops the read result from reaching
                     // the tune callback.
-                    var buzzerTune = await io.ReadIntAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_BUZZERTUNE_CBC, 1, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
-                    return buzzerTune;
+                    return await io.ReadIntAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_BUZZERTUNE_CBC, 1, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
                 }
                 finally
                 {
@@ -127,8 +126,7 @@ namespace Jallarel
                     // BitConverter.GetBytes gives 4 bytes in machine byte order, and only the
                     // first is sent. On a little-endian device, tune 3 gives {03,00,00,00}, which
                     // is written as 03, so values above 255 are truncated.
-                    var isWriteSuccess = await io.WriteAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_BUZZERTUNE_CBC, BitConverter.GetBytes(tune), 1, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, true);
-                    return isWriteSuccess;
+                    return await io.WriteAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_BUZZERTUNE_CBC, BitConverter.GetBytes(tune), 1, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, true);
                 }
                 finally
                 {
@@ -166,8 +164,7 @@ namespace Jallarel
                 // sequences, so other scheduled calls may run in this gap.
                 await Task.Delay(500);
 
-                var isTuneSet = await SetBuzzerTune(tracker, tune);
-                return isTuneSet;
+                return await SetBuzzerTune(tracker, tune);
             }
 
             return false;
@@ -366,8 +363,7 @@ namespace Jallarel
 
         public async Task<short> GetPatchVersion(ILXTracker tracker)
         {
-            var patchVersionValue = await ReadInt16StatusValue(tracker, StatusType.DevicePropPatchVersion);
-            return patchVersionValue;
+            return await ReadInt16StatusValue(tracker, StatusType.DevicePropPatchVersion);
         }
 
         public async Task<string> GetAuthenticatedToken(ILXTracker tracker)
@@ -451,9 +447,8 @@ namespace Jallarel
 
                 var input = encryptedCommand.ToByteArray();
                 
-                var result = await IOScheduler.RunIoSequence<bool>(io =>
+                return await IOScheduler.RunIoSequence<bool>(io =>
                     io.WriteAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_SECURECOMMAND_CBC, input, input.Length, timeOutInSecond, withResponse));
-                return result;
             }
             return false;
         }
@@ -476,9 +471,8 @@ namespace Jallarel
                 if (encryptedCommand.Length % 16 != 0)
                     return false;
 
-                var result = await IOScheduler.RunIoSequence<bool>(io =>
+                return await IOScheduler.RunIoSequence<bool>(io =>
                     io.WriteAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_SECURECOMMAND_CBC, encryptedCommand, encryptedCommand.Length, timeOutInSecond, withResponse));
-                return result;
             }
             return false;
         }
@@ -490,15 +484,13 @@ namespace Jallarel
         public async Task<bool> GoToOTAMode(ILXTracker tracker, string token)
         {
             await EnsurePreOtaChecksPass(tracker);
-            var isSuccess = await AuthCommandFuncTemplate(tracker, GOTO_OTA_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, token);
-            return isSuccess;
+            return await AuthCommandFuncTemplate(tracker, GOTO_OTA_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, token);
         }
 
         public async Task<bool> GoToOTAMode(ILXTracker tracker)
         {
             await EnsurePreOtaChecksPass(tracker);
-            var isSuccess = await AuthCommandFuncTemplate(tracker, GOTO_OTA_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, null);
-            return isSuccess;
+            return await AuthCommandFuncTemplate(tracker, GOTO_OTA_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, null, false, null);
         }
 
         public async Task<bool> PerformFactoryReset(ILXTracker tracker, string token)
@@ -540,16 +532,14 @@ namespace Jallarel
             // then "000000", for 16 characters. Example: duration 60, channel 2 gives "3C000000" +
             // "02" + "000000".
             string commandParameter = BytesHelper.ToLittleEndian(duration, 4) + "0" + channelByte + "000000";
-            var result = AuthCommandFuncTemplate(tracker, REGULATORY_TEST_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, commandParameter, false, token);
-            return result;
+            return AuthCommandFuncTemplate(tracker, REGULATORY_TEST_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, commandParameter, false, token);
         }
 
         public Task<bool> StartRegulatoryTesting(ILXTracker tracker, int duration, RegulatoryTestingChannel channel)
         {
             string channelByte = ((byte)channel).ToString();
             string commandParameter = BytesHelper.ToLittleEndian(duration, 4) + "0" + channelByte + "000000";
-            var result = AuthCommandFuncTemplate(tracker, REGULATORY_TEST_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, commandParameter, false);
-            return result;
+            return AuthCommandFuncTemplate(tracker, REGULATORY_TEST_COMMAND, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds, commandParameter, false);
         }
 
 

@@ -219,8 +219,7 @@ namespace Jallarel
                     // Check if timeout occurred
                     if (completedTask == timeoutTask)
                     {
-                        string error = $"WiFi scan did not complete within the {timeoutSeconds} second timeout period";
-                        throw new TimeoutException(error);
+                        throw new TimeoutException($"WiFi scan did not complete within the {timeoutSeconds} second timeout period");
                     }
                     
                     res = wifiScanCompletionSource.Task.Result;
@@ -266,7 +265,7 @@ namespace Jallarel
         {
 
 
-            var res = await IOScheduler.RunIoSequence(
+            return await IOScheduler.RunIoSequence(
                 async (io) =>
                 {
                     var notiBytes = await io.WriteWithNotifyAPITemplate(
@@ -287,15 +286,13 @@ namespace Jallarel
                     return SafeScanResult.None;
                 });
 
-            return res;
-
         }
 
         public async Task<SafeScanResult> HomeScan(ILXTracker tracker)
         {
 
 
-            var res = await IOScheduler.RunIoSequence(
+            return await IOScheduler.RunIoSequence(
                 async (io) =>
                 {
                     var notiBytes = await io.WriteWithNotifyAPITemplate(
@@ -312,8 +309,6 @@ namespace Jallarel
 
                     return SafeScanResult.None;
                 });
-
-            return res;
 
         }
 
@@ -758,8 +753,7 @@ namespace Jallarel
                 _getSafeZoneList = null;
                 return null;
             }
-            var zoneIDs = await zoneTask;
-            return zoneIDs;
+            return await zoneTask;
         }
 
 

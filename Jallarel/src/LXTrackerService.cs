@@ -627,9 +627,7 @@ namespace Jallarel
                 return null;
             }
 
-            var targetCbc = targetSvc.Characteristics.FirstOrDefault(o => o.Uuid.Equals(UUID.FromString(cbcUUID)));
-
-            return targetCbc;
+            return targetSvc.Characteristics.FirstOrDefault(o => o.Uuid.Equals(UUID.FromString(cbcUUID)));
         }
 
         // Read value of characteristic
@@ -824,9 +822,7 @@ namespace Jallarel
                 return false;
             }
 
-            var matchedCount = ConstantsConfig.ELTERA_LOT_UUID.Select(o => o.ToUpper()).Intersect(uuids).Count();
-            
-            return matchedCount > 0;
+            return ConstantsConfig.ELTERA_LOT_UUID.Select(o => o.ToUpper()).Intersect(uuids).Count() > 0;
         }
 
         private void DeviceFound(BluetoothDevice device, int rssi, byte[] advBytes, IEnumerable<UUID> services)

@@ -46,11 +46,10 @@ namespace Jallarel
 						_nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
 					// Only the low byte of the tune is sent, so values above 255 wrap. For
 					// example, 257 sends 1.
-					var result = await io.WriteAPITemplate(tracker,
+					return await io.WriteAPITemplate(tracker,
 						_nativeImplement.ConstantsConfig.ELTERA_LOT_BUZZERTUNE_CBC,
 						BitConverter.GetBytes(tune), 1,
 						_nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
-					return result;
 				}
 				finally
 				{
@@ -68,12 +67,11 @@ namespace Jallarel
 			{
 				try
 				{
-					var result = await io.WriteAPITemplate(tracker,
+					return await io.WriteAPITemplate(tracker,
 						_nativeImplement.ConstantsConfig.CATM1_NORTENOR_FORCE_CHECK_IN_CBC,
 						BitConverter.GetBytes(checkIn),
 						1,
 						_nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
-					return result;
 				}
 				catch (Exception)
 				{
@@ -134,10 +132,9 @@ namespace Jallarel
 		{
 			var imeiBytes = await IOScheduler.RunIoSequence(async (io) =>
 			{
-				var data = await io.ReadBytesAPITemplate(tracker,
+				return await io.ReadBytesAPITemplate(tracker,
 					_nativeImplement.ConstantsConfig.CATM1_NORTENOR_IMEI_CBC,
 					_nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
-				return data;
 			});
 			// A null read, caused by a disconnect, a timeout or a failure, gives a null IMEI
 			// rather than an empty string.

@@ -80,8 +80,7 @@ namespace Jallarel.IOScheduling
                         throw new TimeoutException("The task didn't complete before timeout.");
                     }
                 }
-                var result = await apiTask.Task.ConfigureAwait(false);
-                return result;
+                return await apiTask.Task.ConfigureAwait(false);
             }
             catch
             {
@@ -273,8 +272,7 @@ namespace Jallarel.IOScheduling
                     }
                 }
 
-                var result = await apiTask.Task.ConfigureAwait(false);
-                return result;
+                return await apiTask.Task.ConfigureAwait(false);
             }
             catch
             {
