@@ -177,9 +177,7 @@ namespace Jallarel
         public async Task<IList<WiFiGateway>> WiFiScan(ILXTracker tracker)
         {
 
-            bool res = false;
-
-            res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC, true);
+            bool res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC, true);
             if (!res)
             {
                 return null;
@@ -712,9 +710,7 @@ namespace Jallarel
         public async Task<IList<string>> GetSafeZones(ILXTracker tracker)
         {
             // Zone get ([0x10] [0x00 or 1 or 2] page 0 return up to 10)
-            bool res = false;
-
-            res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.ELTERA_LOT_SAFE_CONFIG_CBC, true);
+            bool res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.ELTERA_LOT_SAFE_CONFIG_CBC, true);
             if (!res)
             {
                 return null;

@@ -747,7 +747,7 @@ namespace Jallarel
                 }
             }
 
-            (_gattCallBack as IDisposable)?.Dispose();
+            _gattCallBack?.Dispose();
             _gattCallBack = null;
             _trackersFound = null;
             if (_receiver != null) _context.UnregisterReceiver(_receiver);

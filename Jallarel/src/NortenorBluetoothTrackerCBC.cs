@@ -321,8 +321,7 @@ namespace Jallarel
 			// The shared result list is cleared and then returned by reference, so overlapping
 			// scans on this instance share and overwrite each other's results.
 			wifiScanResults.Clear();
-			var res = false;
-			res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.CATM1_NORTENOR_WIFI_SCAN_CBC, true);
+			var res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.CATM1_NORTENOR_WIFI_SCAN_CBC, true);
 			if(!res)
 			{
 				return null;
