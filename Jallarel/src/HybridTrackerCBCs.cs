@@ -419,9 +419,9 @@ namespace Jallarel
         }
 
         /// <summary>
-        /// The tracker is always sent off first, and the target action only after that. Normal mode
-        /// stops after off. adt then sends down, and lost then sends up. If off fails, nothing else
-        /// is sent.
+        /// The tracker is always sent Reconfigure first, and the target action only after that.
+        /// NotConfigured stops after Reconfigure. AlwaysHome then sends LimitedZone, and Roaming then
+        /// sends Roaming. If Reconfigure fails, nothing else is sent.
         /// </summary>
         public async Task<bool> SetMode(ILXTracker tracker, TrackerMode mode)
         {
@@ -458,8 +458,8 @@ namespace Jallarel
         }
 
         /// <summary>
-        /// Arming takes two steps: up, then arm. If up fails, arm is not sent. Disarming is a
-        /// single off.
+        /// Arming takes two steps: Roaming, then Configured. If Roaming fails, Configured is not
+        /// sent. Disarming is a single Reconfigure.
         /// </summary>
         public async Task<bool> SetArmed(ILXTracker tracker, bool armed)
         {
