@@ -1093,10 +1093,10 @@ namespace Jallarel
             }
             var hexString = BitConverter.ToString(res).Replace("-", "");
 
-            int tempValue;
-            if (Int32.TryParse(hexString, out tempValue))
+            int voltage;
+            if (Int32.TryParse(hexString, out voltage))
             {
-                return tempValue;
+                return voltage;
             }
 
             return -1;
@@ -1124,10 +1124,10 @@ namespace Jallarel
             }
             var hexString = BitConverter.ToString(res).Replace("-", "");
 
-            int tempValue;
-            if (Int32.TryParse(hexString, out tempValue))
+            int voltage;
+            if (Int32.TryParse(hexString, out voltage))
             {
-                return tempValue;
+                return voltage;
             }
 
             return -1;

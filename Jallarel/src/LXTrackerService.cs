@@ -269,7 +269,7 @@ namespace Jallarel
 
                     IEnumerable<string> scannedUUIDs = serv.ParseUUIDs(scanRecord).Select(o => o.ToUpper());
 
-                    if (serv.ScanFilter(scannedUUIDs))
+                    if (serv.MatchesScanFilter(scannedUUIDs))
                     {
                         byte[] advBytes = new byte[26];
                         Array.Copy(scanRecord, 2, advBytes, 0, 26);
@@ -815,7 +815,7 @@ namespace Jallarel
             return uuids;
         }
 
-        private bool ScanFilter(IEnumerable<string> uuids)
+        private bool MatchesScanFilter(IEnumerable<string> uuids)
         {
             if (uuids.Count() == 0)
             {
