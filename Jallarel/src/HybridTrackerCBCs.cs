@@ -177,9 +177,7 @@ namespace Jallarel
         public async Task<IList<WiFiGateway>> WiFiScan(ILXTracker tracker)
         {
 
-            bool res = false;
-
-            res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC, true);
+            bool res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC, true);
             if (!res)
             {
                 return null;
@@ -194,9 +192,9 @@ namespace Jallarel
             var wifiScanResults = new List<WiFiGateway>();
 
             return await IOScheduler.RunIoSequence(
-                async (_io) =>
+                async (io) =>
                 {
-                    res = await _io.WriteAPITemplate(
+                    res = await io.WriteAPITemplate(
                         tracker,
                         _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC,
                         WIFI_SCAN_COMMAND.ToByteArray(),
@@ -219,8 +217,7 @@ namespace Jallarel
                     // Check if timeout occurred
                     if (completedTask == timeoutTask)
                     {
-                        string error = $"WiFi scan did not complete within the {timeoutSeconds} second timeout period";
-                        throw new TimeoutException(error);
+                        throw new TimeoutException($"WiFi scan did not complete within the {timeoutSeconds} second timeout period");
                     }
                     
                     res = wifiScanCompletionSource.Task.Result;
@@ -236,7 +233,7 @@ namespace Jallarel
                     // null.
                     while (true)
                     {
-                        byte[] notiBytes = await _io.ReadBytesAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
+                        byte[] notiBytes = await io.ReadBytesAPITemplate(tracker, _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC, _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
                         if (notiBytes != null)
                         {
                             if (notiBytes.Length == 1 && notiBytes[0] == 0xFF)
@@ -266,10 +263,10 @@ namespace Jallarel
         {
 
 
-            var res = await IOScheduler.RunIoSequence(
-                async (_io) =>
+            return await IOScheduler.RunIoSequence(
+                async (io) =>
                 {
-                    var notiBytes = await _io.WriteWithNotifyAPITemplate(
+                    var notiBytes = await io.WriteWithNotifyAPITemplate(
                     tracker,
                     _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC,
                     SAFE_SCAN_COMMAND.ToByteArray(),
@@ -287,18 +284,16 @@ namespace Jallarel
                     return SafeScanResult.None;
                 });
 
-            return res;
-
         }
 
         public async Task<SafeScanResult> HomeScan(ILXTracker tracker)
         {
 
 
-            var res = await IOScheduler.RunIoSequence(
-                async (_io) =>
+            return await IOScheduler.RunIoSequence(
+                async (io) =>
                 {
-                    var notiBytes = await _io.WriteWithNotifyAPITemplate(
+                    var notiBytes = await io.WriteWithNotifyAPITemplate(
                     tracker,
                     _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_SCAN_CBC,
                     HOME_SCAN_COMMAND.ToByteArray(),
@@ -313,8 +308,6 @@ namespace Jallarel
                     return SafeScanResult.None;
                 });
 
-            return res;
-
         }
 
         /// <summary>
@@ -328,9 +321,9 @@ namespace Jallarel
             var param = new byte[] { (byte)action };
 
             return IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteAPITemplate(
+                    return io.WriteAPITemplate(
                     tracker,
                     _nativeImplement.ConstantsConfig.ELTERA_LOT_ACTION_STATE_CBC,
                     param,
@@ -346,9 +339,9 @@ namespace Jallarel
             
 
             byte[] data = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.ReadBytesAPITemplate(
+                    return io.ReadBytesAPITemplate(
                     tracker,
                     _nativeImplement.ConstantsConfig.ELTERA_LOT_ACTION_STATE_CBC,
                     _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
@@ -426,9 +419,9 @@ namespace Jallarel
         }
 
         /// <summary>
-        /// The tracker is always sent off first, and the target action only after that. Normal mode
-        /// stops after off. adt then sends down, and lost then sends up. If off fails, nothing else
-        /// is sent.
+        /// The tracker is always sent Reconfigure first, and the target action only after that.
+        /// NotConfigured stops after Reconfigure. AlwaysHome then sends LimitedZone, and Roaming then
+        /// sends Roaming. If Reconfigure fails, nothing else is sent.
         /// </summary>
         public async Task<bool> SetMode(ILXTracker tracker, TrackerMode mode)
         {
@@ -465,8 +458,8 @@ namespace Jallarel
         }
 
         /// <summary>
-        /// Arming takes two steps: up, then arm. If up fails, arm is not sent. Disarming is a
-        /// single off.
+        /// Arming takes two steps: Roaming, then Configured. If Roaming fails, Configured is not
+        /// sent. Disarming is a single Reconfigure.
         /// </summary>
         public async Task<bool> SetArmed(ILXTracker tracker, bool armed)
         {
@@ -557,9 +550,9 @@ namespace Jallarel
 
 
             var res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                      tracker,
                                      _nativeImplement.ConstantsConfig.ELTERA_LOT_SAFE_CONFIG_CBC,
                                      commandBytes,
@@ -653,12 +646,12 @@ namespace Jallarel
 
 
             var res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
                     // Validation uses a fixed 70-second timeout instead of
                     // InfoAPITimeOutInSeconds, because the tracker must try to join the network
                     // before it replies.
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                      tracker,
                                      _nativeImplement.ConstantsConfig.ELTERA_LOT_SAFE_CONFIG_CBC,
                                      commandBytes,
@@ -717,9 +710,7 @@ namespace Jallarel
         public async Task<IList<string>> GetSafeZones(ILXTracker tracker)
         {
             // Zone get ([0x10] [0x00 or 1 or 2] page 0 return up to 10)
-            bool res = false;
-
-            res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.ELTERA_LOT_SAFE_CONFIG_CBC, true);
+            bool res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.ELTERA_LOT_SAFE_CONFIG_CBC, true);
             if (!res)
             {
                 return null;
@@ -729,10 +720,10 @@ namespace Jallarel
             _getSafeZoneList = new List<string>();
 
             res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
                     
-                    return _io.WriteAPITemplate(
+                    return io.WriteAPITemplate(
                                      tracker,
                                      _nativeImplement.ConstantsConfig.ELTERA_LOT_SAFE_CONFIG_CBC,
                                      new byte[] { ZONE_GET_COMMAND },
@@ -758,8 +749,7 @@ namespace Jallarel
                 _getSafeZoneList = null;
                 return null;
             }
-            var zoneIDs = await zoneTask;
-            return zoneIDs;
+            return await zoneTask;
         }
 
 
@@ -947,7 +937,7 @@ namespace Jallarel
                          tokenDetails.Length = 0;
                          // A short reply means no token. Status 0x04 means the token is not set;
                          // any other status is reported as an error.
-                         tokenDetails.Token = res[1] == 0x04 ? "Not Set" : "Error";
+                         tokenDetails.Token = res[1] == API_STATUS_TOKEN_NOT_SET ? "Not Set" : "Error";
                      }
                      
 
@@ -1083,9 +1073,9 @@ namespace Jallarel
         {
 
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_BATTER_VOLTAGE },
@@ -1103,10 +1093,10 @@ namespace Jallarel
             }
             var hexString = BitConverter.ToString(res).Replace("-", "");
 
-            int tempValue;
-            if (Int32.TryParse(hexString, out tempValue))
+            int voltage;
+            if (Int32.TryParse(hexString, out voltage))
             {
-                return tempValue;
+                return voltage;
             }
 
             return -1;
@@ -1115,9 +1105,9 @@ namespace Jallarel
         {
             
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_RAIL_VOLTAGE },
@@ -1134,10 +1124,10 @@ namespace Jallarel
             }
             var hexString = BitConverter.ToString(res).Replace("-", "");
 
-            int tempValue;
-            if (Int32.TryParse(hexString, out tempValue))
+            int voltage;
+            if (Int32.TryParse(hexString, out voltage))
             {
-                return tempValue;
+                return voltage;
             }
 
             return -1;
@@ -1148,9 +1138,9 @@ namespace Jallarel
 
 
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_CHARGE_STATE },
@@ -1170,9 +1160,9 @@ namespace Jallarel
         {
 
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_ACCELEROMETER_TEST },
@@ -1190,9 +1180,9 @@ namespace Jallarel
         {
 
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_ESP_VERSION },
@@ -1219,9 +1209,9 @@ namespace Jallarel
         {
 
             byte[] res = await IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteWithNotifyAPITemplate(
+                    return io.WriteWithNotifyAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_BARRIS_GET_PARAM_CBC,
                                     new byte[] { BARRIS_GET_ESP_MAC },
@@ -1243,14 +1233,14 @@ namespace Jallarel
         {
 
             return IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
                     // 0x01 starts the WiFi programming mode (WIFI_PROGRAM_START). 0x00 below
                     // resets it (WIFI_PROGRAM_RESET).
-                    return _io.WriteAPITemplate(
+                    return io.WriteAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_PROGRAM_CBC,
-                                    new byte[] { 0x01 },
+                                    new byte[] { WIFI_PROGRAM_START },
                                     1,
                                     _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds,
                                     true);
@@ -1259,12 +1249,12 @@ namespace Jallarel
         public Task<bool> WiFiProgramReset(ILXTracker tracker)
         {
             return IOScheduler.RunIoSequence(
-                (_io) =>
+                (io) =>
                 {
-                    return _io.WriteAPITemplate(
+                    return io.WriteAPITemplate(
                                     tracker,
                                     _nativeImplement.ConstantsConfig.ELTERA_LOT_WIFI_PROGRAM_CBC,
-                                    new byte[] { 0x00 },
+                                    new byte[] { WIFI_PROGRAM_RESET },
                                     1,
                                     _nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds,
                                     true);
@@ -1451,7 +1441,7 @@ namespace Jallarel
             // before anything is written.
             if (jwtTokenMd5Hash.Length != 16)
             {
-                throw new ArgumentException("MD5 hash must be exactly 16 bytes long", "jwtTokenMd5Hash");
+                throw new ArgumentException("MD5 hash must be exactly 16 bytes long", nameof(jwtTokenMd5Hash));
             }
 
             var result = await AuthCommandFuncTemplate(

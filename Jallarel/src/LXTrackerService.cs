@@ -25,11 +25,11 @@ namespace Jallarel
     {
         public int MaxCharacteristicWriteLength { get; private set; } = 20;
 
-        private class CustomReceiver : BroadcastReceiver
+        private class BluetoothStateReceiver : BroadcastReceiver
         {
             private WeakReference<LXTrackerService> _service;
 
-            public CustomReceiver(LXTrackerService service)
+            public BluetoothStateReceiver(LXTrackerService service)
             {
                 _service = new WeakReference<LXTrackerService>(service);
             }
@@ -37,7 +37,7 @@ namespace Jallarel
             public override void OnReceive(Context context, Intent intent)
             {
                 String action = intent.Action;
-                if (action == "android.bluetooth.adapter.action.STATE_CHANGED" && _service.TryGetTarget(out var serv))
+                if (action == BluetoothAdapter.ActionStateChanged && _service.TryGetTarget(out var serv))
                 {
                     var state = (State)intent.GetIntExtra(BluetoothAdapter.ExtraState, int.MinValue);
                     switch (state)
@@ -269,7 +269,7 @@ namespace Jallarel
 
                     IEnumerable<string> scannedUUIDs = serv.ParseUUIDs(scanRecord).Select(o => o.ToUpper());
 
-                    if (serv.ScanFilter(scannedUUIDs))
+                    if (serv.MatchesScanFilter(scannedUUIDs))
                     {
                         byte[] advBytes = new byte[26];
                         Array.Copy(scanRecord, 2, advBytes, 0, 26);
@@ -306,7 +306,7 @@ namespace Jallarel
         private BluetoothAdapter.ILeScanCallback _oldCallback;
 
         private Context _context;
-        private CustomReceiver _receiver;
+        private BluetoothStateReceiver _receiver;
 
         public AppBluetoothState State
         {
@@ -373,7 +373,7 @@ namespace Jallarel
 
             var filter = new IntentFilter(BluetoothAdapter.ActionStateChanged);
 
-            _receiver = new CustomReceiver(this);
+            _receiver = new BluetoothStateReceiver(this);
             _context.RegisterReceiver(_receiver, filter);
 
             AuthHelper = new Authentication();
@@ -537,7 +537,7 @@ namespace Jallarel
                     _gattCallBack = new BluetoothGattCallbackHandler(this);
                 }
 
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     gatt = lxTracker.Device.ConnectGatt(_context, false, _gattCallBack, BluetoothTransports.Le, ScanSettingsPhy.AllSupported);
                 }
@@ -627,9 +627,7 @@ namespace Jallarel
                 return null;
             }
 
-            var targetCbc = targetSvc.Characteristics.FirstOrDefault(o => o.Uuid.Equals(UUID.FromString(cbcUUID)));
-
-            return targetCbc;
+            return targetSvc.Characteristics.FirstOrDefault(o => o.Uuid.Equals(UUID.FromString(cbcUUID)));
         }
 
         // Read value of characteristic
@@ -749,7 +747,7 @@ namespace Jallarel
                 }
             }
 
-            (_gattCallBack as IDisposable)?.Dispose();
+            _gattCallBack?.Dispose();
             _gattCallBack = null;
             _trackersFound = null;
             if (_receiver != null) _context.UnregisterReceiver(_receiver);
@@ -817,16 +815,14 @@ namespace Jallarel
             return uuids;
         }
 
-        private bool ScanFilter(IEnumerable<string> uuids)
+        private bool MatchesScanFilter(IEnumerable<string> uuids)
         {
             if (uuids.Count() == 0)
             {
                 return false;
             }
 
-            var matchedCount = ConstantsConfig.ELTERA_LOT_UUID.Select(o => o.ToUpper()).Intersect(uuids).Count();
-            
-            return matchedCount > 0;
+            return ConstantsConfig.ELTERA_LOT_UUID.Select(o => o.ToUpper()).Intersect(uuids).Count() > 0;
         }
 
         private void DeviceFound(BluetoothDevice device, int rssi, byte[] advBytes, IEnumerable<UUID> services)
@@ -937,7 +933,7 @@ namespace Jallarel
                             Device = device,
                             ReceivedAdvertismentCount = 1,
                             Rssi = rssi,
-                            ErrorFlags = (TrackerErrorFlags)0
+                            ErrorFlags = TrackerErrorFlags.None
                         };
 
                         lock (_trackersFound) _trackersFound.Add(trackerFound);
@@ -948,7 +944,7 @@ namespace Jallarel
                     {
                         trackerFound.TrackerServiceUUID = serviceUUID;
                         trackerFound.Rssi = rssi;
-                        trackerFound.ErrorFlags = (TrackerErrorFlags)0;
+                        trackerFound.ErrorFlags = TrackerErrorFlags.None;
                         trackerFound.ReceivedAdvertismentCount += 1;
 
                         DidUpdateTracker(this, trackerFound);

@@ -46,11 +46,10 @@ namespace Jallarel
 						_nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
 					// Only the low byte of the tune is sent, so values above 255 wrap. For
 					// example, 257 sends 1.
-					var result = await io.WriteAPITemplate(tracker,
+					return await io.WriteAPITemplate(tracker,
 						_nativeImplement.ConstantsConfig.ELTERA_LOT_BUZZERTUNE_CBC,
 						BitConverter.GetBytes(tune), 1,
 						_nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
-					return result;
 				}
 				finally
 				{
@@ -68,12 +67,11 @@ namespace Jallarel
 			{
 				try
 				{
-					var result = await io.WriteAPITemplate(tracker,
+					return await io.WriteAPITemplate(tracker,
 						_nativeImplement.ConstantsConfig.CATM1_NORTENOR_FORCE_CHECK_IN_CBC,
 						BitConverter.GetBytes(checkIn),
 						1,
 						_nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
-					return result;
 				}
 				catch (Exception)
 				{
@@ -134,10 +132,9 @@ namespace Jallarel
 		{
 			var imeiBytes = await IOScheduler.RunIoSequence(async (io) =>
 			{
-				var data = await io.ReadBytesAPITemplate(tracker,
+				return await io.ReadBytesAPITemplate(tracker,
 					_nativeImplement.ConstantsConfig.CATM1_NORTENOR_IMEI_CBC,
 					_nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds);
-				return data;
 			});
 			// A null read, caused by a disconnect, a timeout or a failure, gives a null IMEI
 			// rather than an empty string.
@@ -190,7 +187,7 @@ namespace Jallarel
 					_nativeImplement.ConstantsConfig.CATM1_NORTENOR_MODEL_NUMBER_INFO_CBC,
 					_nativeImplement.ConstantsConfig.InfoAPITimeOutInSeconds,
 					_nativeImplement.ConstantsConfig.CATM1_NORTENOR_DEVICE_INFO_SVC_UUID);
-				var _modelNumber = modelNumber == null
+				var modelNumberStr = modelNumber == null
 					? "N/A"
 					: Encoding.UTF8.GetString(modelNumber, 0, modelNumber.Length);
 
@@ -226,7 +223,7 @@ namespace Jallarel
 					? "N/A"
 					: Encoding.UTF8.GetString(softV, 0, softV.Length);
 
-                return new DeviceInformation(hardwareVersion, serialNumberStr, manufacturerName, _modelNumber, firmware, softwareVersion);
+                return new DeviceInformation(hardwareVersion, serialNumberStr, manufacturerName, modelNumberStr, firmware, softwareVersion);
             });
 			if (deviceInfoCache != null)
 			{
@@ -303,8 +300,8 @@ namespace Jallarel
 			var processCompletionSource = _wifiScanProcessCompletionSource;
 			Task.Run(async () =>
 			{
-				var _scanTimeoutTask = Task.Delay(TimeSpan.FromSeconds(10));
-				var scanCompletedTask = await Task.WhenAny(processCompletionSource.Task, _scanTimeoutTask);
+				var scanTimeoutTask = Task.Delay(TimeSpan.FromSeconds(10));
+				var scanCompletedTask = await Task.WhenAny(processCompletionSource.Task, scanTimeoutTask);
 				if (!scanCompletedTask.IsCanceled)
 				{
 					// A scan that is already complete stays as it is.
@@ -324,8 +321,7 @@ namespace Jallarel
 			// The shared result list is cleared and then returned by reference, so overlapping
 			// scans on this instance share and overwrite each other's results.
 			wifiScanResults.Clear();
-			var res = false;
-			res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.CATM1_NORTENOR_WIFI_SCAN_CBC, true);
+			var res = _nativeImplement.EnableNotification(tracker, tracker.TrackerServiceUUID, _nativeImplement.ConstantsConfig.CATM1_NORTENOR_WIFI_SCAN_CBC, true);
 			if(!res)
 			{
 				return null;
