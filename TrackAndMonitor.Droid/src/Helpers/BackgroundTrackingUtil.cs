@@ -108,7 +108,7 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_10MIN_ALARM_ANDROID_O);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14872, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_10MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 600000 ms is 10 minutes.
             long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 600000;
@@ -119,7 +119,7 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_60MIN_ALARM_ANDROID_O);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14880, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_60MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 3600000 ms is 60 minutes.
             long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 3600000;
@@ -130,7 +130,7 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_NETWORK_ALARM_ANDROID_O);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14873, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_NETWORK_ALARM_ANDROID_O, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 180000 ms is 3 minutes.
             long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 180000;
@@ -142,7 +142,7 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_5MIN_ALARM_PRE_O_LOCATION);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14874, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_5MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 300000 ms is 5 minutes.
             long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 300000;
@@ -159,7 +159,7 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_5MIN_ALARM_NETWORK_PRE_O);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14879, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_5MIN_NETWORK_PRE_O, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 300000 ms is 5 minutes.
             long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 300000;
@@ -174,7 +174,7 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_1MIN_ALARM_PRE_O_BLE);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14875, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_1MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 60000 ms is 1 minute.
             long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 60000;
@@ -242,7 +242,7 @@ namespace TrackAndMonitor.Droid.Helpers
                     // Request code 14871, this receiver and this action must match the ones built
                     // in StopForegroundLocationRequest. Otherwise the stop call refers to a
                     // different PendingIntent and the updates keep coming.
-                    PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, 14871,
+                    PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_FETCH_LOCATION,
                         locUpdatesIntent, PendingIntentFlags.UpdateCurrent);
 
                     var fusedLocationProviderClient =
@@ -269,7 +269,7 @@ namespace TrackAndMonitor.Droid.Helpers
             {
                 Intent locUpdatesIntent = new Intent(context, typeof(LocationUpdateBroadcastReceiver));
                 locUpdatesIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_LOC_RESPONSE);
-                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, 14871,
+                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_FETCH_LOCATION,
                     locUpdatesIntent, PendingIntentFlags.UpdateCurrent);
 
                 var locationProvider = Android.Gms.Location.LocationServices.GetFusedLocationProviderClient(context);
@@ -355,7 +355,7 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent locUpdatesIntent = new Intent(context, typeof(LocationUpdateBroadcastReceiver));
             var action = (isUrgent) ? AndroidConstants.INTENT_ACTION_REQ_LOC_BG_START_RESPONSE_URGENT : AndroidConstants.INTENT_ACTION_REQ_LOC_BG_START_RESPONSE;
-            var requestCode = (isUrgent) ? 14878 : 14877;
+            var requestCode = (isUrgent) ? AndroidConstants.REQUEST_CODE_FETCH_LOCATION_BG_URGENT : AndroidConstants.REQUEST_CODE_FETCH_LOCATION_BG;
             locUpdatesIntent.SetAction(action);
             return PendingIntent.GetBroadcast(context, requestCode, locUpdatesIntent, PendingIntentFlags.UpdateCurrent);
         }
@@ -545,7 +545,7 @@ namespace TrackAndMonitor.Droid.Helpers
                     Intent bleScannerIntent = new Intent(context, typeof(BLEUpdateBroadcastReceiver));
                     bleScannerIntent.SetAction(AndroidConstants.INTENT_ACTION_BLE_SCAN_ANDROID_O);
                     bleScannerIntent.PutExtra("o-scan", true);
-                    PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, 14876,
+                    PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_BLE_SCAN_ANDROID_O,
                         bleScannerIntent, PendingIntentFlags.UpdateCurrent);
                     InitiateBLEScan(pendingAlarmIntent);
                 }
@@ -561,7 +561,7 @@ namespace TrackAndMonitor.Droid.Helpers
                 Intent bleScannerIntent = new Intent(context, typeof(BLEUpdateBroadcastReceiver));
                 bleScannerIntent.SetAction(AndroidConstants.INTENT_ACTION_BLE_SCAN_ANDROID_O);
                 bleScannerIntent.PutExtra("o-scan", true);
-                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, 14876,
+                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_BLE_SCAN_ANDROID_O,
                     bleScannerIntent, PendingIntentFlags.UpdateCurrent);
                 _mBluetoothAdapter.BluetoothLeScanner.StopScan(pendingAlarmIntent);
             }
