@@ -111,7 +111,7 @@ namespace TrackAndMonitor.Droid.Helpers
             var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_10MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 600000 ms is 10 minutes.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 600000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_10MIN_INTERVAL;
             alarm.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmTime, pendingIntent);
         }
 
@@ -122,7 +122,7 @@ namespace TrackAndMonitor.Droid.Helpers
             var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_60MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 3600000 ms is 60 minutes.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 3600000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_60MIN_INTERVAL;
             alarm.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmTime, pendingIntent);
         }
 
@@ -133,7 +133,7 @@ namespace TrackAndMonitor.Droid.Helpers
             var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_NETWORK_ALARM_ANDROID_O, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 180000 ms is 3 minutes.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 180000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_3MIN_INTERVAL;
             alarm.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmTime, pendingIntent);
         }
 
@@ -145,7 +145,7 @@ namespace TrackAndMonitor.Droid.Helpers
             var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_5MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 300000 ms is 5 minutes.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 300000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_5MIN_INTERVAL;
             // SetExactAndAllowWhileIdle exists only from API 23. Below that, Set is used, and it
             // may deliver the alarm later than requested.
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
@@ -162,7 +162,7 @@ namespace TrackAndMonitor.Droid.Helpers
             var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_5MIN_NETWORK_PRE_O, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 300000 ms is 5 minutes.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 300000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_5MIN_INTERVAL_NETWORK_PRE_O;
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 alarm.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmTime, pendingIntent);
             else
@@ -177,7 +177,7 @@ namespace TrackAndMonitor.Droid.Helpers
             var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_1MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 60000 ms is 1 minute.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 60000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_1MIN_INTERVAL;
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 alarm.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmTime, pendingIntent);
             else
@@ -252,8 +252,8 @@ namespace TrackAndMonitor.Droid.Helpers
                     var locationRequest = Android.Gms.Location.LocationRequest
                          .Create()
                          .SetPriority(Android.Gms.Location.LocationRequest.PriorityBalancedPowerAccuracy)
-                         .SetInterval(30 * 1000)
-                         .SetFastestInterval(15 * 1000);
+                         .SetInterval(AndroidConstants.LOC_REQUEST_INTERVAL)
+                         .SetFastestInterval(AndroidConstants.LOC_REQUEST_FAST_INTERVAL);
                     fusedLocationProviderClient.RequestLocationUpdates(locationRequest, pendingAlarmIntent);
                 }
             }
@@ -402,7 +402,7 @@ namespace TrackAndMonitor.Droid.Helpers
                                 serviceIntent.SetAction(action);
                                 context.StopService(serviceIntent);
                                 _mLocationHandler = null;
-                            }, 60000);
+                            }, AndroidConstants.LOC_SCAN_PERIOD);
 
                             var pendingAlarmIntent = GetBackgroundLocationPendingIntent(context, isUrgent);
 
@@ -413,8 +413,8 @@ namespace TrackAndMonitor.Droid.Helpers
                             var locationRequest = Android.Gms.Location.LocationRequest
                                  .Create()
                                  .SetPriority(Android.Gms.Location.LocationRequest.PriorityHighAccuracy)
-                                 .SetInterval(30 * 1000)
-                                 .SetFastestInterval(15 * 1000);
+                                 .SetInterval(AndroidConstants.LOC_REQUEST_INTERVAL)
+                                 .SetFastestInterval(AndroidConstants.LOC_REQUEST_FAST_INTERVAL);
                             fusedLocationProviderClient.RequestLocationUpdates(locationRequest, pendingAlarmIntent);
                         }
                     }
@@ -743,7 +743,7 @@ namespace TrackAndMonitor.Droid.Helpers
                         // ScanComplete nulls the callback, so SetUpBTScanner must run again before
                         // the next callback-based scan.
                         ScanComplete();
-                    }, 15000);
+                    }, AndroidConstants.BLE_SCAN_PERIOD_PRE_O);
                     // The flag is set before the scan starts so that an overlapping call during
                     // the 15-second window returns without scanning.
                     _mBLEScanning = true;
