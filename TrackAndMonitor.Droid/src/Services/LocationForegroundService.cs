@@ -233,7 +233,7 @@ namespace TrackAndMonitor.Droid.Services
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
             // 15000 is the id passed to StartForeground, so this removes the tracking
             // notification.
-            notificationManager.Cancel(15000);
+            notificationManager.Cancel(AndroidConstants.FG_SERVICE_NOTIFICATION_ID);
             isStarted = false;
             base.OnDestroy();
         }
@@ -299,7 +299,7 @@ namespace TrackAndMonitor.Droid.Services
             notification = builder.Build();
 
             // Enlist this instance of the service as a foreground service
-            StartForeground(15000, notification);
+            StartForeground(AndroidConstants.FG_SERVICE_NOTIFICATION_ID, notification);
         }
         #endregion
     }
