@@ -281,19 +281,19 @@ namespace TrackAndMonitor.Droid.Services
                 var notificationManager = (NotificationManager)Android.App.Application.Context.GetSystemService(Context.NotificationService);
                 // The Importance in the initializer (Min) overrides the Low passed to the
                 // constructor.
-                var chan2 = new NotificationChannel("updateLocationChannel", "Eltera Track and Monitor Update Location", NotificationImportance.Low)
+                var channel = new NotificationChannel("updateLocationChannel", "Eltera Track and Monitor Update Location", NotificationImportance.Low)
                 {
                     Importance = NotificationImportance.Min,
                     LockscreenVisibility = unchecked((NotificationVisibility)(-1))
                 };
 
-                chan2.EnableLights(false);
-                chan2.EnableVibration(false);
-                chan2.SetSound(null, null);
+                channel.EnableLights(false);
+                channel.EnableVibration(false);
+                channel.SetSound(null, null);
 
-                notificationManager.CreateNotificationChannel(chan2);
+                notificationManager.CreateNotificationChannel(channel);
 
-                builder.SetChannelId($"updateLocationChannel");
+                builder.SetChannelId("updateLocationChannel");
             }
             // StartForeground must use the same id, 15000, that OnDestroy cancels.
             notification = builder.Build();
