@@ -609,12 +609,12 @@ namespace TrackAndMonitor.Droid.Helpers
         /// </summary>
         private UUID[] getServiceUUIDs()
         {
-            string StringFilter = AppContext.ELotPreferences.UuidFilterList;
+            string uuidFilterList = AppContext.ELotPreferences.UuidFilterList;
             UUID[] uuids = new UUID[0];
 
-            if (StringFilter.IsNotNullOrEmpty())
+            if (uuidFilterList.IsNotNullOrEmpty())
             {
-                uuids = Array.ConvertAll(StringFilter.Split(','),
+                uuids = Array.ConvertAll(uuidFilterList.Split(','),
                     new Converter<string, UUID>(UUID.FromString));
             }
 
@@ -653,19 +653,19 @@ namespace TrackAndMonitor.Droid.Helpers
 
             // Parse the payload
             ScanRecord scanRecord = result.ScanRecord;
-            var numOfSpecificManufacturerData = scanRecord.ManufacturerSpecificData.Clone();
-            if (numOfSpecificManufacturerData.Size() < 1 || AppContext.ELotPreferences.IsLocationFromMockProvider)
+            var manufacturerData = scanRecord.ManufacturerSpecificData.Clone();
+            if (manufacturerData.Size() < 1 || AppContext.ELotPreferences.IsLocationFromMockProvider)
                 return;
 
             // The buffer is the manufacturer key as two bytes in the machine's byte order
             // (little-endian on typical Android hardware), followed by the payload. For example,
             // key 0x1234 with a 5-byte payload gives 7 bytes: 34 12, then the payload. Only the
             // first manufacturer-specific entry is used; any others are ignored.
-            var bytes = new byte[numOfSpecificManufacturerData.ValueAt(0).ToArray<byte>().Length + 2];
-            var manufactureKey = System.BitConverter.GetBytes((ushort)numOfSpecificManufacturerData.KeyAt(0)).Take(2).ToArray();
+            var bytes = new byte[manufacturerData.ValueAt(0).ToArray<byte>().Length + 2];
+            var manufactureKey = System.BitConverter.GetBytes((ushort)manufacturerData.KeyAt(0)).Take(2).ToArray();
 
             Array.Copy(manufactureKey, bytes, 2);
-            Array.Copy(numOfSpecificManufacturerData.ValueAt(0).ToArray<byte>(), 0, bytes, 2, numOfSpecificManufacturerData.ValueAt(0).ToArray<byte>().Length);
+            Array.Copy(manufacturerData.ValueAt(0).ToArray<byte>(), 0, bytes, 2, manufacturerData.ValueAt(0).ToArray<byte>().Length);
             var info = DalroTec.ManufacturingInfo.Generate(bytes);
 
             if (info != null)
