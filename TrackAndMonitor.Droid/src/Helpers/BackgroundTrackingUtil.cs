@@ -598,7 +598,7 @@ namespace TrackAndMonitor.Droid.Helpers
             }
             else
             {
-                var status = _mBluetoothAdapter.BluetoothLeScanner.StartScan(filters, sbuilder.Build(), bleIntent);
+                _mBluetoothAdapter.BluetoothLeScanner.StartScan(filters, sbuilder.Build(), bleIntent);
             }
         }
 
@@ -775,8 +775,7 @@ namespace TrackAndMonitor.Droid.Helpers
 
                     if (AppContext.TelemetryManager == null)
                     {
-                        var telemetryManager = new TelemetryManager(AppContext.OSHelperService);
-                        AppContext.TelemetryManager = telemetryManager;
+                        AppContext.TelemetryManager = new TelemetryManager(AppContext.OSHelperService);
                     }
                 }
             }

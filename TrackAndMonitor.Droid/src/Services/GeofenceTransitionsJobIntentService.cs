@@ -104,7 +104,6 @@ namespace TrackAndMonitor.Droid.Services
                         }
                     }
 
-                    DateTime timeFence = DateTime.UtcNow; //now
                     if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
                     {
                         if (AppContext.DataRestService != null)
