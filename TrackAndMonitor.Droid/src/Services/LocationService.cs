@@ -23,7 +23,7 @@ namespace TrackAndMonitor.Droid.Services
         private int previousBLEState = -1;
         public LocationService()
         {
-            locMgr = CrossCurrentActivity.Current.Activity.GetSystemService("location") as LocationManager;
+            locMgr = CrossCurrentActivity.Current.Activity.GetSystemService(Android.Content.Context.LocationService) as LocationManager;
         }
 
 
@@ -41,11 +41,10 @@ namespace TrackAndMonitor.Droid.Services
         public PermissionStatus GetLocationPermissionAsync()
         {
             var activity = CrossCurrentActivity.Current.Activity ?? Android.App.Application.Context;
-            var thisActivity = activity;
 
             var permission = Android.Manifest.Permission.AccessFineLocation;
 
-            if (thisActivity != null && (int)ContextCompat.CheckSelfPermission(thisActivity, permission) == (int)Permission.Denied)
+            if (activity != null && ContextCompat.CheckSelfPermission(activity, permission) == Permission.Denied)
             {
                 return PermissionStatus.Denied;
             }
@@ -68,7 +67,7 @@ namespace TrackAndMonitor.Droid.Services
             Android.Content.Context context = Android.App.Application.Context;
 
 
-            if ((int)VERSION.SdkInt >= (int)VersionCodes.P)
+            if ((int)VERSION.SdkInt >= VersionCodes.P)
             {
                 popupBodyKey = "To locate your assets with Eltera Track and Monitor, in Settings, please turn Wi-Fi and Blutetooth scanning on and set Location permission to Always Allow.";
                 try
@@ -88,7 +87,7 @@ namespace TrackAndMonitor.Droid.Services
                     e.Track();
                 }
             }
-            else if ((int)VERSION.SdkInt >= (int)VersionCodes.Kitkat)// 19
+            else if ((int)VERSION.SdkInt >= VersionCodes.Kitkat)// 19
             {
                 popupBodyKey = "For Eltera Track and Monitor to work as intended, please change the Locating method to High accuracy.";
                 current_method = Android.Provider.Settings.Secure.GetInt(context.ContentResolver, Android.Provider.Settings.Secure.LocationMode);
@@ -111,9 +110,7 @@ namespace TrackAndMonitor.Droid.Services
 
         public bool IsLocationServicesOn()
         {
-            var network_enabled = locMgr.IsProviderEnabled(LocationManager.GpsProvider);
-
-            return network_enabled;
+            return locMgr.IsProviderEnabled(LocationManager.GpsProvider);
         }
 
     }
