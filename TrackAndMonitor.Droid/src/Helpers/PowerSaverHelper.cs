@@ -63,7 +63,7 @@ namespace TrackAndMonitor.Droid.Helpers
             // Null means no settings screen should be opened: old API, permission not granted, or
             // a whitelist state other than the two handled below.
             if ((int) Build.VERSION.SdkInt < 21) return null;
-            bool isPermissionGranted = (int)ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.RequestIgnoreBatteryOptimizations) != (int)Permission.Denied;
+            bool isPermissionGranted = ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.RequestIgnoreBatteryOptimizations) != Permission.Denied;
             if (!isPermissionGranted) return null;
             WhiteListedInBatteryOptimizations isOld = GetIfAppIsWhiteListedFromBatteryOptimizations(context, packageName);
             Intent result = null;

@@ -35,7 +35,7 @@ namespace TrackAndMonitor.Droid.Receiver
                         locationManager = context.GetSystemService(Context.LocationService) as LocationManager;
                     }
 
-                    bool gps_enabled = (bool)locationManager.IsProviderEnabled(LocationManager.GpsProvider);
+                    bool gps_enabled = locationManager.IsProviderEnabled(LocationManager.GpsProvider);
 
                     if (!gps_enabled)
                     {

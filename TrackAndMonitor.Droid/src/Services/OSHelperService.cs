@@ -32,7 +32,7 @@ namespace TrackAndMonitor.Droid.Services
         {
             // Returns the API level as text, e.g. "29" on Android 10, and "0" if the read throws.
             try { return ((int)(Build.VERSION.SdkInt)).ToString(); }
-            catch (Exception ex) { ex.Track("GetOSSDKVersion"); return ((int)0).ToString(); }
+            catch (Exception ex) { ex.Track("GetOSSDKVersion"); return 0.ToString(); }
         }
         public bool IsLocationServicesOn()
         {
@@ -144,7 +144,7 @@ namespace TrackAndMonitor.Droid.Services
                 // SHA-256 gives 32 bytes, so the result is 64 lowercase hex characters.
                 foreach (var b in buffer)
                     Sb.Append(b.ToString("x2"));
-                deviceImeiHashed = ((object)Sb).ToString();
+                deviceImeiHashed = Sb.ToString();
             }
 
             return deviceImeiHashed;
