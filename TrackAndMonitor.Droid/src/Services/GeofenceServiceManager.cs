@@ -80,7 +80,7 @@ namespace TrackAndMonitor.Droid.Services
         {
             try
             {
-                if (ContextCompat.CheckSelfPermission(Application.Context, "android.permission.ACCESS_FINE_LOCATION") == Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(Application.Context, Android.Manifest.Permission.AccessFineLocation) == Permission.Granted)
                 {
                     List<IGeofence> mGeofenceList = new List<IGeofence>();
                     foreach (var zone in zones)
@@ -107,7 +107,7 @@ namespace TrackAndMonitor.Droid.Services
         {
             try
             {
-                if (ContextCompat.CheckSelfPermission(Application.Context, "android.permission.ACCESS_FINE_LOCATION") == Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(Application.Context, Android.Manifest.Permission.AccessFineLocation) == Permission.Granted)
                 {
                     // Removal is by request ID, so zone IDs must match the IDs used when
                     // registering.
@@ -131,7 +131,7 @@ namespace TrackAndMonitor.Droid.Services
         {
             try
             {
-                if (ContextCompat.CheckSelfPermission(Application.Context, "android.permission.ACCESS_FINE_LOCATION") == Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(Application.Context, Android.Manifest.Permission.AccessFineLocation) == Permission.Granted)
                 {
                     IList<ZoneGeofence> geoFenceZones = await AppContext.DBManager.GetGeoFencedZonesAsync();
                     // With no stored zones, no add request is sent, but the dynamic fence can
@@ -169,7 +169,7 @@ namespace TrackAndMonitor.Droid.Services
         {
             try
             {
-                if (ContextCompat.CheckSelfPermission(Application.Context, "android.permission.ACCESS_FINE_LOCATION") == Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(Application.Context, Android.Manifest.Permission.AccessFineLocation) == Permission.Granted)
                 {
                     // The IDs must be read before the stored zones are cleared, because this table
                     // is the only source of IDs to remove here.
@@ -204,7 +204,7 @@ namespace TrackAndMonitor.Droid.Services
         {
             try
             {
-                if (ContextCompat.CheckSelfPermission(Application.Context, "android.permission.ACCESS_FINE_LOCATION") == Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(Application.Context, Android.Manifest.Permission.AccessFineLocation) == Permission.Granted)
                 {
                     // Before any dynamic fence has been added, the last centre is 0,0, so the
                     // first update is measured from there.
