@@ -11,9 +11,9 @@ namespace TrackAndMonitor.Droid.Helpers
         
         Action<Android.Bluetooth.LE.ScanCallbackType, Android.Bluetooth.LE.ScanResult> _action;
 
-        public Api21BleScanCallback(Action<Android.Bluetooth.LE.ScanCallbackType, Android.Bluetooth.LE.ScanResult> _api21BleScanCallbackAction)
+        public Api21BleScanCallback(Action<Android.Bluetooth.LE.ScanCallbackType, Android.Bluetooth.LE.ScanResult> action)
         {
-            _action = _api21BleScanCallbackAction;
+            _action = action;
         }
 
         //Callback when BLE fidning is success

@@ -65,9 +65,9 @@ namespace TrackAndMonitor.Droid.Helpers
             if ((int) Build.VERSION.SdkInt < 21) return null;
             bool isPermissionGranted = ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.RequestIgnoreBatteryOptimizations) != Permission.Denied;
             if (!isPermissionGranted) return null;
-            WhiteListedInBatteryOptimizations isOld = GetIfAppIsWhiteListedFromBatteryOptimizations(context, packageName);
+            WhiteListedInBatteryOptimizations whiteListState = GetIfAppIsWhiteListedFromBatteryOptimizations(context, packageName);
             Intent result = null;
-            switch (isOld)
+            switch (whiteListState)
             {
                 case WhiteListedInBatteryOptimizations.WHITE_LISTED:
                     // An app already whitelisted only gets the general optimization list, and only

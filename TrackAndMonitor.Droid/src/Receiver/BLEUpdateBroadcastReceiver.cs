@@ -21,8 +21,8 @@ namespace TrackAndMonitor.Droid.Receiver
 
                 // The scan callback type extra is read only to test that it is present; without it
                 // the broadcast carries no scan result and is ignored.
-                var bleJobID = intent.GetIntExtra("android.bluetooth.le.extra.CALLBACK_TYPE", -1);
-                if (bleJobID != -1)
+                var callbackType = intent.GetIntExtra("android.bluetooth.le.extra.CALLBACK_TYPE", -1);
+                if (callbackType != -1)
                 {
                     Intent bleRequestIntent = new Intent(context, typeof(RequestLocationUpdatesService));
                     bleRequestIntent.SetAction(AndroidConstants.INTENT_ACTION_REPORT_BLE);

@@ -92,9 +92,9 @@ namespace TrackAndMonitor.Droid.Receiver
                 Log.Debug(AndroidConstants.AndroidLogTag, string.Format("Received: Network Alarm:{0}", AppContext.ELotPreferences.IsFreshLogin));
                 if (!AppContext.ELotPreferences.IsFreshLogin)
                 {
-                    Intent intentBLE = new Intent(context, typeof(RequestLocationUpdatesService));
-                    intentBLE.SetAction(AndroidConstants.INTENT_ACTION_REQ_NETWORK_SEND);
-                    RequestLocationUpdatesService.EnqueueWork(context, intentBLE);
+                    Intent intentNetwork = new Intent(context, typeof(RequestLocationUpdatesService));
+                    intentNetwork.SetAction(AndroidConstants.INTENT_ACTION_REQ_NETWORK_SEND);
+                    RequestLocationUpdatesService.EnqueueWork(context, intentNetwork);
                 }
             }
             else if (intent?.Action == AndroidConstants.INTENT_ACTION_REQ_5MIN_ALARM_PRE_O_LOCATION)

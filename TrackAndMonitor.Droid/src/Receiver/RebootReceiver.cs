@@ -18,9 +18,9 @@ namespace TrackAndMonitor.Droid.Receiver
             // geofences do not survive a restart.
             BackgroundTrackingUtil.Instance.EnqueueLOTListeners(context);
 
-            Intent intentBLE = new Intent(context, typeof(RequestLocationUpdatesService));
-            intentBLE.SetAction(AndroidConstants.INTENT_ACTION_RESTORE_GEOFENCE);
-            RequestLocationUpdatesService.EnqueueWork(context, intentBLE);
+            Intent restoreGeofenceIntent = new Intent(context, typeof(RequestLocationUpdatesService));
+            restoreGeofenceIntent.SetAction(AndroidConstants.INTENT_ACTION_RESTORE_GEOFENCE);
+            RequestLocationUpdatesService.EnqueueWork(context, restoreGeofenceIntent);
         }
     }
 }

@@ -122,13 +122,13 @@ namespace TrackAndMonitor.Droid.Renderers
                 _customWebView.CurrentCookieList.Clear();
             }
 
-            var allCookiesSplitByDot = cookieManager.GetCookie(url);
-            if (allCookiesSplitByDot == null)
+            var cookieHeader = cookieManager.GetCookie(url);
+            if (cookieHeader == null)
             {
                 return;
             }
 
-            var allCookies = allCookiesSplitByDot.Split(';');
+            var allCookies = cookieHeader.Split(';');
 
             foreach (var cookies in allCookies.Where(cp => cp.Contains("=")))
             {
