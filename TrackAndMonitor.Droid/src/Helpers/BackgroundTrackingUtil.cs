@@ -108,10 +108,10 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_10MIN_ALARM_ANDROID_O);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14872, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_10MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 600000 ms is 10 minutes.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 600000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_10MIN_INTERVAL;
             alarm.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmTime, pendingIntent);
         }
 
@@ -119,10 +119,10 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_60MIN_ALARM_ANDROID_O);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14880, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_60MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 3600000 ms is 60 minutes.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 3600000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_60MIN_INTERVAL;
             alarm.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmTime, pendingIntent);
         }
 
@@ -130,10 +130,10 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_NETWORK_ALARM_ANDROID_O);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14873, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_NETWORK_ALARM_ANDROID_O, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 180000 ms is 3 minutes.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 180000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_3MIN_INTERVAL;
             alarm.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmTime, pendingIntent);
         }
 
@@ -142,10 +142,10 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_5MIN_ALARM_PRE_O_LOCATION);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14874, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_5MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 300000 ms is 5 minutes.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 300000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_5MIN_INTERVAL;
             // SetExactAndAllowWhileIdle exists only from API 23. Below that, Set is used, and it
             // may deliver the alarm later than requested.
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
@@ -159,10 +159,10 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_5MIN_ALARM_NETWORK_PRE_O);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14879, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_5MIN_NETWORK_PRE_O, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 300000 ms is 5 minutes.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 300000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_5MIN_INTERVAL_NETWORK_PRE_O;
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 alarm.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmTime, pendingIntent);
             else
@@ -174,10 +174,10 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent serviceIntent = new Intent(context, typeof(BackgroundAlarmsBroadcastReceiver));
             serviceIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_1MIN_ALARM_PRE_O_BLE);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 14875, serviceIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_ALARM_1MIN, serviceIntent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarm = (AlarmManager)context.GetSystemService(Context.AlarmService);
             // 60000 ms is 1 minute.
-            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + 60000;
+            long alarmTime = Java.Lang.JavaSystem.CurrentTimeMillis() + AndroidConstants.ALARM_1MIN_INTERVAL;
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 alarm.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmTime, pendingIntent);
             else
@@ -242,7 +242,7 @@ namespace TrackAndMonitor.Droid.Helpers
                     // Request code 14871, this receiver and this action must match the ones built
                     // in StopForegroundLocationRequest. Otherwise the stop call refers to a
                     // different PendingIntent and the updates keep coming.
-                    PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, 14871,
+                    PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_FETCH_LOCATION,
                         locUpdatesIntent, PendingIntentFlags.UpdateCurrent);
 
                     var fusedLocationProviderClient =
@@ -252,8 +252,8 @@ namespace TrackAndMonitor.Droid.Helpers
                     var locationRequest = Android.Gms.Location.LocationRequest
                          .Create()
                          .SetPriority(Android.Gms.Location.LocationRequest.PriorityBalancedPowerAccuracy)
-                         .SetInterval(30 * 1000)
-                         .SetFastestInterval(15 * 1000);
+                         .SetInterval(AndroidConstants.LOC_REQUEST_INTERVAL)
+                         .SetFastestInterval(AndroidConstants.LOC_REQUEST_FAST_INTERVAL);
                     fusedLocationProviderClient.RequestLocationUpdates(locationRequest, pendingAlarmIntent);
                 }
             }
@@ -269,7 +269,7 @@ namespace TrackAndMonitor.Droid.Helpers
             {
                 Intent locUpdatesIntent = new Intent(context, typeof(LocationUpdateBroadcastReceiver));
                 locUpdatesIntent.SetAction(AndroidConstants.INTENT_ACTION_REQ_LOC_RESPONSE);
-                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, 14871,
+                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_FETCH_LOCATION,
                     locUpdatesIntent, PendingIntentFlags.UpdateCurrent);
 
                 var locationProvider = Android.Gms.Location.LocationServices.GetFusedLocationProviderClient(context);
@@ -355,7 +355,7 @@ namespace TrackAndMonitor.Droid.Helpers
         {
             Intent locUpdatesIntent = new Intent(context, typeof(LocationUpdateBroadcastReceiver));
             var action = (isUrgent) ? AndroidConstants.INTENT_ACTION_REQ_LOC_BG_START_RESPONSE_URGENT : AndroidConstants.INTENT_ACTION_REQ_LOC_BG_START_RESPONSE;
-            var requestCode = (isUrgent) ? 14878 : 14877;
+            var requestCode = (isUrgent) ? AndroidConstants.REQUEST_CODE_FETCH_LOCATION_BG_URGENT : AndroidConstants.REQUEST_CODE_FETCH_LOCATION_BG;
             locUpdatesIntent.SetAction(action);
             return PendingIntent.GetBroadcast(context, requestCode, locUpdatesIntent, PendingIntentFlags.UpdateCurrent);
         }
@@ -402,7 +402,7 @@ namespace TrackAndMonitor.Droid.Helpers
                                 serviceIntent.SetAction(action);
                                 context.StopService(serviceIntent);
                                 _mLocationHandler = null;
-                            }, 60000);
+                            }, AndroidConstants.LOC_SCAN_PERIOD);
 
                             var pendingAlarmIntent = GetBackgroundLocationPendingIntent(context, isUrgent);
 
@@ -413,8 +413,8 @@ namespace TrackAndMonitor.Droid.Helpers
                             var locationRequest = Android.Gms.Location.LocationRequest
                                  .Create()
                                  .SetPriority(Android.Gms.Location.LocationRequest.PriorityHighAccuracy)
-                                 .SetInterval(30 * 1000)
-                                 .SetFastestInterval(15 * 1000);
+                                 .SetInterval(AndroidConstants.LOC_REQUEST_INTERVAL)
+                                 .SetFastestInterval(AndroidConstants.LOC_REQUEST_FAST_INTERVAL);
                             fusedLocationProviderClient.RequestLocationUpdates(locationRequest, pendingAlarmIntent);
                         }
                     }
@@ -545,7 +545,7 @@ namespace TrackAndMonitor.Droid.Helpers
                     Intent bleScannerIntent = new Intent(context, typeof(BLEUpdateBroadcastReceiver));
                     bleScannerIntent.SetAction(AndroidConstants.INTENT_ACTION_BLE_SCAN_ANDROID_O);
                     bleScannerIntent.PutExtra("o-scan", true);
-                    PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, 14876,
+                    PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_BLE_SCAN_ANDROID_O,
                         bleScannerIntent, PendingIntentFlags.UpdateCurrent);
                     InitiateBLEScan(pendingAlarmIntent);
                 }
@@ -561,7 +561,7 @@ namespace TrackAndMonitor.Droid.Helpers
                 Intent bleScannerIntent = new Intent(context, typeof(BLEUpdateBroadcastReceiver));
                 bleScannerIntent.SetAction(AndroidConstants.INTENT_ACTION_BLE_SCAN_ANDROID_O);
                 bleScannerIntent.PutExtra("o-scan", true);
-                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, 14876,
+                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(context, AndroidConstants.REQUEST_CODE_BLE_SCAN_ANDROID_O,
                     bleScannerIntent, PendingIntentFlags.UpdateCurrent);
                 _mBluetoothAdapter.BluetoothLeScanner.StopScan(pendingAlarmIntent);
             }
@@ -598,7 +598,7 @@ namespace TrackAndMonitor.Droid.Helpers
             }
             else
             {
-                var status = _mBluetoothAdapter.BluetoothLeScanner.StartScan(filters, sbuilder.Build(), bleIntent);
+                _mBluetoothAdapter.BluetoothLeScanner.StartScan(filters, sbuilder.Build(), bleIntent);
             }
         }
 
@@ -609,12 +609,12 @@ namespace TrackAndMonitor.Droid.Helpers
         /// </summary>
         private UUID[] getServiceUUIDs()
         {
-            string StringFilter = AppContext.ELotPreferences.UuidFilterList;
+            string uuidFilterList = AppContext.ELotPreferences.UuidFilterList;
             UUID[] uuids = new UUID[0];
 
-            if (StringFilter.IsNotNullOrEmpty())
+            if (uuidFilterList.IsNotNullOrEmpty())
             {
-                uuids = Array.ConvertAll(StringFilter.Split(','),
+                uuids = Array.ConvertAll(uuidFilterList.Split(','),
                     new Converter<string, UUID>(UUID.FromString));
             }
 
@@ -653,19 +653,19 @@ namespace TrackAndMonitor.Droid.Helpers
 
             // Parse the payload
             ScanRecord scanRecord = result.ScanRecord;
-            var numOfSpecificManufacturerData = scanRecord.ManufacturerSpecificData.Clone();
-            if (numOfSpecificManufacturerData.Size() < 1 || AppContext.ELotPreferences.IsLocationFromMockProvider)
+            var manufacturerData = scanRecord.ManufacturerSpecificData.Clone();
+            if (manufacturerData.Size() < 1 || AppContext.ELotPreferences.IsLocationFromMockProvider)
                 return;
 
             // The buffer is the manufacturer key as two bytes in the machine's byte order
             // (little-endian on typical Android hardware), followed by the payload. For example,
             // key 0x1234 with a 5-byte payload gives 7 bytes: 34 12, then the payload. Only the
             // first manufacturer-specific entry is used; any others are ignored.
-            var bytes = new byte[numOfSpecificManufacturerData.ValueAt(0).ToArray<byte>().Length + 2];
-            var manufactureKey = System.BitConverter.GetBytes((ushort)numOfSpecificManufacturerData.KeyAt(0)).Take(2).ToArray();
+            var bytes = new byte[manufacturerData.ValueAt(0).ToArray<byte>().Length + 2];
+            var manufactureKey = System.BitConverter.GetBytes((ushort)manufacturerData.KeyAt(0)).Take(2).ToArray();
 
             Array.Copy(manufactureKey, bytes, 2);
-            Array.Copy(numOfSpecificManufacturerData.ValueAt(0).ToArray<byte>(), 0, bytes, 2, numOfSpecificManufacturerData.ValueAt(0).ToArray<byte>().Length);
+            Array.Copy(manufacturerData.ValueAt(0).ToArray<byte>(), 0, bytes, 2, manufacturerData.ValueAt(0).ToArray<byte>().Length);
             var info = DalroTec.ManufacturingInfo.Generate(bytes);
 
             if (info != null)
@@ -743,7 +743,7 @@ namespace TrackAndMonitor.Droid.Helpers
                         // ScanComplete nulls the callback, so SetUpBTScanner must run again before
                         // the next callback-based scan.
                         ScanComplete();
-                    }, 15000);
+                    }, AndroidConstants.BLE_SCAN_PERIOD_PRE_O);
                     // The flag is set before the scan starts so that an overlapping call during
                     // the 15-second window returns without scanning.
                     _mBLEScanning = true;
@@ -775,8 +775,7 @@ namespace TrackAndMonitor.Droid.Helpers
 
                     if (AppContext.TelemetryManager == null)
                     {
-                        var telemetryManager = new TelemetryManager(AppContext.OSHelperService);
-                        AppContext.TelemetryManager = telemetryManager;
+                        AppContext.TelemetryManager = new TelemetryManager(AppContext.OSHelperService);
                     }
                 }
             }
