@@ -349,10 +349,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
             }
 
             // Clearing first means entries from an earlier scan never carry over.
-            lock (this)
-            {
-                observedTrackers.Clear();
-            }
+            ClearObservedTrackers();
             trackerService.StartScan();
             isBLEScanRunning = true;
         }
@@ -375,10 +372,7 @@ namespace TrackAndMonitor.Managers.Bluetooth
         {
             trackerService.StopScan();
             isBLEScanRunning = false;
-            lock (this)
-            {
-                observedTrackers.Clear();
-            }
+            ClearObservedTrackers();
         }
 
         public async Task RestartScanning()
