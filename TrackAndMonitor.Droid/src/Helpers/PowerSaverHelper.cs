@@ -92,7 +92,7 @@ namespace TrackAndMonitor.Droid.Helpers
             // The receiver fires when battery saver is switched on or off, and from API 23 (where
             // device idle mode exists) also when doze starts or ends.
             intentFilter.AddAction(PowerManager.ActionPowerSaveModeChanged);
-            if ((int)Build.VERSION.SdkInt >= 23) intentFilter.AddAction(PowerManager.ActionDeviceIdleModeChanged);
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M) intentFilter.AddAction(PowerManager.ActionDeviceIdleModeChanged);
             context.RegisterReceiver(receiver, intentFilter);
             return true;
         }
